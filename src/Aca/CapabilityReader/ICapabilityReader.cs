@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using MiteRia.Aca.DataTypes;
+using MiteRia.Aca.KsProperty;
+using MiteRia.DataTypes;
+
+namespace MiteRia.Aca.CapabilityReader
+{
+    /// <summary>
+    /// Contract for collecting, per processing mode, the module GUIDs the driver reports.
+    /// </summary>
+    interface ICapabilityReader
+    {
+        /// <summary>
+        /// The caller owns the dictionary; on failure it may be partly filled.
+        /// </summary>
+        AcaStatus AcaDetectorGetCaps(EndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules);
+    }
+}

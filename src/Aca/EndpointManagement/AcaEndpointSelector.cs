@@ -1,0 +1,28 @@
+using MiteRia.Core.EndpointManagement;
+using MiteRia.DataTypes;
+
+namespace MiteRia.Aca.EndpointManagement
+{
+    public class AcaEndpointSelector : IAcaEndpointSelector
+    {
+        private IAcaEndpointSelectionPolicy m_endpointSelectionPolicy;
+        private IEndpointDeviceManager m_endpointDeviceManager;
+
+        public AcaEndpointSelector(IAcaEndpointSelectionPolicy _endpointSelectionPolicy, IEndpointDeviceManager _endpointDeviceManager)
+        {
+            m_endpointSelectionPolicy = _endpointSelectionPolicy;
+            m_endpointDeviceManager = _endpointDeviceManager;
+        }
+        
+        /// <summary>
+        /// The device manager supplies the list and the injected policy picks one endpoint from it.
+        /// The result may be null.
+        /// </summary>
+        public EndpointProxy GetAcaEndpoint()
+        {
+            m_endpointDeviceManager.GetEndpoints(out var endpointList);
+
+            return m_endpointSelectionPolicy.Select(endpointList);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using MiteRia.DataTypes;
+
+namespace MiteRia.Aca.EndpointManagement
+{
+    public interface IAcaEndpointSelector
+    {
+        EndpointProxy GetAcaEndpoint();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MiteRia.Aca.Registry
+{
+    public interface IAcaFeatureRegistryController
+    {
+        string GetAcaDetectorDllInstallationDir();
+    }
+}

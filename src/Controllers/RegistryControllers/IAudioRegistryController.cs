@@ -1,0 +1,59 @@
+using MiteRia.Logger;
+
+namespace MiteRia.Controllers.RegistryControllers
+{
+    /// <summary>
+    /// Read access to the service's registry settings; the getters cover logging, dumping,
+    /// timeouts, paths and feature switches.
+    /// </summary>
+    public interface IAudioRegistryController
+    {
+        bool GetIgnoreStartupConditions();
+        int GetWovChannelNumber();
+        /// <summary>
+        /// _isDefault is passed by ref so the call can report whether the name returned is the
+        /// default one.
+        /// </summary>
+        string GetPpDllName(ref bool _isDefault);
+        string GetVerificationDllPath();
+        string GetPpDllConfigurationFilePath();
+        string GetSecondStagePpConfigurationFilePath();
+        bool GetPreinstalledWoVDriverMode();
+        string GetDspBlobPath();
+        int GetServiceLogLevel();
+        ServiceLogComponentsMask GetServiceLogComponentsMask();
+        bool GetLoggingToFileEnabled();
+        bool GetUseDetectionMode();
+        int GetOverrideOnsetBufferSize();
+        string GetTheInitialStartupCmdScriptFilepath();
+        int GetWovLogLevel();
+        int GetWovLogComponentMask();
+        bool GetKpdStatisticsEnable();
+        int GetKpdStatisticsInterval();
+        int GetProcessMemoryMultiplier();
+        bool GetDvFileDumpEnable();
+        byte GetHpalFilesDumpValue();
+        int GetHpalAlignmentOffset();
+        /// <summary>
+        /// The only setter in this interface; every other member reads a value.
+        /// </summary>
+        void SetPreinstalledWoVDriverMode(bool _mode);
+        bool GetDoNotConfigureWovOnReference();
+        bool GetNotificationQueueSupport();
+        int GetCortanaRearmTimeout();
+        bool GetUseRpc();
+        int GetStartupDelay();
+        bool GetDoNotUpdateMicArrayGeo();
+        bool GetMaskMicrophoneArrayProperty();
+        string GetMicselConfigPath();
+        string GetCortanaLanguage();
+        string GetWovModelsPath();
+        string GetServiceBaseDir();
+        string GetSpeechIpApiMultiPaConfigurationFile();
+        string GetSpeechIpApiMultiPaBasePath();
+        bool GetForceSingleVa2ndStageConfig();
+        bool EnableDebugAsserts();
+        bool GetDumpGetBufferAudioSnippets();
+        int GetEndpointMigrationErrorNotificationDelay();
+    }
+}

@@ -1,0 +1,26 @@
+using MiteRia.Core.Controllers.RegistryControl;
+using MiteRia.Core.Controllers.StorageControl;
+using MiteRia.Controllers.RegistryControllers;
+using MiteRia.DataTypes;
+
+namespace MiteRia.Core.Builders
+{
+    public class LegacyServiceBuilder : ServiceBuilder
+    {
+        #region Methods
+
+        protected override ICoreRegistryController BuildRegistryControllerMethod()
+        {
+            // The isolation reader is bound to the device path of the Oed IOCTL control, so the
+            // IOCTL manager must be built before this is called.
+            return new CoreRegistryController(new RegistryReaderLegacy(), new IoctlRegistryReaderIsolation(m_serviceCore.IoctlManager.GetIoctlControl(IoctlControlType.Oed).GetDevicePath()));
+        }
+
+        protected override ICoreStorageController BuildStorageControllerMethod()
+        {
+            return new LegacyCoreStorageController();
+        }
+
+        #endregion
+    }
+}

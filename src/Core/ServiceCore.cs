@@ -1,0 +1,96 @@
+namespace MiteRia.Core
+{
+    using System;
+    using System.ServiceProcess;
+    using MiteRia.Core.Controllers;
+    using MiteRia.Core.Controllers.RegistryControl;
+    using MiteRia.Core.Controllers.StorageControl;
+    using MiteRia.Core.EndpointManagement;
+    using MiteRia.DataTypes;
+    using MiteRia.DataTypes.ComInterfaces;
+    using MiteRia.EndpointTracking;
+    using MiteRia.Logger;
+    using MiteRia.Proxy;
+
+    public class ServiceCore : IServiceCore, IDisposable, IServiceController
+    {
+        public ICoreRegistryController RegistryController { get; set; }
+        public ICoreStorageController StorageController { get; set; }
+        public IRpcServer RpcServer { get; set; }
+        public IEndpointDeviceManager EndpointManager { get; set; }
+        public IEndpointActionScheduler EndpointActionScheduler { get; set; }
+        public IMMNotificationClient NotificationClient { get; set; }
+        public IMMDeviceEnumerator DeviceEnumerator { get; set; }
+        public IMicrophoneAccessVerifier MicrophoneAccessVerifier { get; set; }
+
+        public EventHandler<uint> OnSessionLogoff { get; }
+        public EventHandler<PowerBroadcastStatus> OnPowerEvent { get; }
+        public EventHandler<MonitorPowerState> OnMonitorPowerEvent { get; }
+
+        /// <summary>
+        /// Tears down in a fixed order: RPC first so no new remote calls arrive, then storage,
+        /// registry and mic checks, then device notifications, with the endpoint manager and
+        /// scheduler last. Each member is nulled so a second Dispose is a no-op.
+        /// </summary>
+        public void Dispose()
+        {
+            RpcServer?.Deinit();
+
+            (StorageController as IDisposable)?.Dispose();
+            StorageController = null;
+
+            (RegistryController as IDisposable)?.Dispose();
+            RegistryController = null;
+
+            MicrophoneAccessVerifier?.Dispose();
+            MicrophoneAccessVerifier = null;
+
+            // The callback is unregistered while both the enumerator and the client are still
+            // alive, before either is disposed.
+            if (NotificationClient != null)
+            {
+                DeviceEnumerator?.UnregisterEndpointNotificationCallback(NotificationClient);
+            }
+            (NotificationClient as IDisposable)?.Dispose();
+            NotificationClient = null;
+
+            (DeviceEnumerator as IDisposable)?.Dispose();
+            DeviceEnumerator = null;
+
+            (EndpointManager as IDisposable)?.Dispose();
+            EndpointManager = null;
+
+            EndpointActionScheduler?.Dispose();
+            EndpointActionScheduler = null;
+        }
+
+        public void HandleMonitorPowerEvent(MonitorPowerState _state)
+        {
+            AudioServiceLogger.Instance.LogInfoMessage(
+                $"Received monitor power event: {_state}.",
+                ServiceLogComponentsMask.AudioService);
+            OnMonitorPowerEvent?.Invoke(this, _state);
+        }
+
+        /// <summary>
+        /// Always reports the event as handled, whatever the subscribers do.
+        /// </summary>
+        public bool HandlePowerEvent(PowerBroadcastStatus _powerStatus)
+        {
+            AudioServiceLogger.Instance.LogInfoMessage(
+                $"Handling power event: {_powerStatus}.",
+                ServiceLogComponentsMask.AudioService);
+            OnPowerEvent?.Invoke(this, _powerStatus);
+
+            return true;
+        }
+
+        public void HandleSessionLogoff(uint _sid)
+        {
+            AudioServiceLogger.Instance.LogInfoMessage(
+                $"Handling session logoff: {_sid}.",
+                ServiceLogComponentsMask.AudioService);
+            OnSessionLogoff?.Invoke(this, _sid);
+        }
+    }
+}

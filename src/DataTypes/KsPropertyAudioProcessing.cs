@@ -1,0 +1,7 @@
+namespace MiteRia.DataTypes
+{
+    public enum KsPropertyAudioProcessing : uint
+    {
+        Modules = 1,
+    }
+}

@@ -1,0 +1,10 @@
+namespace MiteRia.DataTypes {
+    /// <summary>
+    /// Not used by the notification code shown here.
+    /// </summary>
+    public enum MultiPaEnrollmentApiTypes : int {
+        Unknown,
+        KeyPhraseOnly,
+        KeyPhraseWithCommand
+    }
+}

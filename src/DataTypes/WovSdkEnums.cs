@@ -1,0 +1,92 @@
+namespace MiteRia.DataTypes
+{
+    /// <summary>
+    /// Component values are bit flags, and ALL is 0. For example, VAD and KPD together give 6.
+    /// </summary>
+    public enum IntelWovSdkComponent
+    {
+        INTELWOVSDK_COMPONENT_ALL = 0,
+        INTELWOVSDK_COMPONENT_MFCC = 1,
+        INTELWOVSDK_COMPONENT_VAD = 2,
+        INTELWOVSDK_COMPONENT_KPD = 4
+    }
+
+    /// <summary>
+    /// The numbering has gaps at 4, 15 through 18, 27 and 32. The values mirror the native SDK, so
+    /// never renumber them.
+    /// </summary>
+    public enum IntelWovSdkConfigAttribute
+    {
+        INTELWOVSDK_ATTRIBUTE_VAD_THRESHOLD = 0,
+        INTELWOVSDK_ATTRIBUTE_VAD_MIN_SPEECH = 1,
+        INTELWOVSDK_ATTRIBUTE_VAD_MAX_SILENCE = 2,
+        INTELWOVSDK_ATTRIBUTE_VAD_LEADER = 3,
+        INTELWOVSDK_ATTRIBUTE_VAD_SHORT_MEAN_FRAMES = 5,
+        INTELWOVSDK_ATTRIBUTE_VAD_LONG_MEAN_FRAMES = 6,
+        INTELWOVSDK_ATTRIBUTE_VAD_LONG_MEAN_RAMP_FRAMES = 7,
+        INTELWOVSDK_ATTRIBUTE_VAD_LONG_MEAN_SPEECH_UPDATE_FRAMES = 8,
+        INTELWOVSDK_ATTRIBUTE_VAD_RANGE = 9,
+        INTELWOVSDK_ATTRIBUTE_SESSION_RESET_KPD = 10,
+        INTELWOVSDK_ATTRIBUTE_AUDIO_QUALITY_NORMALIZATOR = 11,
+        INTELWOVSDK_ATTRIBUTE_AUDIO_QUALITY_MIN_UTTERANCE_DURATION_MS = 12,
+        INTELWOVSDK_ATTRIBUTE_LOG_LEVEL = 13,
+        INTELWOVSDK_ATTRIBUTE_LOG_COMPONENTS = 14,
+        INTELWOVSDK_ATTRIBUTE_LPE_CONSTRAINTS = 19,
+        INTELWOVSDK_ATTRIBUTE_OBSOLETE = 20,
+        INTELWOVSDK_ATTRIBUTE_API_VERSION = 21,
+        INTELWOVSDK_ATTRIBUTE_BUILD_VERSION = 22,
+        INTELWOVSDK_ATTRIBUTE_LOG_INIT_STRING = 23,
+        INTELWOVSDK_ATTRIBUTE_SILENCE_SCORING_WEIGHT = 24,
+        INTELWOVSDK_ATTRIBUTE_ENDPOINT_TIMEOUT_IN_MS = 25,
+        INTELWOVSDK_ATTRIBUTE_KPD_THRESHOLD = 26,
+        INTELWOVSDK_ATTRIBUTE_ENDPOINT_SCORE_STABILITY = 28,
+        INTELWOVSDK_ATTRIBUTE_ENDPOINT_COMPENSATION = 29,
+        INTELWOVSDK_ATTRIBUTE_RESET_CONFIGURATION_TO_DEFAULT = 30,
+        INTELWOVSDK_ATTRIBUTE_MAX_PHRASE_LENGTH = 31,
+        INTELWOVSDK_ATTRIBUTE_ACCU_BUFFER_DELAY_ENABLED = 33,
+        /// <summary>
+        /// COUNT is a bound for arrays indexed by attribute. It is not an attribute.
+        /// </summary>
+        INTELWOVSDK_ATTRIBUTE_COUNT = 34
+    }
+
+    public enum IntelWovSdkConfigBinAttribute
+    {
+        INTELWOVSDK_ATTRIBUTEBIN_KPD_AM = 1,
+        INTELWOVSDK_ATTRIBUTEBIN_KPD_ENROLLMENT_ZNORM_POPULATION = 2,
+        /// <summary>
+        /// COUNT is a bound, and valid binary attributes are 1 and 2.
+        /// </summary>
+        INTELWOVSDK_ATTRIBUTEBIN_COUNT = 3
+    }
+
+    public enum IntelWovSdkStatus
+    {
+        /// <summary>
+        /// This is the only negative status. It means more input is needed rather than a hard
+        /// failure.
+        /// </summary>
+        INTELWOVSDK_STATUS_INSUFFICIENT_DATA = -1,
+        INTELWOVSDK_STATUS_OK = 0,
+        INTELWOVSDK_STATUS_ALREADY_STARTED = 1,
+        INTELWOVSDK_STATUS_INVALID_SIZE = 2,
+        INTELWOVSDK_STATUS_INVALID_COMPONENT = 3,
+        INTELWOVSDK_STATUS_INVALID_MODEL = 4,
+        INTELWOVSDK_STATUS_INVALID_SESSION = 5,
+        INTELWOVSDK_STATUS_INVALID_VALUE = 6,
+        INTELWOVSDK_STATUS_NOT_ALLOCATED = 7,
+        INTELWOVSDK_STATUS_NOT_STARTED = 8,
+        INTELWOVSDK_STATUS_NOT_CONFIGURED = 9,
+        INTELWOVSDK_STATUS_UNKNOWN_ID = 10,
+        INTELWOVSDK_STATUS_OPERATION_FAILED = 11,
+        INTELWOVSDK_STATUS_UNRECOVERABLE_STATE = 12,
+        INTELWOVSDK_STATUS_ALLOWED_MAXIMUM_EXCEEDED = 13,
+        INTELWOVSDK_STATUS_PLATFORM_CONSTRAINTS_UNDEFINED = 14,
+        INTELWOVSDK_STATUS_VERSION_NOT_SUPPORTED = 15,
+        INTELWOVSDK_STATUS_PACKAGE_SIZE_EXCEEDED = 16,
+        /// <summary>
+        /// 9999 sits far outside the contiguous range, so range checks on status must allow for it.
+        /// </summary>
+        INTELWOVSDK_STATUS_UNKNOWN_ERROR = 9999
+    }
+}

@@ -1,0 +1,15 @@
+namespace MiteRia.Detector.DetectorClient
+{
+    using MiteRia.DetectionVerification.DvdTypes;
+
+    /// <summary>
+    /// Verification handler interface.
+    /// </summary>
+    public interface IVerificationHandler
+    {
+        /// <summary>
+        /// Receives each new detection verification status from the dispatcher it was added to.
+        /// </summary>
+        void ReportStatus(Calrino_DV_Detector_Status _status);
+    }
+}

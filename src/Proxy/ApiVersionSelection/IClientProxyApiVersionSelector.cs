@@ -1,0 +1,13 @@
+using MiteRia.Proxy.ClientProxy;
+
+namespace MiteRia.Proxy.ApiVersionSelection
+{
+    /// <summary>
+    /// Returns the client proxy for the API mode chosen; Notify reports calls so the selector can
+    /// settle which mode applies.
+    /// </summary>
+    public interface IClientProxyApiVersionSelector: INotify
+    {
+        IIntelClientProxy GetClientProxy();
+    }
+}
