@@ -9,6 +9,7 @@ namespace MiteRia.Core
     using MiteRia.Proxy;
     using System.ServiceProcess;
     using MiteRia.Core.EndpointManagement;
+    using MiteRia.Controllers.IoctlControl;
 
     /// <summary>
     /// The interface that is implemented by Service Core
@@ -33,6 +34,8 @@ namespace MiteRia.Core
         IEndpointDeviceManager EndpointManager { get; set; }
 
         IRpcServer RpcServer { get; set; }
+
+        IIoctlManager IoctlManager { get; set; }
 
         /// <summary>
         /// The boolean result is passed back to the service host as its reply to the power event.

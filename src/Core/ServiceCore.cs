@@ -11,6 +11,7 @@ namespace MiteRia.Core
     using MiteRia.EndpointTracking;
     using MiteRia.Logger;
     using MiteRia.Proxy;
+    using MiteRia.Controllers.IoctlControl;
 
     public class ServiceCore : IServiceCore, IDisposable, IServiceController
     {
@@ -22,6 +23,7 @@ namespace MiteRia.Core
         public IMMNotificationClient NotificationClient { get; set; }
         public IMMDeviceEnumerator DeviceEnumerator { get; set; }
         public IMicrophoneAccessVerifier MicrophoneAccessVerifier { get; set; }
+        public IIoctlManager IoctlManager { get; set; }
 
         public EventHandler<uint> OnSessionLogoff { get; }
         public EventHandler<PowerBroadcastStatus> OnPowerEvent { get; }
@@ -62,6 +64,9 @@ namespace MiteRia.Core
 
             EndpointActionScheduler?.Dispose();
             EndpointActionScheduler = null;
+
+            (IoctlManager as IDisposable)?.Dispose();
+            IoctlManager = null;
         }
 
         public void HandleMonitorPowerEvent(MonitorPowerState _state)

@@ -32,10 +32,24 @@ namespace MiteRia.Logger
         /// WOV Configuration logger component.
         /// </summary>
         WovConfiguration = 0x0020,
+        SNReaders = 0x0040,
+        NLD = 0x0080,
+        EndpointManager = 0x0100,
+        Aca = 0x0200,
+        AcaDetectorDll = 0x0400,
+        AcaNotification = 0x0800,
+        Detector = 0x1000,
+        AcaStreamConfiguration = 0x2000,
+        Ioctl = 0x4000,
+        ApiDiscovery = 0x8000,
+        ModeManager = 0x10000,
+        AcaProxy = 0x20000,
+        Diarization = 0x40000,
+        Asr = 0x80000,
         /// <summary>
         /// All component is a mask which represent the sum of all components.
         /// </summary>
-        All = 0x003f,
+        All = 0xfffff,
     }
 
     /// <summary>
@@ -69,7 +83,7 @@ namespace MiteRia.Logger
         ServiceLogComponentsMask ComponentMask
         {
             // A Flags value: an entry normally carries one component bit, which providers can test
-            // against a mask such as All (0x003f, the six bits ORed).
+            // against a mask such as All (0xfffff, every component bit ORed).
             get;
         }
 

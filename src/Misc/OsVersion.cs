@@ -8,6 +8,14 @@ namespace MiteRia.Misc
     public class OsVersion
     {
         /// <summary>
+        /// Service registry state keys (registry isolation) exist from Windows 10 build 19041 on.
+        /// </summary>
+        public static bool IsIsolationOsVersion(int _major, int _build)
+        {
+            return _major > 10 || (_major == 10 && _build >= 19041);
+        }
+
+        /// <summary>
         /// Both outputs stay 0 when WMI fails or the version string is malformed.
         /// </summary>
         public static void GetOsVersion(out int _major, out int _build)

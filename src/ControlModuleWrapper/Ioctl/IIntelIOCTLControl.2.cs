@@ -8,7 +8,7 @@ namespace MiteRia.ControlModuleWrapper.Ioctl
     /// IoctlControlException by default; pass false for _throwOnError to get the status code
     /// instead.
     /// </summary>
-    public interface IIntelIOCTLControl : IDisposable
+    public partial interface IIntelIOCTLControl : IDisposable
     {
         IoctlControlType Type { get; }
         /// <summary>

@@ -3,7 +3,7 @@ using System.IO;
 using System.Diagnostics;
 
 using MiteRia.Logger;
-using MiteRia.Extensions;
+//using MiteRia.Extensions;
 using System.ServiceProcess;
 
 namespace MiteRia.Controllers.RegistryControllers

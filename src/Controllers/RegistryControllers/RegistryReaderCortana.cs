@@ -15,6 +15,21 @@ namespace MiteRia.Controllers.RegistryControllers
             return GetRegistryKeyValue(_valueName, _defaultValue, out var _temp);
         }
 
+        public T GetRegistryKeyValue<T>(string _valueName, T _defaultValue, string _subKey = "")
+        {
+            return GetRegistryKeyValue(_valueName, _defaultValue);
+        }
+
+        public string GetRegistryKeyPathValue(string _valueName, string _defaultValue, string _subKey = "")
+        {
+            return GetRegistryKeyValue(_valueName, _defaultValue);
+        }
+
+        public string GetRegistryKeyPathValue(string _valueName, string _defaultValue, out bool _isDefault)
+        {
+            return GetRegistryKeyValue(_valueName, _defaultValue, out _isDefault);
+        }
+
         public T GetRegistryKeyValue<T>(string _valueName, T _defaultValue, out bool _isDefault)
         {
             _isDefault = false;

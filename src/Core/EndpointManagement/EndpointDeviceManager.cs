@@ -10,6 +10,8 @@ using MiteRia.Logger;
 
 namespace MiteRia.Core.EndpointManagement
 {
+    using DataTypes = MiteRia.DataTypes;
+
     /// <summary>
     /// Keeps a proxy for each endpoint device, updated from scheduler state-change events; every
     /// read and write of the proxy list happens under m_endpointsLock.
