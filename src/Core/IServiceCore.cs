@@ -1,6 +1,8 @@
 namespace MiteRia.Core
 {
     using System;
+    using System.Collections.Generic;
+    using MiteRia.Feature;
     using MiteRia.Core.Controllers.RegistryControl;
     using MiteRia.Core.Controllers.StorageControl;
     using MiteRia.DataTypes;
@@ -36,6 +38,11 @@ namespace MiteRia.Core
         IRpcServer RpcServer { get; set; }
 
         IIoctlManager IoctlManager { get; set; }
+
+        /// <summary>
+        /// The features BuildFeatures created; disposed right after the RPC server stops.
+        /// </summary>
+        List<IFeature> Features { get; }
 
         /// <summary>
         /// The boolean result is passed back to the service host as its reply to the power event.

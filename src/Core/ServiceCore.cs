@@ -1,6 +1,8 @@
 namespace MiteRia.Core
 {
     using System;
+    using System.Collections.Generic;
+    using MiteRia.Feature;
     using System.ServiceProcess;
     using MiteRia.Core.Controllers;
     using MiteRia.Core.Controllers.RegistryControl;
@@ -24,19 +26,23 @@ namespace MiteRia.Core
         public IMMDeviceEnumerator DeviceEnumerator { get; set; }
         public IMicrophoneAccessVerifier MicrophoneAccessVerifier { get; set; }
         public IIoctlManager IoctlManager { get; set; }
+        public List<IFeature> Features { get; } = new List<IFeature>();
 
         public EventHandler<uint> OnSessionLogoff { get; }
         public EventHandler<PowerBroadcastStatus> OnPowerEvent { get; }
         public EventHandler<MonitorPowerState> OnMonitorPowerEvent { get; }
 
         /// <summary>
-        /// Tears down in a fixed order: RPC first so no new remote calls arrive, then storage,
+        /// Tears down in a fixed order: RPC first so no new remote calls arrive, then the features, then storage,
         /// registry and mic checks, then device notifications, with the endpoint manager and
         /// scheduler last. Each member is nulled so a second Dispose is a no-op.
         /// </summary>
         public void Dispose()
         {
             RpcServer?.Deinit();
+
+            Features.ForEach(feature => (feature as IDisposable)?.Dispose());
+            Features.Clear();
 
             (StorageController as IDisposable)?.Dispose();
             StorageController = null;

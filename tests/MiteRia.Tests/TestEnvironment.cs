@@ -11,14 +11,18 @@ namespace MiteRia.Tests
     /// </summary>
     public static class TestEnvironment
     {
-        public const int RpcPort = 47101;
-        public const int DevicePort = 47102;
+        public static readonly int RpcPort = int.Parse(Environment.GetEnvironmentVariable("MITERIA_TEST_PORT") ?? "47101");
+        public static readonly int DevicePort = RpcPort + 1;
 
         static TestEnvironment()
         {
             string bin = Path.GetDirectoryName(new Uri(typeof(TestEnvironment).Assembly.CodeBase).LocalPath);
             string run = Path.Combine(Path.GetTempPath(), "miteria-tests-" + Guid.NewGuid().ToString("N"));
             CopyDirectory(Path.Combine(bin, "Settings", "registry"), Path.Combine(run, "registry"));
+            foreach (string values in Directory.GetFiles(Path.Combine(run, "registry"), "values.xml", SearchOption.AllDirectories))
+            {
+                File.WriteAllText(values, File.ReadAllText(values).Replace("@BIN@", bin));
+            }
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(run, "registry"));
             Environment.SetEnvironmentVariable("MITERIA_RPC_PORT", RpcPort.ToString());
             Environment.SetEnvironmentVariable("MITERIA_DEVICE_PORT", DevicePort.ToString());
