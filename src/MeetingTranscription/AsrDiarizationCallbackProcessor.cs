@@ -1,6 +1,6 @@
 using MiteRia.Asr;
 using MiteRia.Diarization;
-using MiteRia.Diarization.DiarizationTypes;
+using static MiteRia.Diarization.DiarizationTypes;
 using MiteRia.Logger;
 
 namespace MiteRia.MeetingTranscription

@@ -1,8 +1,7 @@
 namespace MiteRia.MeetingTranscription
 {
     using System;
-    using MiteRia.Sid.SidTypes;
-    using MiteRia.Core.Logger;
+    using static MiteRia.Sid.SidTypes;
 
     /// <summary>
     /// Combines SID reports and ASR utterances into a transcription that clients collect with

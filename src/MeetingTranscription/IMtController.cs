@@ -1,7 +1,6 @@
 namespace MiteRia.MeetingTranscription
 {
     using System;
-    using MiteRia.Core.DataTypes.AudioCore;
     using MiteRia.Diarization;
 
     /// <summary>

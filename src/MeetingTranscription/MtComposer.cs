@@ -1,7 +1,7 @@
 using MiteRia.Asr;
 using MiteRia.Logger;
 using MiteRia.Sid;
-using MiteRia.Sid.SidTypes;
+using static MiteRia.Sid.SidTypes;
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;

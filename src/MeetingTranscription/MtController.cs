@@ -1,11 +1,10 @@
 using MiteRia.Asr;
-using MiteRia.Asr.AsrTypes;
+using static MiteRia.Asr.AsrTypes;
 using MiteRia.Diarization;
-using MiteRia.Diarization.DiarizationTypes;
-using MiteRia.Interfaces;
+using static MiteRia.Diarization.DiarizationTypes;
 using MiteRia.Logger;
 using MiteRia.Sid;
-using MiteRia.Sid.SidTypes;
+using static MiteRia.Sid.SidTypes;
 using System;
 using System.Runtime.InteropServices;
 

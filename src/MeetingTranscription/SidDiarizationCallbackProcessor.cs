@@ -1,8 +1,8 @@
 using MiteRia.Diarization;
-using MiteRia.Diarization.DiarizationTypes;
+using static MiteRia.Diarization.DiarizationTypes;
 using MiteRia.Logger;
 using MiteRia.Sid;
-using MiteRia.Sid.SidTypes;
+using static MiteRia.Sid.SidTypes;
 
 namespace MiteRia.MeetingTranscription
 {

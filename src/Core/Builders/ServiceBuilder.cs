@@ -8,6 +8,7 @@ using MiteRia.Proxy;
 using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
+using MiteRia.MeetingTranscription.Feature;
 
 
 namespace MiteRia.Core.Builders
@@ -91,6 +92,9 @@ namespace MiteRia.Core.Builders
 
         public void BuildFeatures()
         {
+            var meetingTranscriptionFeature = new MeetingTranscriptionFeature(new MeetingTranscriptionFeatureBuilder(m_serviceCore));
+            meetingTranscriptionFeature.Initialize();
+            m_serviceCore.Features.Add(meetingTranscriptionFeature);
         }
 
         /// <summary>

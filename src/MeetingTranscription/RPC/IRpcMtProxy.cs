@@ -1,7 +1,5 @@
 namespace MiteRia.MeetingTranscription.RPC
 {
-    using MiteRia.Core.DataTypes.AudioCore;
-    using MiteRia.Core.Logger;
 
     using System;
 

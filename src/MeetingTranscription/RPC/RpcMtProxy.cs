@@ -1,4 +1,3 @@
-using MiteRia.Interfaces;
 using System;
 
 namespace MiteRia.MeetingTranscription.RPC
