@@ -64,8 +64,8 @@ namespace MiteRia.MeetingTranscription
             {
                 m_reportQueue.Enqueue(result);
             }
-            // The auto-reset event releases one waiter per Set, so several reports queued before a
-            // wait are consumed one per signal.
+            // The auto-reset event does not count Sets; GetTranscription sets it again while reports
+            // remain queued, so several reports queued before a wait are consumed one per wait.
             m_reportEvent.Set();
 
             AudioServiceLogger.Instance.LogInfoMessage($"Report with received Asr result only: {result}", ServiceLogComponentsMask.AudioService);
@@ -98,6 +98,7 @@ namespace MiteRia.MeetingTranscription
             {
                 // After a cancel the queue may be empty, and the call then returns false.
                 success = m_reportQueue.TryDequeue(out report);
+                if (!m_reportQueue.IsEmpty) m_reportEvent.Set();
             }
             if (success)
             {

@@ -65,12 +65,11 @@ namespace MiteRia.MeetingTranscription.Feature
             // The proxy is disposed first so native callbacks stop before the controller and
             // modules they use are torn down.
             RpcProxy.Dispose();
-            // If setup failed partway, some of these may still be null and the call would throw;
-            // only SidWrapper is checked.
-            Controller.Dispose();
-            Composer.Dispose();
-            AsrWrapper.Dispose();
-            DiarizationWrapper.Dispose();
+            // If setup failed partway, some of these may still be null.
+            Controller?.Dispose();
+            Composer?.Dispose();
+            AsrWrapper?.Dispose();
+            DiarizationWrapper?.Dispose();
 
             // SidWrapper may be null when the factory provides no speaker identification module.
             if (SidWrapper != null) SidWrapper.Dispose();
