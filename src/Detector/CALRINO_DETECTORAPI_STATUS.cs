@@ -1,6 +1,6 @@
 namespace MiteRia.Detector
 {
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
 
     /// <summary>
     /// Return codes shared by the detector interfaces. Negative values sit below success, positive

@@ -1,6 +1,6 @@
 namespace MiteRia.Detector
 {
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
     using MiteRia.Detector.DetectorClient;
 
 

@@ -8,6 +8,7 @@ using MiteRia.Proxy;
 using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
+using MiteRia.Detector.Feature;
 
 
 namespace MiteRia.Core.Builders
@@ -91,6 +92,9 @@ namespace MiteRia.Core.Builders
 
         public void BuildFeatures()
         {
+            var detectorFeature = new DetectorFeature(new DetectorFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager, m_serviceCore.MicrophoneAccessVerifier);
+            detectorFeature.Initialize();
+            m_serviceCore.Features.Add(detectorFeature);
         }
 
         /// <summary>

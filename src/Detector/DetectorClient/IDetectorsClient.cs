@@ -3,7 +3,7 @@ namespace MiteRia.Detector.DetectorClient
     using System;
     using System.Runtime.CompilerServices;
     using System.Collections.Generic;
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
 
     /// <summary>
     /// IDetectorsClient  interface.

@@ -1,7 +1,7 @@
 namespace MiteRia.Detector.DetectorClient
 {
     using System;
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
 
     /// <summary>
     /// IDetectorsClientStatusReporter interface

@@ -1,6 +1,6 @@
 namespace MiteRia.Detector.DetectorClient
 {
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
 
     /// <summary>
     /// Verification handler interface.

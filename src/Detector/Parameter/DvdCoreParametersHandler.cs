@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using MiteRia.DetectionVerification.DvdTypes;
+using static MiteRia.DetectionVerification.DvdTypes;
 using MiteRia.Logger;
 
 namespace MiteRia.Detector.Parameter

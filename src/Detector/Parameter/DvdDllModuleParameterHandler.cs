@@ -1,6 +1,6 @@
 using System;
 using MiteRia.DetectionVerification;
-using MiteRia.DetectionVerification.DvdTypes;
+using static MiteRia.DetectionVerification.DvdTypes;
 using MiteRia.Logger;
 
 namespace MiteRia.Detector.Parameter

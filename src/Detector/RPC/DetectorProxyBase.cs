@@ -1,5 +1,6 @@
 using MiteRia.Logger;
 using System;
+using System.Runtime.InteropServices;
 
 namespace MiteRia.Detector.RPC
 {
@@ -32,12 +33,24 @@ namespace MiteRia.Detector.RPC
       // Each delegate binds to a virtual method, so calls reach the derived class's override even
       // though binding happens in the base constructor.
       m_getApiVersionDelegate = new RpcServerDetectorDelegates.GetApiVersionDelegate(GetApiVersion);
-      m_getSupportedDetectorsDelegate = new RpcServerDetectorDelegates.GetSupportedDetectorsDelegate(GetSupportedDetectors);
+      m_getSupportedDetectorsDelegate = new RpcServerDetectorDelegates.GetSupportedDetectorsDelegate((ref uint _count, ref IntPtr _array) =>
+      {
+        Guid[] detectors = new Guid[0];
+        var status = GetSupportedDetectors(ref _count, ref detectors);
+        _array = ToCoTaskMem(detectors);
+        return status;
+      });
       m_registerForDetectorNotificationsDelegate = new RpcServerDetectorDelegates.RegisterForDetectorNotificationsDelegate(RegisterForDetectorNotifications);
       m_unregisterForDetectorNotificationsDelegate = new RpcServerDetectorDelegates.UnregisterForDetectorNotificationsDelegate(UnregisterForDetectorNotifications);
       m_getNotificationDataAsyncDelegate = new RpcServerDetectorDelegates.GetNotificationDataAsyncDelegate(GetNotificationDataAsync);
       m_cancelGetNotificationDataAsyncDelegate = new RpcServerDetectorDelegates.CancelGetNotificationDataAsyncDelegate(CancelGetNotificationDataAsync);
-      m_getParameterDelegate = new RpcServerDetectorDelegates.GetParameterDelegate(GetParameter);
+      m_getParameterDelegate = new RpcServerDetectorDelegates.GetParameterDelegate((Guid _detectorId, DetectorModuleType _targetModuleType, uint _paramId, ref uint _paramSize, ref IntPtr _paramValue) =>
+      {
+        byte[] value = new byte[0];
+        var status = GetParameter(_detectorId, _targetModuleType, _paramId, ref _paramSize, ref value);
+        _paramValue = ToCoTaskMem(value);
+        return status;
+      });
       m_setParameterDelegate = new RpcServerDetectorDelegates.SetParameterDelegate(SetParameter);
       m_instantiateDetectorDelegate = new RpcServerDetectorDelegates.InstantiateDetectorDelegate(InstantiateDetector);
       m_deinstantiateDetectorDelegate = new RpcServerDetectorDelegates.DeinstantiateDetectorDelegate(DeinstantiateDetector);
@@ -107,6 +120,31 @@ namespace MiteRia.Detector.RPC
     /// a managed array.
     /// </summary>
     public abstract CALRINO_DETECTORAPI_STATUS SetParameter(Guid _detectorId, DetectorModuleType _targetModuleType, uint _paramId, uint _paramSize, IntPtr _paramValue);
+
+    /// <summary>
+    /// Copies a blittable array into native memory that the RPC server frees; null when empty.
+    /// </summary>
+    private static IntPtr ToCoTaskMem<T>(T[] _array) where T : struct
+    {
+      if (_array == null || _array.Length == 0)
+      {
+        return IntPtr.Zero;
+      }
+
+      var bytes = new byte[Marshal.SizeOf(typeof(T)) * _array.Length];
+      var pinned = GCHandle.Alloc(_array, GCHandleType.Pinned);
+      try
+      {
+        Marshal.Copy(pinned.AddrOfPinnedObject(), bytes, 0, bytes.Length);
+      }
+      finally
+      {
+        pinned.Free();
+      }
+      var memory = Marshal.AllocCoTaskMem(bytes.Length);
+      Marshal.Copy(bytes, 0, memory, bytes.Length);
+      return memory;
+    }
 
     /// <summary>
     /// Disposing only unregisters the RPC handlers; the wrapper itself is not disposed here.

@@ -1,7 +1,7 @@
 using CalrinoAudioTypes;
 using MiteRia.Controllers.StreamAndNotifications.StreamingClient;
 using MiteRia.Core.EndpointManagement;
-using MiteRia.DataTypes.AudioClientTypes;
+using static MiteRia.DataTypes.AudioClientTypes;
 using MiteRia.DetectionVerification;
 using MiteRia.Logger;
 using System;
