@@ -8,6 +8,7 @@ using MiteRia.Proxy;
 using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
+using MiteRia.NoiseLevelDetector.Feature;
 
 
 namespace MiteRia.Core.Builders
@@ -91,6 +92,10 @@ namespace MiteRia.Core.Builders
 
         public void BuildFeatures()
         {
+            var nldFeature = new NLDFeature(new NLDFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager,
+                m_serviceCore.MicrophoneAccessVerifier);
+            nldFeature.Initialize();
+            m_serviceCore.Features.Add(nldFeature);
         }
 
         /// <summary>

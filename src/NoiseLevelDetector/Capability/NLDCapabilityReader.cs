@@ -1,6 +1,6 @@
 using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
-using MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
+using static MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
 using MiteRia.Logger;
 using MiteRia.NoiseLevelDetector.KsProperty;
 using System;

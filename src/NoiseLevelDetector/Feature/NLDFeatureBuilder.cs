@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MiteRia.Core;
 using MiteRia.Core.Controllers.RegistryControl;
 using MiteRia.Core.EndpointManagement;
-using MiteRia.Core.Interfaces;
 using MiteRia.NoiseLevelDetector.Capability;
 using MiteRia.NoiseLevelDetector.ClientManager;
 using MiteRia.NoiseLevelDetector.Configuration;
@@ -92,7 +91,7 @@ namespace MiteRia.NoiseLevelDetector.Feature
             var modes = new Dictionary<Guid, List<Guid>>();
             var status = _nldFeature.CapabilityReader.NLDDetectorGetCaps(nldEndpoint, ref modes);
 
-            if (status != CALRINO_NLDAPI_STATUS.CALRINO_NLDAPI_SUCCESS)
+            if (status != CALRINO_NLDAPI_STATUS.CALRINO_NLDAPI_STATUS_SUCCESS)
             {
                 throw new Exception($"Failed to query mode capabilities: {status}.");
             }

@@ -2,7 +2,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
 {
     using MiteRia.Core.EndpointManagement;
     using MiteRia.DataTypes;
-    using MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
+    using static MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
     using System;
 
     /// <summary>

@@ -1,6 +1,7 @@
 using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
-using MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
+using MiteRia.DataTypes.KsProperty;
+using static MiteRia.DataTypes.KsProperty.KsCalrinoAudioProcessing;
 using MiteRia.Logger;
 using MiteRia.NoiseLevelDetector.DataTypes;
 using System;
@@ -33,7 +34,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
                 // The property itself
                 KspIapModule propertyData = new KspIapModule();
                 propertyData.KspPinModeProperty.KspPin.Property.Set = NLDGuids.IntelNLDPropertySetId;
-                propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KSPPROPERTYNLD.KSPROPERTYID_NLD_ARM;
+                propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)NLDPropertyIds.KsPropertyIntelNLDArm;
                 propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
                 // The pin id is looked up on each call, not cached, so every request targets the
                 // proxy's current detector pin.
@@ -89,7 +90,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
                 // The property itself
                 KspIapModule propertyData = new KspIapModule();
                 propertyData.KspPinModeProperty.KspPin.Property.Set = NLDGuids.IntelNLDPropertySetId;
-                propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KSPPROPERTYNLD.KSPROPERTYID_NLD_DISARM;
+                propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)NLDPropertyIds.KsPropertyIntelNLDDisarm;
                 propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
                 propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
                 propertyData.KspPinModeProperty.Mode = _modeId;

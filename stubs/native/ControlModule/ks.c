@@ -1,5 +1,6 @@
 /* Stand-in for ControlModule.dll's KsProperty: routes each request to the file that serves its
-   property set; an unknown set fails as the driver would. */
+   property set (the next file serving the same set gets it when one answers KS_STATUS_NOT_FOUND);
+   an unknown set fails as the driver would. */
 #include "ks.h"
 #include <string.h>
 
@@ -18,7 +19,9 @@ uint32_t KsProperty(void *ks_control, void *prop, uint32_t prop_size, void *data
     if (returned) *returned = 0;
     if (!prop || prop_size < sizeof(ks_property)) return KS_STATUS_NOT_FOUND;
     for (int i = 0; i < nsets; i++)
-        if (!memcmp(&sets[i].set, prop, sizeof(stub_guid)))
-            return sets[i].h(ks_control, prop, prop_size, data, data_size, returned);
+        if (!memcmp(&sets[i].set, prop, sizeof(stub_guid))) {
+            uint32_t rc = sets[i].h(ks_control, prop, prop_size, data, data_size, returned);
+            if (rc != KS_STATUS_NOT_FOUND) return rc;
+        }
     return KS_STATUS_NOT_FOUND;
 }

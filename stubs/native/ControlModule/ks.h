@@ -12,7 +12,8 @@ typedef struct { stub_guid Set; uint32_t Id; uint32_t Flags; } ks_property;
 #define KS_STATUS_NOT_FOUND 0xC0000225u   /* property set not served by the stand-in */
 #define KS_STATUS_BUFFER_TOO_SMALL 0xC0000023u
 
-/* Handles KsProperty for one property set; data may be NULL with data_size 0 (size query). */
+/* Handles KsProperty for one property set; data may be NULL with data_size 0 (size query).
+   Answering KS_STATUS_NOT_FOUND passes the request on to the next handler of the same set. */
 typedef uint32_t (*ks_handler)(void *ks_control, const ks_property *prop, uint32_t prop_size,
                                void *data, uint32_t data_size, uint32_t *returned);
 void ks_register(const char *set_guid, ks_handler h);
