@@ -9,6 +9,7 @@ using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
 using MiteRia.Detector.Feature;
+using MiteRia.NoiseLevelDetector.Feature;
 
 
 namespace MiteRia.Core.Builders
@@ -95,6 +96,10 @@ namespace MiteRia.Core.Builders
             var detectorFeature = new DetectorFeature(new DetectorFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager, m_serviceCore.MicrophoneAccessVerifier);
             detectorFeature.Initialize();
             m_serviceCore.Features.Add(detectorFeature);
+            var nldFeature = new NLDFeature(new NLDFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager,
+                m_serviceCore.MicrophoneAccessVerifier);
+            nldFeature.Initialize();
+            m_serviceCore.Features.Add(nldFeature);
         }
 
         /// <summary>
