@@ -193,20 +193,17 @@ namespace MiteRia.Detector
         }
 
         /// <summary>
-        /// The library itself answers for the DVD module; a software detector must be one the
-        /// library supports. Firmware detectors are not served by this controller.
+        /// The library answers for its own module and for the software detectors it supports;
+        /// firmware detectors are not served by this controller.
         /// </summary>
         private CALRINO_DETECTORAPI_STATUS CheckModule(Guid _detectorId, DetectorModuleType _moduleType)
         {
-            if (_moduleType == DetectorModuleType.DetectorModuleTypeDvd && _detectorId == DvdConstants.DvdId)
-            {
-                return CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_SUCCESS;
-            }
-
             var supportedDetectors = new List<Guid>();
-            if (_moduleType != DetectorModuleType.DetectorModuleTypeSW
-                || GetSupportedDetectors(ref supportedDetectors) != CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_SUCCESS
-                || !supportedDetectors.Contains(_detectorId))
+            if (_moduleType == DetectorModuleType.DetectorModuleTypeFW
+                || !Enum.IsDefined(typeof(DetectorModuleType), _moduleType)
+                || _detectorId != DvdConstants.DvdId
+                && (GetSupportedDetectors(ref supportedDetectors) != CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_SUCCESS
+                    || !supportedDetectors.Contains(_detectorId)))
             {
                 AudioServiceLogger.Instance.LogErrorMessage("Detector " + _detectorId + " of module type " + _moduleType + " is not supported.", ServiceLogComponentsMask.Detector);
                 return CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_DETECTOR_NOT_SUPPORTED;

@@ -31,7 +31,7 @@ namespace MiteRia.Tests
                 Assert.True(SpinWait.SpinUntil(() => feature.IsInitialized, 10000));
 
                 Assert.Equal("OK 0 1 0", TestEnvironment.Call("DetGetApiVersion"));
-                Assert.Equal("OK 0 1 " + Detector, TestEnvironment.Call("DetGetSupportedDetectors"));
+                Assert.Equal("OK 0 2 " + Detector + " 8c2f6a40-3b1d-4e57-9a0c-6d4b2e1f7a02", TestEnvironment.Call("DetGetSupportedDetectors"));
                 Assert.Equal("OK 0", TestEnvironment.Call($"DetInstantiateDetector {App} {Detector}"));
                 Assert.Equal("OK 6", TestEnvironment.Call($"DetInstantiateDetector {App} {Detector}"));
                 Assert.Equal("OK 0", TestEnvironment.Call($"DetRegisterForDetectorNotifications {App} {Detector}"));

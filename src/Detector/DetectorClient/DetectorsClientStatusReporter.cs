@@ -62,7 +62,7 @@ namespace MiteRia.Detector.DetectorClient
 
                 if (m_cancelled)
                 {
-                    // The last woken waiter clears the cancellation, so a later wait blocks again.
+                    // The last waiter woken clears the cancellation, so a later wait blocks again.
                     m_cancelled = m_waiting > 0;
                     return CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_CALLBACK_UNREGISTERED;
                 }
@@ -78,12 +78,10 @@ namespace MiteRia.Detector.DetectorClient
         {
             lock (m_lock)
             {
-                // Only a pending wait is cancelled; with none, the next wait is not affected.
-                if (m_waiting > 0)
-                {
-                    m_cancelled = true;
-                    Monitor.PulseAll(m_lock);
-                }
+                // Ends the pending waits, or else the next one, so a cancel sent just before the
+                // client waits again is not lost.
+                m_cancelled = true;
+                Monitor.PulseAll(m_lock);
             }
 
             return CALRINO_DETECTORAPI_STATUS.CALRINO_DETECTORAPI_STATUS_SUCCESS;

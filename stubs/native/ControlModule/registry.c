@@ -91,6 +91,14 @@ uint32_t GetRegKeyValueExport(const char *key, const uint16_t *value_name, uint1
     return 0;
 }
 
+/* Subkeys are listed in name order. */
+static int by_name(const void *a, const void *b)
+{
+    const uint16_t *x = *(uint16_t *const *)a, *y = *(uint16_t *const *)b;
+    while (*x && *x == *y) x++, y++;
+    return *x - *y;
+}
+
 uint32_t GetSubKeysExport(const char *key, uint16_t ***subkeys, uint32_t *count, const uint16_t *subkey)
 {
     char *dir = key ? key_path(key, subkey) : NULL;
@@ -109,6 +117,7 @@ uint32_t GetSubKeysExport(const char *key, uint16_t ***subkeys, uint32_t *count,
     }
     if (d) closedir(d);
     free(dir);
+    qsort(*subkeys, *count, sizeof **subkeys, by_name);
     return 0;
 }
 
