@@ -21,6 +21,7 @@ namespace MiteRia.Detector
         /// apart by value.
         /// </summary>
         CALRINO_DETECTORAPI_STATUS_DETECTOR_REPORT            = CALRINO_DETECTORAPI_STATUS_SUCCESS,
+        CALRINO_DETECTORAPI_DETECTION_SUCCESS                 = CALRINO_DETECTORAPI_STATUS_SUCCESS,
         CALRINO_DETECTORAPI_STATUS_GENERIC_FAILURE            = 1,
         CALRINO_DETECTORAPI_STATUS_COMMUNICATION_LOST         = 2,
         /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MiteRia.Feature.ClientLayer.Configuration;
 using MiteRia.Logger;
-using MiteRia.Aca2.Aca2ConfigDll;
-using MiteRia.Helpers;
 
 namespace MiteRia.Aca2.Aca2Config
 {

@@ -9,7 +9,6 @@ using MiteRia.Feature.ClientLayer.ClientManager;
 using MiteRia.Feature.ModuleLayer;
 using MiteRia.Logger;
 using MiteRia.Aca2.Aca2Result;
-using MiteRia.Helpers;
 
 namespace MiteRia.Aca2.Aca2Config
 {

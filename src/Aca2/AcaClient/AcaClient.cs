@@ -4,7 +4,6 @@ using MiteRia.Aca2.Aca2Config;
 using MiteRia.Aca2.Aca2Result;
 using MiteRia.Feature.ClientLayer.ClientManager;
 using MiteRia.Logger;
-using UAS_API.DataLayer.ResourceAccessLayer.RAM;
 
 
 namespace MiteRia.Aca2.AcaClient

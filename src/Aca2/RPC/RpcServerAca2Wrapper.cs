@@ -1,4 +1,3 @@
-using MiteRia.Feature.ClientLayer.RPC;
 using static MiteRia.Aca2.RPC.RpcServerAcaDelegates;
 
 namespace MiteRia.Aca2.RPC

@@ -34,6 +34,14 @@ namespace MiteRia.Controllers.RegistryControllers
         /// </summary>
         public T GetRegistryKeyValue<T>(string _valueName, T _defaultValue)
         {
+            return ReadValue<T>(_valueName, _defaultValue, m_settingsNodePath);
+        }
+
+        /// <summary>
+        /// Reads setting value from the given key of Service regedit
+        /// </summary>
+        private T ReadValue<T>(string _valueName, T _defaultValue, string _keyPath)
+        {
             // Starts at the default so any failure inside the try, including a missing Config key,
             // returns the caller's default.
             T value = _defaultValue;
@@ -44,7 +52,7 @@ namespace MiteRia.Controllers.RegistryControllers
                 lock (m_syncObj)
                 {
                     // Open the key
-                    using (var registrySettingsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(m_settingsNodePath, false))
+                    using (var registrySettingsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_keyPath, false))
                     {
                         // return the subkey value or default value if subkey doesnt exist
                         // conversion is required to account for bool to int mismatch between the types stored by .NET and Windows
@@ -87,11 +95,10 @@ namespace MiteRia.Controllers.RegistryControllers
         /// </summary>
         public T GetRegistryKeyValue<T>(string _valueName, T _defaultValue, string _subKey = "")
         {
-            // Only the Config node is supported here; any non-empty subkey is rejected instead of
-            // being silently ignored.
+            // A subkey is read below the Config node.
             if (!string.Equals(_subKey, ""))
             {
-                throw new ArgumentException();
+                return ReadValue<T>(_valueName, _defaultValue, m_settingsNodePath + "\\" + _subKey);
             }
             return GetRegistryKeyValue<T>(_valueName, _defaultValue);
         }

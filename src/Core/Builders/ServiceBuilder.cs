@@ -9,6 +9,7 @@ using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
 using MiteRia.Detector.Feature;
+using MiteRia.Aca2.Aca2Feature;
 using MiteRia.NoiseLevelDetector.Feature;
 
 
@@ -96,6 +97,9 @@ namespace MiteRia.Core.Builders
             var detectorFeature = new DetectorFeature(new DetectorFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager, m_serviceCore.MicrophoneAccessVerifier);
             detectorFeature.Initialize();
             m_serviceCore.Features.Add(detectorFeature);
+            var aca2Feature = new Aca2Feature(new Aca2FeatureBuilder(m_serviceCore, detectorFeature), m_serviceCore.EndpointManager, m_serviceCore.MicrophoneAccessVerifier);
+            aca2Feature.Initialize();
+            m_serviceCore.Features.Add(aca2Feature);
             var nldFeature = new NLDFeature(new NLDFeatureBuilder(m_serviceCore), m_serviceCore.EndpointManager,
                 m_serviceCore.MicrophoneAccessVerifier);
             nldFeature.Initialize();

@@ -128,6 +128,7 @@ namespace MiteRia.Aca2.Aca2Config.Aca2ConfigDll
         public enum ConfigStatus
         {
             OK = 0,
+            SUCCESS = OK,
             NOT_ENOUGH_MEMORY = 1,
             CONFIG_BLOB_NOT_FOUND = 2
         }
@@ -135,6 +136,7 @@ namespace MiteRia.Aca2.Aca2Config.Aca2ConfigDll
         public enum ConfigurationBlobVersion
         {
             FIRMWARE = 0,
+            CONFIG_USB = FIRMWARE,
             SOFTWARE = 1
         }
 
