@@ -1,6 +1,6 @@
 namespace MiteRia.Detector
 {
-    using MiteRia.DetectionVerification.DvdTypes;
+    using static MiteRia.DetectionVerification.DvdTypes;
 
     /// <summary>
     /// Return codes shared by the detector interfaces. Negative values sit below success, positive
@@ -21,6 +21,7 @@ namespace MiteRia.Detector
         /// apart by value.
         /// </summary>
         CALRINO_DETECTORAPI_STATUS_DETECTOR_REPORT            = CALRINO_DETECTORAPI_STATUS_SUCCESS,
+        CALRINO_DETECTORAPI_DETECTION_SUCCESS                 = CALRINO_DETECTORAPI_STATUS_SUCCESS,
         CALRINO_DETECTORAPI_STATUS_GENERIC_FAILURE            = 1,
         CALRINO_DETECTORAPI_STATUS_COMMUNICATION_LOST         = 2,
         /// <summary>
