@@ -237,9 +237,9 @@ namespace MiteRia.EndpointTracking
         public void Dispose()
         {
             stopWaitingForActions.Set();
-            // Interrupt is needed only when the worker is blocked. Otherwise the stop event ends
-            // the loop on its next wait.
-            if (workerThread.ThreadState == System.Threading.ThreadState.WaitSleepJoin)
+            // Interrupt is needed only when the worker is parked in its suspended sleep; a worker
+            // waiting for actions is woken by the stop event, and an interrupt there would throw.
+            if (suspended && workerThread.ThreadState == System.Threading.ThreadState.WaitSleepJoin)
             {
                 workerThread.Interrupt();
             }
