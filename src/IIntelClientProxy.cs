@@ -57,7 +57,7 @@ namespace MiteRia
         public bool IsPreproccesed;
         [MarshalAsAttribute(UnmanagedType.I1)]  //boolean
         public bool UsesPpDll;
-        public eCalrinoSpeechModeWrapper StreamSpeechMode;
+        public DataTypes.eIntcSpeechMode StreamSpeechMode;
     };    
 
     [System.Runtime.InteropServices.ComVisible(true)]

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.ConfigurationComposers
 {
@@ -199,7 +200,7 @@ namespace MiteRia.ConfigurationComposers
         {
             byte[] package;
             IntelWovSdkStatus status = m_wovSdk.PrepareLpePackage(_acousticModel, _constraintsFile, _paModels, out package);
-            if (status == IntelWovSdkStatus.Success)
+            if (status == IntelWovSdkStatus.INTELWOVSDK_STATUS_OK)
             {
                 // A limit of zero turns the size check off. The comparison is strict, so a package
                 // exactly at the limit is accepted.

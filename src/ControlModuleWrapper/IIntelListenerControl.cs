@@ -13,7 +13,7 @@ namespace MiteRia.ControlModuleWrapper
         /// <summary>
         /// The two names identify shared memory for preprocessed and raw audio.
         /// </summary>
-        void LCreateStream(uint _pid, string _ppMemoryName, string _rawMemoryName, uint _channelsCount, eCalrinoSpeechMode _speechMode, bool _enablePreprocessing);
+        void LCreateStream(uint _pid, string _ppMemoryName, string _rawMemoryName, uint _channelsCount, eIntcSpeechMode _speechMode, bool _enablePreprocessing);
         void LDestroyStream(uint _pid);
         void LStart(uint _pid);
         void LStop(uint _pid);
@@ -22,16 +22,16 @@ namespace MiteRia.ControlModuleWrapper
         /// </summary>
         void LCfg(bool _stopStreamingOnWup, uint _keyPhraseDetectionSensitivity, string _sDataBlobFilePath, string _sDataReservedFilePath);
         void LRead(uint _pid, out double _performanceDiff);
-        void LQueryNotif(uint _pid, out eCalrinoEventNotificationType _notificationType);
-        void LGetBufferMetadata(uint _pid, out StreamingSession.BufferMetadata _bufferMetadata);
-        void LGetDetectionData(uint _pid, out StreamingSession.DetectionData _detectionData);
+        void LQueryNotif(uint _pid, out eIntcEventNotificationType _notificationType);
+        void LGetBufferMetadata(uint _pid, out BufferMetadata _bufferMetadata);
+        void LGetDetectionData(uint _pid, out DataTypes.StreamingSession.DetectionData _detectionData);
         void LOpenStream(uint _pid);
         /// <summary>
         /// Returns a handle that signals when the stream of _pid has a notification to query with
         /// LQueryNotif.
         /// </summary>
         WaitHandle LWaitHandle(uint _pid);
-        void LQuerySpeechMode(uint _pid, out eCalrinoSpeechMode _speechMode);
+        void LQuerySpeechMode(uint _pid, out eIntcSpeechMode _speechMode);
         void LReset(uint _pid);
     }
 }

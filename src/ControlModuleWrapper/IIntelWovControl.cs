@@ -1,8 +1,9 @@
 using System.Threading;
 using System.Runtime.CompilerServices;
 using MiteRia.DataTypes;
+using MiteRia.ControlModuleWrapper.Ioctl;
 
-namespace MiteRia.ControlModuleWrapper
+namespace MiteRia.ControlModuleWrapper.WovControl
 {
     /// <summary>
     /// Managed facade over the native controller; callers see .NET wait handles and structs instead
@@ -13,23 +14,21 @@ namespace MiteRia.ControlModuleWrapper
         bool IsWovEnabled();
         bool IsWovSupported();
         void SetWovMasterEnable(bool _wovMasterEnable, bool _isPersistent);
-        void SetConfiguration(uint _kpdSensitivity, string _dataReservedObjPath, string _dataBlobObjPath);
-        void GetConfiguration(ref bool _wovMasterEnable, ref uint _maxDataSize);
-        bool IsLegacyOrDefault();
-        void SwitchLegacyOrDefault(bool _legacy);
+        IIntelIOCTLControl GetIoctlControl();
+        uint GetMaxWupConfigSize(ConfigurationStage _stage);
+        Calrino_WOV_API_Mode GetWovAPIMode();
+        void SetWovAPIMode(Calrino_WOV_API_Mode _apiMode);
 
         bool InitializeKsControl();
         void UnloadKsControl();
-        void LoadPpApiDll(string _ppDllName);
 
         /// <summary>
         /// Wraps the native configuration handle so callers can block until the WoV configuration
         /// changes.
         /// </summary>
         WaitHandle WovConfigWaitHandle();
-        WaitHandle PpModuleWaitHandle();
 
-        bool GetKsStatus(out bool _areWovNotificationsEnabled, out bool _isPreprocessingEnabled, out uint _micChannelsCount, out uint _referenceChannelsCount, out uint _ksMicCoordArrayLen, out EndpointDeviceData _defaultDevice, string _queriedDevice);
+        bool GetKsStatus(out bool _areWovNotificationsEnabled, out bool _isPreprocessingEnabled, out uint _micChannelsCount, out uint _referenceChannelsCount, out uint _ksMicCoordArrayLen, out ushort _bitDepth, out ushort _containerSize, out EndpointDeviceData _defaultDevice, string _queriedDevice);
         /// <summary>
         /// Takes the interop geometry type; the implementation converts it to and from the native
         /// wrapper struct.
@@ -38,15 +37,13 @@ namespace MiteRia.ControlModuleWrapper
         /// <summary>
         /// Load the pipeline before creating, starting and running the stream.
         /// </summary>
-        void LoadKsPipeline(uint _micChannelsCount, uint _referenceChannelsCount, eCalrinoSpeechMode _mode, bool _preprocessed, uint _ksMicCoordArrayLen, out bool _usesPpDll);
-        void InitializePpDll(uint _micChannelsCount, uint _refChannelsCount);
-        void SetPpConfigurationBlobPath(string _ppConfigPath, string _ppDllOutputFile);
+        void LoadKsPipeline(uint _micChannelsCount, uint _referenceChannelsCount, ushort _bitDepth, ushort _containerSize, eIntcSpeechMode _mode, bool _preprocessed, uint _ksMicCoordArrayLen, out bool _usesPpDll);
 
         void CreateKsStream(uint _pid);
         void StartStream();
         void RunStream();
 
-        void StopKsStream(eCalrinoSpeechMode _mode);
+        void StopKsStream();
         void GetSpeechDeviceId(ref string _speechPinId);
 
         void UnloadPpClient();
@@ -65,5 +62,11 @@ namespace MiteRia.ControlModuleWrapper
         /// argument.
         /// </summary>
         void SetHpalConfiguration(HpalConfiguration _configuration);
+
+        /// <summary>
+        /// Duplicates a client process's event handle into this process, so a detection can
+        /// signal it; null when the handle cannot be duplicated.
+        /// </summary>
+        EventWaitHandle DuplicateHandle(uint _callerPid, System.IntPtr _wupEvent);
     }
 }

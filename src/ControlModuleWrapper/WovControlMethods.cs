@@ -1,5 +1,7 @@
 using System.Runtime.InteropServices;
 using MiteRia.DataTypes;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.ControlModuleWrapper.WovControl;
 
 namespace MiteRia.ControlModuleWrapper
 {
@@ -10,7 +12,7 @@ namespace MiteRia.ControlModuleWrapper
         /// ties the two lifetimes to native code.
         /// </summary>
         [DllImport("ControlModule.dll", EntryPoint = "CreateWoVControlInstance")]
-        public static extern IntelWovSafeHandle CreateInstance(IntelIOCTLSafeHandle _wovHandle);
+        public static extern IntelWovSafeHandle CreateInstance();
 
         /// <summary>
         /// Takes a raw pointer rather than the safe handle, since the safe handle calls it while
@@ -89,7 +91,7 @@ namespace MiteRia.ControlModuleWrapper
         /// The speech mode must match the mode the stream was loaded with.
         /// </summary>
         [DllImport("ControlModule.dll")]
-        public static extern void StopKsStream(IntelWovSafeHandle _wovControllerPtr, eCalrinoSpeechMode _mode);
+        public static extern void StopKsStream(IntelWovSafeHandle _wovControllerPtr);
 
         /// <summary>
         /// Cdecl with a BStr by ref: the native side allocates the string, and the marshaller frees
@@ -136,7 +138,7 @@ namespace MiteRia.ControlModuleWrapper
         /// channel counts.
         /// </summary>
         [DllImport("ControlModule.dll")]
-        public static extern void LoadKsPipeline(IntelWovSafeHandle _wovControllerPtr, uint _micChannelsCount, uint _referenceChannelsCount, eCalrinoSpeechMode _mode, bool _preprocessed, uint _ksMicCoordArrayLen, out bool _usesPpDll);
+        public static extern void LoadKsPipeline(IntelWovSafeHandle _wovControllerPtr, uint _micChannelsCount, uint _referenceChannelsCount, ushort _bitDepth, ushort _containerSize, eIntcSpeechMode _mode, bool _preprocessed, uint _ksMicCoordArrayLen, out bool _usesPpDll);
 
         [DllImport("ControlModule.dll")]
         public static extern void InitializePpDll(IntelWovSafeHandle _wovControllerPtr, uint _micChannelsCount, uint _referenceChannelsCount);
@@ -146,7 +148,7 @@ namespace MiteRia.ControlModuleWrapper
         /// device comes back as a struct.
         /// </summary>
         [DllImport("ControlModule.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool GetKsStatus(IntelWovSafeHandle _wovControllerPtr, out bool _areWovNotificationsEnabled, out bool _isPreprocessingEnabled, out uint _micChannelsCount, out uint _referenceChannelsCount, out uint _ksMicCoordArrayLen,  out EndpointDeviceData _defaultDevice, [MarshalAs(UnmanagedType.LPWStr)] string _queriedDevice);
+        public static extern bool GetKsStatus(IntelWovSafeHandle _wovControllerPtr, out bool _areWovNotificationsEnabled, out bool _isPreprocessingEnabled, out uint _micChannelsCount, out uint _referenceChannelsCount, out uint _ksMicCoordArrayLen, out ushort _bitDepth, out ushort _containerSize, out EndpointDeviceData _defaultDevice, [MarshalAs(UnmanagedType.LPWStr)] string _queriedDevice);
 
         /// <summary>
         /// The offset is in units of 10 ms and is passed as a pointer-sized value, so its width
@@ -154,5 +156,11 @@ namespace MiteRia.ControlModuleWrapper
         /// </summary>
         [DllImport("ControlModule.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetHpalConfiguration(IntelWovSafeHandle _wovControllerPtr, System.IntPtr _offsetIn10ms);
+
+        /// <summary>
+        /// Duplicates a client process's wake-up event into this process; returns the new handle.
+        /// </summary>
+        [DllImport("ControlModule.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern System.IntPtr DuplicateWupHandle(IntelWovSafeHandle _wovControllerPtr, uint _callerPid, System.IntPtr _wupEvent);
     }
 }

@@ -22,6 +22,11 @@ using System.ServiceProcess;
 using MiteRia.IntelWovSdk;
 using MiteRia.StatisticsReaders;
 using MiteRia.ConfigurationComposers;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
+using MiteRia.ControlModuleWrapper.Core;
+using MiteRia.Proxy.MultiPaSetupProxy;
+using MiteRia.Controllers.StreamAndNotifications;
 
 namespace MiteRia.Controllers
 {
@@ -29,7 +34,7 @@ namespace MiteRia.Controllers
     {
         internal AutoResetEvent DeviceAddedEvent { get; set; } = new AutoResetEvent(false);
         private readonly AutoResetEvent m_deviceAddedWatcherExitEvent = new AutoResetEvent(false);
-        static Thread m_readerThread = null;
+        IStreamAndNotificationReader m_streamAndNotificationReader = null;
         /// <summary>
         /// Slots are filled by the device watcher thread at the indexes given by the three index
         /// constants below, so WaitHandle.WaitAny returns one of those indexes.
@@ -40,6 +45,7 @@ namespace MiteRia.Controllers
         static object m_syncScriptTrust = new object();
         static object m_syncWoVAPIMode = new object();
         bool m_isFarfieldSupported;
+        bool m_is24bitSupported;
         
         readonly IWovSessionManager m_wovSessionManager;
         private const int m_deviceAddedWatcherExitEventInd = 0;
@@ -138,9 +144,9 @@ namespace MiteRia.Controllers
         {
             if (_controllWrapper == null)
             {
-                m_ioctlControl = new DummyIOCTLControl();
+                m_ioctlControl = new DummyIOCTLControl(IoctlControlType.Oed);
 
-                m_registryController = new AudioRegistryController();
+                m_registryController = new AudioRegistryController(new RegistryReaderLegacy(), new RegistryReaderLegacy(), new RegistryReaderCortana());
                 m_control = new IntelWovControl(m_ioctlControl);
             }
             else
@@ -189,7 +195,7 @@ namespace MiteRia.Controllers
 
             m_wovConfiguration = _wovConfiguration ??
             new WovConfiguration(
-                new WovModelsController(m_registryController.GetWovArtifactsDirectoryPath()),
+                new WovModelsController(m_registryController.GetWovModelsPath()),
                 paSubscribeStrategy,
                 new AllowSinglePaStrategy(),
                 supportedWovStages,
@@ -265,8 +271,7 @@ namespace MiteRia.Controllers
 
                 // The reader is signalled and then joined for at most one second, so shutdown is
                 // not blocked by a reader that does not exit.
-                StreamAndNotificationReader.Instance.ExitEvent.Set();
-                m_readerThread?.Join(1000);
+                m_streamAndNotificationReader?.Dispose();
 
                 if (m_control != null)
                 {
@@ -388,17 +393,14 @@ namespace MiteRia.Controllers
 
             // This must be set before InitializeSecurity, which only starts the script watcher
             // when CallScriptOnWup is true.
-            StreamAndNotificationReader.Instance.CallScriptOnWup = intelWovSetupData.useInitialStartupCmd;
+            m_streamAndNotificationReader = m_streamAndNotificationReader ?? new StreamAndNotificationReader(this);
+            m_streamAndNotificationReader.CallScriptOnWup = intelWovSetupData.useInitialStartupCmd;
 
             InitializeSecurity();
 
-            // The reader thread starts before the session manager and configuration, which both
-            // use StreamAndNotificationReader.Instance.
-            m_readerThread = new Thread(StreamAndNotificationReader.Instance.ThreadRun);
-            m_readerThread.Name = "ReaderThread";
-            m_readerThread.Start();
-
-            m_wovSessionManager.Initialize(this, StreamAndNotificationReader.Instance);
+            // The reader (its thread starts when it is created above) is handed to the session
+            // manager, which streams through it.
+            m_wovSessionManager.Initialize(this, m_streamAndNotificationReader);
             
             BeginWovConfiguration(intelWovSetupData.wovMasterEnable, intelWovSetupData.useInitialStartupCmd);
 
@@ -415,7 +417,7 @@ namespace MiteRia.Controllers
 
         void InitializeSecurity()
         {
-            if (StreamAndNotificationReader.Instance.CallScriptOnWup)
+            if (m_streamAndNotificationReader.CallScriptOnWup)
             {
                 string scriptFilepath = m_registryController.GetTheInitialStartupCmdScriptFilepath();
                 InitializeScriptSecurityWatcher(scriptFilepath);
@@ -493,7 +495,7 @@ namespace MiteRia.Controllers
         public bool IsKsControlActive { get; private set; }
         public bool IsReaderThreadAlive()
         {
-            if (m_readerThread != null && m_readerThread.IsAlive)
+            if (m_streamAndNotificationReader != null && m_streamAndNotificationReader.IsReaderThreadAlive)
             {
                 return true;
             }
@@ -516,12 +518,12 @@ namespace MiteRia.Controllers
         }
 
         /// <summary>
-        /// Re-initializes the driver only when there is no live reader thread. The new reader
-        /// thread is created here but not started.
+        /// Re-initializes the driver only when there is no live reader thread. A new reader (with
+        /// its running thread) then replaces the old one for the session manager.
         /// </summary>
         bool Restart()
         {
-            if (m_readerThread == null || !m_readerThread.IsAlive)
+            if (m_streamAndNotificationReader == null || !m_streamAndNotificationReader.IsReaderThreadAlive)
             {
                 Logger.AudioServiceLogger.Instance.LogInfoMessage("Initializing driver communication.", Logger.ServiceLogComponentsMask.AudioService);
                 try
@@ -540,7 +542,11 @@ namespace MiteRia.Controllers
                     Logger.AudioServiceLogger.Instance.LogWarningMessage("No audio endpoint supports Intel(R) Wake on Voice.", Logger.ServiceLogComponentsMask.AudioService);
                     return false;
                 }
-                m_readerThread = new Thread(StreamAndNotificationReader.Instance.ThreadRun);
+                bool callScriptOnWup = m_streamAndNotificationReader?.CallScriptOnWup ?? false;
+                m_streamAndNotificationReader?.Dispose();
+                m_streamAndNotificationReader = new StreamAndNotificationReader(this);
+                m_streamAndNotificationReader.CallScriptOnWup = callScriptOnWup;
+                m_wovSessionManager.Initialize(this, m_streamAndNotificationReader);
             }
             return true;
         }
@@ -635,11 +641,11 @@ namespace MiteRia.Controllers
                 {
                     if (m_isScriptTrusted)
                     {
-                        StreamAndNotificationReader.Instance.CallScriptOnWup = _callScripOnWup;
+                        m_streamAndNotificationReader.CallScriptOnWup = _callScripOnWup;
                     }
                     else
                     {
-                        StreamAndNotificationReader.Instance.CallScriptOnWup = false;
+                        m_streamAndNotificationReader.CallScriptOnWup = false;
                     }
                 }
 
@@ -667,19 +673,19 @@ namespace MiteRia.Controllers
 
                 // True only when the requested state differs from the reader's current
                 // notification state.
-                bool isNotificationCommandIssued = StreamAndNotificationReader.Instance.AreNotificationsEnabled != _isEnabled;
+                bool isNotificationCommandIssued = m_streamAndNotificationReader.AreNotificationsEnabled != _isEnabled;
 
                 if (isNotificationCommandIssued)
                 {
                     if (!_isEnabled)
                     {
                         Logger.AudioServiceLogger.Instance.LogInfoMessage("Notifications will now be disabled.", Logger.ServiceLogComponentsMask.AudioService);
-                        StreamAndNotificationReader.Instance.SetWOVNotifications(false);
+                        m_streamAndNotificationReader.SetWOVNotifications(false);
                     }
                     else
                     {
                         Logger.AudioServiceLogger.Instance.LogInfoMessage("Notifications will now be enabled.", Logger.ServiceLogComponentsMask.AudioService);
-                        StreamAndNotificationReader.Instance.SetWOVNotifications(true);
+                        m_streamAndNotificationReader.SetWOVNotifications(true);
                         // If the driver cannot be brought up, notifications are turned back off
                         // and _isEnabled is cleared. This skips the toggle below.
                         if (!Restart())
@@ -687,7 +693,7 @@ namespace MiteRia.Controllers
                             Logger.AudioServiceLogger.Instance.LogMessage("WoV capable device missing during configuration!", EventLogEntryType.Error, Logger.ServiceLogComponentsMask.AudioService);
                             try
                             {
-                                StreamAndNotificationReader.Instance.SetWOVNotifications(false);
+                                m_streamAndNotificationReader.SetWOVNotifications(false);
                             }
                             catch (Exception)
                             {
@@ -701,8 +707,8 @@ namespace MiteRia.Controllers
                 // new configuration.
                 if (_isEnabled && !isNotificationCommandIssued)
                 {
-                    StreamAndNotificationReader.Instance.SetWOVNotifications(false);
-                    StreamAndNotificationReader.Instance.SetWOVNotifications(true);
+                    m_streamAndNotificationReader.SetWOVNotifications(false);
+                    m_streamAndNotificationReader.SetWOVNotifications(true);
                 }
 
                 Logger.AudioServiceLogger.Instance.LogInfoMessage("WOV configuration process successfully initiated.", Logger.ServiceLogComponentsMask.AudioService);
@@ -730,7 +736,7 @@ namespace MiteRia.Controllers
 
                     // Without 24-bit support the reported format is forced to 16-bit container and
                     // depth, whatever the driver returned.
-                    if (!m_registryController.Get24BitSupport())
+                    if (!m_registryController.Get24BitSupport() || !m_is24bitSupported)
                     {
                         _containerSize = 16;
                         _bitDepth = 16;
@@ -746,7 +752,7 @@ namespace MiteRia.Controllers
             return ret;
         }
 
-        public bool GetMicArray(ref MiteRia.Proxy.INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY _micArrayGeometry)
+        public bool GetMicArray(ref MiteRia.INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY _micArrayGeometry)
         {
             bool ret = true;
             try
@@ -765,12 +771,12 @@ namespace MiteRia.Controllers
             return ret;
         }
 
-        public void CreateKsStream(uint _pid, KsStatus _ksStatus, eCalrinoSpeechMode _mode, bool _preprocessed, out bool _usesPpDll)
+        public void CreateKsStream(uint _pid, KsStatus _ksStatus, eIntcSpeechMode _mode, bool _preprocessed, out bool _usesPpDll)
         {
             // When detection mode is enabled in the registry, any non-default mode is replaced by
             // detection mode. The configurators still receive the original _mode.
-            eCalrinoSpeechMode calrinoSpeechMode = _mode != default(eCalrinoSpeechMode) && m_registryController.GetUseDetectionMode()
-                ? eCalrinoSpeechMode.IntelSpeechModeDetection : _mode;
+            eIntcSpeechMode calrinoSpeechMode = _mode != default(eIntcSpeechMode) && m_registryController.GetUseDetectionMode()
+                ? eIntcSpeechMode.IntelSpeechModeDetection : _mode;
 
             WovStartupData.Pid = _pid;
             WovStartupData.MicChannelsCount = _ksStatus.ChannelsCount;
@@ -824,7 +830,7 @@ namespace MiteRia.Controllers
                     m_control.StartStream();
                     // In detection mode the stream is only started. Moving it to the run state is
                     // left to a later RunStream call.
-                    if (calrinoSpeechMode != eCalrinoSpeechMode.IntelSpeechModeDetection)
+                    if (calrinoSpeechMode != eIntcSpeechMode.IntelSpeechModeDetection)
                     {
                         RunStream();
                     }
@@ -963,7 +969,7 @@ namespace MiteRia.Controllers
                 if (m_registryController.GetTheInitialStartupCmdScriptFilepath() == "")
                 {
                     IsScriptTrusted = false;
-                    StreamAndNotificationReader.Instance.CallScriptOnWup = false;
+                    m_streamAndNotificationReader.CallScriptOnWup = false;
                     msg += " Script can no longer be trusted.";
                 }
                 Logger.AudioServiceLogger.Instance.LogInfoMessage(msg, Logger.ServiceLogComponentsMask.AudioService);
@@ -973,7 +979,7 @@ namespace MiteRia.Controllers
                 IsScriptTrusted = false;
                 try
                 {
-                    StreamAndNotificationReader.Instance.CallScriptOnWup = false;
+                    m_streamAndNotificationReader.CallScriptOnWup = false;
                 }
                 catch (Exception)
                 {
@@ -991,7 +997,7 @@ namespace MiteRia.Controllers
             {
                 IsScriptTrusted = false;
                 Logger.AudioServiceLogger.Instance.LogInfoMessage("Detected initialStartupCmd file change. Script can no longer be trusted.", Logger.ServiceLogComponentsMask.AudioService);
-                StreamAndNotificationReader.Instance.CallScriptOnWup = false;
+                m_streamAndNotificationReader.CallScriptOnWup = false;
             }
             catch (Exception)
             {
@@ -1004,7 +1010,7 @@ namespace MiteRia.Controllers
             {
                 IsScriptTrusted = false;
                 Logger.AudioServiceLogger.Instance.LogMessage("An error has occurred while watching initialStartupCmd file changes. Script can no longer be trusted. Error message:\n" + e.GetException().Message, EventLogEntryType.Error, Logger.ServiceLogComponentsMask.AudioService);
-                StreamAndNotificationReader.Instance.CallScriptOnWup = false;
+                m_streamAndNotificationReader.CallScriptOnWup = false;
             }
             catch (Exception)
             {
@@ -1061,13 +1067,28 @@ namespace MiteRia.Controllers
             return m_multichannelCfgSerializer;
         }
 
+        public IIntelIOCTLControl GetIoctlControl()
+        {
+            return m_ioctlControl;
+        }
+
+        public WovMode GetWovMode()
+        {
+            return m_registryController.GetWovMode();
+        }
+
+        public void Set24bitSupport(bool _isSupported)
+        {
+            m_is24bitSupported = _isSupported;
+        }
+
         public MultiPaSetupErrorCodes SubscribeAssistantForOldApi()
         {
             // Auto-subscription happens only when no assistant is registered. Otherwise success is
             // returned with no action.
             if (!m_wovConfiguration.GetRegisteredAssistants(false).Any())
             {
-                IntelMultiPaSetupProxy multiPaClient = new IntelMultiPaSetupProxy();
+                IIntelMultiPaSetupProxy multiPaClient = MultiPaSetupProxyFactory.Create(this, m_wovSessionManager);
                 Logger.AudioServiceLogger.Instance.LogVerboseMessage("Old Api: subscribing Echo assistant.", ServiceLogComponentsMask.AudioService);
                 // These defaults are kept when the path does not give a language id greater than
                 // 0.
@@ -1151,7 +1172,7 @@ namespace MiteRia.Controllers
         {
             if (!m_wovConfiguration.GetRegisteredAssistants(true).Any(config => config.Assistant.Id.Equals(PersonalAssistant.HwkwsAssistant.Id)))
             {
-                var setupProxy = new IntelMultiPaSetupProxy();
+                var setupProxy = MultiPaSetupProxyFactory.Create(this, m_wovSessionManager);
                 AudioServiceLogger.Instance.LogInfoMessage($"OldApi support: wovApiMode: {m_wovApiMode}, HWKWS language: {m_registryController.GetCortanaLanguage()}.", ServiceLogComponentsMask.AudioService);
                 uint langId = ConversionHelper.GetLanguageId(m_registryController.GetCortanaLanguage());
                 // HWKWS is subscribed only in Windows VAD mode and only when the language maps to

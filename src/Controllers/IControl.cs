@@ -7,6 +7,7 @@ using MiteRia.MultiPa;
 using MiteRia.MultiPa.WovSessions;
 using MiteRia.ControlModuleWrapper.WovControl;
 using MiteRia.Controllers.PreProcessingControl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers
 {
@@ -72,7 +73,7 @@ namespace MiteRia.Controllers
         (
           uint _pid,
           MiteRia.DataTypes.KsStatus _ksStatus,
-          MiteRia.DataTypes.eCalrinoSpeechMode _mode,
+          MiteRia.DataTypes.eIntcSpeechMode _mode,
           bool _preprocessed,
           out bool _usesPpDll
         );
@@ -122,6 +123,16 @@ namespace MiteRia.Controllers
         /// Registers an assistant for the older API path. The result reports any setup failure.
         /// </summary>
         MultiPaSetupErrorCodes SubscribeAssistantForOldApi();
+        MiteRia.ControlModuleWrapper.Ioctl.IIntelIOCTLControl GetIoctlControl();
+        /// <summary>
+        /// The wake-on-voice mode the service runs in (settings), which decides the proxies that
+        /// serve clients.
+        /// </summary>
+        WovMode GetWovMode();
+        /// <summary>
+        /// Whether the client API in use takes 24-bit audio.
+        /// </summary>
+        void Set24bitSupport(bool _isSupported);
     }
 
 }

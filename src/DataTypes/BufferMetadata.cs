@@ -11,10 +11,11 @@ namespace MiteRia.DataTypes
         public UInt32 InputDataLength;
         public UInt32 KeyPhraseBegin;
         public UInt32 KeyPhraseEnd;
-        public UInt32 InputBufferSize;
+        public UInt32 BufferSize;
         /// <summary>
         /// Raw pointer, not managed; the struct does not own this memory.
         /// </summary>
-        public IntPtr InputBufferPtr;
+        public IntPtr BufferPtr;
+        public UInt64 CurrentWritePosition;
     };
 }

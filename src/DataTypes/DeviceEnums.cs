@@ -4,7 +4,8 @@ namespace MiteRia.DataTypes
     {
         UltraLowPower = 0,
         LowPower = 1,
-        HighPower = 2
+        HighPower = 2,
+        ExclusiveMode = 3
     }
 
     public enum DeviceEventType
@@ -23,6 +24,7 @@ namespace MiteRia.DataTypes
         FEATURE_WOV = 0x00010000u,
         FEATURE_AEC = 0x00020000u,
         FEATURE_MICSELECTOR = 0x00030000u,
+        FEATURE_ACA = 0x00040000u,
         FEATURE_AWARENESS = 0x00100000u
     }
 
@@ -44,7 +46,12 @@ namespace MiteRia.DataTypes
         PARAM_WOV_STAGE_STATS_ENABLE = 11u,
         PARAM_WOV_STAGE_STATS_READ = 12u,
         PARAM_WOV_STAGE_REFERENCE_CONFIG = 13u,
-        PARAM_WUP_ULP_CONFIG_DATA = 14u
+        PARAM_WUP_ULP_CONFIG_DATA = 14u,
+        PARAM_WOV_MASTER_ENABLED = PARAM_WOV_ENABLE_FLAG,
+        PARAM_WOV_ONSET_BUFFER_MS = PARAM_WOV_ONSET_BUFFER_SIZE,
+        PARAM_WOV_SECOND_STAGE_ENABLED = PARAM_WOV_DRIVER_STAGE_ENABLE,
+        PARAM_WOV_CONFIG_DATA = PARAM_WOV_DRIVER_STAGE_CONFIG,
+        PARAM_WOV_PP_CONFIG_DATA = PARAM_WOV_DRIVER_STAGE_PP_CONFIG
     }
 
     public enum Calrino_WOV_API_Mode

@@ -32,19 +32,19 @@ namespace MiteRia.DataTypes
             Memory = _memory;
         }
 
-        public MemoryRegion Memory { get; }
+        public MemoryRegion Memory;
 
         /// <summary>
         /// The pinned managed bytes, or null for a region that wraps foreign memory.
         /// </summary>
         public byte[] Bytes { get; }
 
-        public bool IsValid => Memory.Data != IntPtr.Zero;
+        public bool IsValid() => Memory.Data != IntPtr.Zero;
 
-        public byte[] ToArray()
+        public byte[] GetDataArray()
         {
             var result = new byte[Memory.Size];
-            if (IsValid)
+            if (IsValid())
             {
                 Marshal.Copy(Memory.Data, result, 0, result.Length);
             }

@@ -64,7 +64,7 @@ namespace MiteRia.Misc
             wrapper.wVerticalAngleBegin = _geometry.wVerticalAngleBegin;
             wrapper.wVerticalAngleEnd = _geometry.wVerticalAngleEnd;
 
-            var elements = Math.Min(MaxMicrophoneElements, _geometry.usNumberOfMicrophones);
+            var elements = Math.Min(MaxMicrophoneElements, (int)_geometry.usNumberOfMicrophones);
 
             for (int i = 0; i < elements; i++)
             {

@@ -38,7 +38,7 @@ namespace MiteRia.MultiPa
         /// <param name="_numberOfSupportedLanguages">Number of supported languages</param>
         /// <param name="_supportedLanguages">Array of supported languages</param>
         /// <returns>[Not Used] Error codes </returns>
-        MultiPaSetupErrorCodes QueryCapabilities(string _appAcronym, ref ushort _numberOfSupportedLanguages, out uint[] _supportedLanguages);
+        MultiPaSetupErrorCodes QueryCapabilities(string _appAcronym, ref ushort _numberOfSupportedLanguages, ref uint[] _supportedLanguages);
 
         /// <summary>
         /// Gets the current language of the configuration object
@@ -169,5 +169,47 @@ namespace MiteRia.MultiPa
         /// <param name="_kpId">KWD Id</param>
         /// <returns>Personal Assistant</returns>
         PersonalAssistant GetPersonalAssistant(int _kpId);
+
+        /// <summary>
+        /// Language (culture name, e.g. en-US) of the subscribed assistants; empty while none is
+        /// subscribed
+        /// </summary>
+        string Language { get; }
+
+        /// <summary>
+        /// Gets the wake-on-voice mode the configuration is for
+        /// </summary>
+        /// <returns>WoV mode</returns>
+        WovMode GetWovMode();
+
+        /// <summary>
+        /// Gets the onset buffer length (ms of audio before the key phrase) clients get
+        /// </summary>
+        /// <returns>Onset buffer length in ms</returns>
+        uint GetOnsetBufferLength();
+
+        /// <summary>
+        /// Sets the onset buffer length for a subscribed assistant's streams
+        /// </summary>
+        /// <param name="_appGuid">Assistant identification</param>
+        /// <param name="_onsetBufferLength">Onset buffer length in ms</param>
+        /// <returns>Error codes</returns>
+        MultiPaSetupErrorCodes SetOnsetBufferLength(Guid _appGuid, uint _onsetBufferLength);
+
+        /// <summary>
+        /// Gets whether an assistant supports self barge-in (detection while it streams)
+        /// </summary>
+        /// <param name="_appGuid">Assistant identification</param>
+        /// <param name="_isSupported">Self barge-in support</param>
+        /// <returns>Error codes</returns>
+        MultiPaSetupErrorCodes GetSelfBargeInSupport(Guid _appGuid, out bool _isSupported);
+
+        /// <summary>
+        /// Sets whether an assistant supports self barge-in
+        /// </summary>
+        /// <param name="_appGuid">Assistant identification</param>
+        /// <param name="_isSupported">Self barge-in support</param>
+        /// <returns>Error codes</returns>
+        MultiPaSetupErrorCodes SetSelfBargeInSupport(Guid _appGuid, bool _isSupported);
     }
 }

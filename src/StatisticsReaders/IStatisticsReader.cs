@@ -11,6 +11,6 @@ namespace MiteRia.StatisticsReaders
 
         void StopReading();
 
-        bool IsSupported(DataTypes.KsStatus _deviceConfiguration, DataTypes.eCalrinoSpeechMode _mode);
+        bool IsSupported(DataTypes.KsStatus _deviceConfiguration, DataTypes.eIntcSpeechMode _mode);
     }
 }

@@ -1,10 +1,11 @@
 namespace MiteRia.WovNotification {
-    using DataTypes.WovNotificationTypes;
+    using MiteRia.OedNotifications;
+    using DataTypes.OedNotificationTypes;
     using System;
     using System.Collections.Generic;
     using System.Text;
 
-    [NotificationAttributes(Type = OedNotificationTypes.KeyPhraseDetection)]
+    [NotificationAttributes(Type = OedNotificationType.KeyPhraseDetection)]
     public class KeyPhraseDetectionNotification : OedNotification {
         /// <summary>
         /// Payload size after the header, so a full buffer is 17 + 40 = 57 bytes.
@@ -33,6 +34,7 @@ namespace MiteRia.WovNotification {
         /// check in the base constructor covers every read here.
         /// </summary>
         private const int KeyPhraseScorePartOffset = 55;
+        private const int VoiceAssistantIdOffset = 57;
 
         public ulong OnsetBufferStart { get; }
         public ulong KeyPhraseStart { get; }
@@ -45,6 +47,12 @@ namespace MiteRia.WovNotification {
         private ushort KeyPhraseIdPart { get; }
         private ushort KeyPhraseScorePart { get; }
         private ushort ChannelId { get; }
+
+        /// <summary>
+        /// Assistant whose key phrase was detected; the driver sends its id after the detection
+        /// data, and older drivers do not (empty id).
+        /// </summary>
+        public Guid VoiceAssistantId { get; }
 
         /// <summary>
         /// Decodes a driver buffer; the base constructor rejects buffers shorter than 57 bytes.
@@ -63,6 +71,12 @@ namespace MiteRia.WovNotification {
             KeyPhraseIdPart = BitConverter.ToUInt16(_notificationData, KeyPhraseDetectionNotification.KeyPhraseIdPartOffset);
             ChannelId = BitConverter.ToUInt16(_notificationData, KeyPhraseDetectionNotification.ChannelIdOffset);
             KeyPhraseScorePart = BitConverter.ToUInt16(_notificationData, KeyPhraseDetectionNotification.KeyPhraseScorePartOffset);
+            if (_notificationData.Length >= VoiceAssistantIdOffset + 16)
+            {
+                byte[] voiceAssistantId = new byte[16];
+                Array.Copy(_notificationData, VoiceAssistantIdOffset, voiceAssistantId, 0, voiceAssistantId.Length);
+                VoiceAssistantId = new Guid(voiceAssistantId);
+            }
         }
 
         /// <summary>
@@ -71,8 +85,8 @@ namespace MiteRia.WovNotification {
         /// </summary>
         public KeyPhraseDetectionNotification(ulong _performanceCounter,
             ulong _onsetBufferStart, ulong _keyPhraseStart, ulong _commandStart,
-            ushort _svId, ushort _keyPhraseId, ushort _svScore, ushort _keyPhraseScore)
-            : base(OedNotificationTypes.KeyPhraseDetection, _performanceCounter, KeyPhraseDetectionNotification.DataSize) {
+            ushort _svId, ushort _keyPhraseId, ushort _svScore, ushort _keyPhraseScore, Guid _voiceAssistantId = default(Guid))
+            : base(OedNotificationType.KeyPhraseDetection, _performanceCounter, KeyPhraseDetectionNotification.DataSize) {
             OnsetBufferStart = _onsetBufferStart;
             KeyPhraseStart = _keyPhraseStart;
             CommandStart = _commandStart;
@@ -80,6 +94,7 @@ namespace MiteRia.WovNotification {
             KeyPhraseId = _keyPhraseId;
             SvScore = _svScore;
             KeyPhraseScore = _keyPhraseScore;
+            VoiceAssistantId = _voiceAssistantId;
         }
 
         /// <summary>

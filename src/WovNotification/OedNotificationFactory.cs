@@ -1,5 +1,6 @@
 namespace MiteRia.WovNotification {
-    using DataTypes.WovNotificationTypes;
+    using MiteRia.OedNotifications;
+    using DataTypes.OedNotificationTypes;
     using Logger;
     using System;
     using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace MiteRia.WovNotification {
             // Needs more than the 17 header bytes; each notification constructor then does its own
             // payload length check.
             if (_notification.Length > 17) {
-                OedNotificationTypes type = (OedNotificationTypes)_notification[0];
+                OedNotificationType type = (OedNotificationType)_notification[0];
                 try {
                     foreach (Type notificationType in m_notificationTypes) {
                         NotificationAttributes notificationTypeAttribute = notificationType.GetCustomAttribute(typeof(NotificationAttributes)) as NotificationAttributes;

@@ -1,4 +1,5 @@
 namespace MiteRia.WovNotification {
+    using MiteRia.OedNotifications;
     using Logger;
     using System;
     using System.Collections.Generic;

@@ -1,11 +1,12 @@
 namespace MiteRia.WovNotification {
-    using DataTypes.WovNotificationTypes;
+    using MiteRia.OedNotifications;
+    using DataTypes.OedNotificationTypes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
 
-    [NotificationAttributes(Type = OedNotificationTypes.StreamDataReady)]
+    [NotificationAttributes(Type = OedNotificationType.StreamDataReady)]
     public class SpeechPositionNotification : OedNotification {
         /// <summary>
         /// Payload is 16 bytes, so a full buffer is 17 + 16 = 33 bytes, though the decoding
@@ -22,7 +23,7 @@ namespace MiteRia.WovNotification {
         }
 
         public SpeechPositionNotification(ulong _performanceCount, ulong _writePositionInBlocks)
-            : base(OedNotificationTypes.StreamDataReady, _performanceCount, DataSize)
+            : base(OedNotificationType.StreamDataReady, _performanceCount, DataSize)
         {
             WritePositionInBlocks = _writePositionInBlocks;
         }

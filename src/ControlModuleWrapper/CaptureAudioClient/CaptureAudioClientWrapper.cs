@@ -9,7 +9,7 @@ namespace MiteRia.ControlModuleWrapper.CaptureAudioClient
     /// Every public call reports failure as false and logs the error, so a caller must check the
     /// result instead of catching exceptions.
     /// </summary>
-    public class CaptureAudioClientWrapper : ControlModuleWrapper.ICaptureAudioClientWrapper, IDisposable
+    public class CaptureAudioClientWrapper : ICaptureAudioClientWrapper, IDisposable
     {
         #region Fields
 

@@ -2,7 +2,7 @@ namespace MiteRia.ControlModuleWrapper.CaptureAudioClient
 {
     using System;
     using System.Threading;
-    using MiteRia.DataTypes.AudioClientTypes;
+    using static MiteRia.DataTypes.AudioClientTypes;
 
     /// <summary>
     /// Exposes a capture audio stream.

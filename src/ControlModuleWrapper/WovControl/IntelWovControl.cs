@@ -4,6 +4,7 @@ using System.Threading;
 using MiteRia.Proxy;
 using MiteRia.DataTypes;
 using MiteRia.Misc;
+using MiteRia.ControlModuleWrapper.Ioctl;
 
 namespace MiteRia.ControlModuleWrapper.WovControl
 {
@@ -92,17 +93,17 @@ namespace MiteRia.ControlModuleWrapper.WovControl
             return maxWupConfigSize;
         }
 
-        public Intc_WOV_API_Mode GetWovAPIMode()
+        public Calrino_WOV_API_Mode GetWovAPIMode()
         {
             uint value = 0;
             m_ioctlControl.GetTinyParameter(IOCTL_FEATURE.FEATURE_WOV, (uint)IOCTL_WOV_PARAMETER.PARAM_WOV_API_MODE, ref value);
 
             // The raw driver value is cast without a range check, so a value outside the enum
             // comes back as an unnamed member.
-            return (Intc_WOV_API_Mode)value;
+            return (Calrino_WOV_API_Mode)value;
         }
 
-        public void SetWovAPIMode(Intc_WOV_API_Mode _apiMode)
+        public void SetWovAPIMode(Calrino_WOV_API_Mode _apiMode)
         {
             // The API mode is always written as persistent, unlike the master enable, whose
             // persistence the caller picks.

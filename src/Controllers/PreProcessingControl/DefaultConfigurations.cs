@@ -33,5 +33,17 @@ namespace MiteRia.Controllers.PreProcessingControl
         /// </summary>
         [XmlAttribute]
         public int ChannelsCount { get; set; } = ChannelsCountIrrelevant;
+
+        /// <summary>
+        /// Pre-processing library the configuration is for.
+        /// </summary>
+        [XmlAttribute]
+        public string PpVendorDllFile { get; set; }
+
+        /// <summary>
+        /// Assistant the configuration is for.
+        /// </summary>
+        [XmlAttribute]
+        public System.Guid PaVendorId { get; set; }
     }
 }

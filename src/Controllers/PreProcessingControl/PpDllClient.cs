@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MiteRia.ControlInterface;
 using MiteRia.ControlModuleWrapper;
 using System.Diagnostics;
 using MiteRia.DataTypes.Preprocessing;
@@ -164,7 +163,7 @@ namespace MiteRia.Controllers.PreProcessingControl
         /// Input channels are mics plus reference channels; output keeps the bit depth given but is
         /// mono.
         /// </summary>
-        protected override IntelSstPpErrorCodes InitializeMethod(uint _micChannelsCount, uint _refChannelsCount, ushort _inputContainerSize, ushort _outputContainerSize, Proxy.INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY? _micArrayGeometry = null)
+        protected override IntelSstPpErrorCodes InitializeMethod(uint _micChannelsCount, uint _refChannelsCount, ushort _inputContainerSize, ushort _outputContainerSize, INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY? _micArrayGeometry = null)
         {
             var status = IntelSstPpErrorCodes.INTEL_SST_SUCCESS;
 

@@ -1,6 +1,5 @@
-using MiteRia.ControlInterface;
 using MiteRia.ControlModuleWrapper.WovControl;
-using MiteRia.DataTypes.Configuration;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.PreProcessingControl
 {

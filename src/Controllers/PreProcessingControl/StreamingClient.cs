@@ -20,6 +20,7 @@ namespace MiteRia.Controllers.PreProcessingControl
     {
         public bool IsProcessing { get; private set; }
         public bool IsInitialized { get; protected set; }
+        public SpeechFormat SpeechInputFormat { get; protected set; }
 
         public StreamingClient( string _clientName, uint _bufferSize, ICircularBuffer _buffer = null )
         {
@@ -82,6 +83,17 @@ namespace MiteRia.Controllers.PreProcessingControl
             }
         }
 
+        public int Process( BufferMetadata _bufferMetadata, DetectionData _detectionData, ManagedMemoryRegion _inputData, uint _startPositionInBuffer, uint _dataLength )
+        {
+            // The client keeps its own read position in the stream buffer, so it works out the
+            // data to take itself; the bytes consumed are how far that position moved.
+            lock( m_clientLock )
+            {
+                long readPtr = m_inputBufferReadPtr;
+                return Process( _bufferMetadata, _detectionData ) == IntelSstPpErrorCodes.INTEL_SST_SUCCESS ? (int)( m_inputBufferReadPtr - readPtr ) : -1;
+            }
+        }
+
         public IntelSstPpErrorCodes Reset()
         {
             return LogAndInvoke( () => ResetMethod() );
@@ -95,6 +107,7 @@ namespace MiteRia.Controllers.PreProcessingControl
         protected virtual IntelSstPpErrorCodes InitializeMethod(uint _micChannelsCount, uint _refChannelsCount, ushort _inputContainerSize,
             ushort _outputContainerSize, INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY? _micArrayGeometry = null )
         {
+            SpeechInputFormat = new SpeechFormat( _micChannelsCount + _refChannelsCount, _inputContainerSize );
             IsInitialized = true;
             return IntelSstPpErrorCodes.INTEL_SST_SUCCESS;
         }
@@ -149,7 +162,7 @@ namespace MiteRia.Controllers.PreProcessingControl
             var memoryRegion = new MemoryRegion();
             // The write position must not be behind the read pointer. Otherwise the subtraction
             // below would underflow when cast to uint.
-            if( _bufferMetadata.CurrentWritePosition < 0 || m_inputBufferReadPtr < 0 || _bufferMetadata.CurrentWritePosition < m_inputBufferReadPtr )
+            if( _bufferMetadata.CurrentWritePosition < 0 || m_inputBufferReadPtr < 0 || (long)_bufferMetadata.CurrentWritePosition < m_inputBufferReadPtr )
             {
                 AudioServiceLogger.Instance.LogMessage( String.Format( "Invalid data offsets, write position: {0}, read ptr: {1}.",
                     _bufferMetadata.CurrentWritePosition, m_inputBufferReadPtr ), EventLogEntryType.Error, ServiceLogComponentsMask.Preprocessing );
@@ -164,7 +177,7 @@ namespace MiteRia.Controllers.PreProcessingControl
             {
                 AudioServiceLogger.Instance.LogVerboseMessage( m_clientName + ": New detection data.", ServiceLogComponentsMask.Preprocessing );
                 // Example: a write position of 9600 with a read pointer of 3200 gives 6400 bytes.
-                _dataLength = (uint)( _bufferMetadata.CurrentWritePosition - m_inputBufferReadPtr );
+                _dataLength = (uint)( (long)_bufferMetadata.CurrentWritePosition - m_inputBufferReadPtr );
                 m_detectionData = _detectionData;
 
                 // Only a first frame gets a region. Otherwise managedMemory stays null when the
@@ -203,7 +216,7 @@ namespace MiteRia.Controllers.PreProcessingControl
                 // Example: read pointer 70000 with buffer 64000 gives 6000, minus 16000 for the
                 // onset. That underflows as uint when the position falls inside the onset area.
                 _startPositionInBuffer = (uint)( m_inputBufferReadPtr % _bufferMetadata.BufferSize ) - m_detectionData.Value.OnsetBufferEnd;
-                _dataLength = (uint)( _bufferMetadata.CurrentWritePosition - m_inputBufferReadPtr );
+                _dataLength = (uint)( (long)_bufferMetadata.CurrentWritePosition - m_inputBufferReadPtr );
                 AudioServiceLogger.Instance.LogVerboseMessage( $"StreamingClient:PrepareInputData m_inputBufferReadPtr: {m_inputBufferReadPtr}," +
                                                       $" _dataLength: {_dataLength}," +
                                                       $" _startPositionInBuffer: {_startPositionInBuffer}", ServiceLogComponentsMask.AudioService );

@@ -4,6 +4,7 @@ using MiteRia.DataTypes;
 using MiteRia.DataTypes.StreamingSession;
 using MiteRia.Logger;
 using MiteRia.Misc;
+using MiteRia.DataTypes.Preprocessing;
 using CalrinoAudioTypes;
 
 namespace MiteRia.Controllers.PreProcessingControl
@@ -137,7 +138,7 @@ namespace MiteRia.Controllers.PreProcessingControl
 
         #region Public methods
 
-        public eAudioErrorCodes Initialize(uint _micChannelsCount, uint _refChannelsCount, ushort _inputContainerSize, ushort _outputContainerSize, KSAUDIO_MIC_ARRAY_GEOMETRY_WRAPPER? _micArrayGeometry = null)
+        public eAudioErrorCodes Initialize(uint _micChannelsCount, uint _refChannelsCount, ushort _inputContainerSize, ushort _outputContainerSize, INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY? _micArrayGeometry = null)
         {
             lock (m_lock)
             {
@@ -153,14 +154,14 @@ namespace MiteRia.Controllers.PreProcessingControl
                 {
                     // The clean-up client is set up through IStreamingClient so both clients get
                     // the same arguments.
-                    IsInitialized = ((IStreamingClient)m_ppClient).Initialize(_micChannelsCount, _refChannelsCount, _inputContainerSize, _outputContainerSize, _micArrayGeometry);
+                    IsInitialized = ((IStreamingClient)m_ppClient).Initialize(_micChannelsCount, _refChannelsCount, _inputContainerSize, _outputContainerSize, _micArrayGeometry) == IntelSstPpErrorCodes.INTEL_SST_SUCCESS;
                     if (!IsInitialized)
                     {
                         result = eAudioErrorCodes.AUDIO_ERROR_PP_CLIENT_ERROR;
                     }
                     else
                     {
-                        IsInitialized = m_rawClient.Initialize(_micChannelsCount, _refChannelsCount, _inputContainerSize, _outputContainerSize, _micArrayGeometry);
+                        IsInitialized = m_rawClient.Initialize(_micChannelsCount, _refChannelsCount, _inputContainerSize, _outputContainerSize, _micArrayGeometry) == IntelSstPpErrorCodes.INTEL_SST_SUCCESS;
                         if (!IsInitialized)
                         {
                             // Undo the clean-up client when the raw client fails, so a failed
@@ -203,7 +204,7 @@ namespace MiteRia.Controllers.PreProcessingControl
             {
                 // Only the clean-up client takes a settings blob; the raw client is not
                 // configured.
-                bool ppConfigured = m_ppClient.SendConfigBlob(_configBlob);
+                bool ppConfigured = m_ppClient.SendConfigBlob(_configBlob) == IntelSstPpErrorCodes.INTEL_SST_SUCCESS;
                 
                 if(!ppConfigured)
                 {
@@ -259,12 +260,12 @@ namespace MiteRia.Controllers.PreProcessingControl
                 // client reset fails.
                 ResetStateValues();
 
-                if(!m_rawClient.Reset())
+                if(m_rawClient.Reset() != IntelSstPpErrorCodes.INTEL_SST_SUCCESS)
                 {
                     return eAudioErrorCodes.AUDIO_ERROR_RAW_CLIENT_ERROR;
                 }
 
-                if(!m_ppClient.Reset())
+                if(m_ppClient.Reset() != IntelSstPpErrorCodes.INTEL_SST_SUCCESS)
                 {
                     return eAudioErrorCodes.AUDIO_ERROR_PP_CLIENT_ERROR;
                 }

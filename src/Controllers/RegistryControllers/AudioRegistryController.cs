@@ -5,6 +5,7 @@ using System.Diagnostics;
 using MiteRia.Logger;
 //using MiteRia.Extensions;
 using System.ServiceProcess;
+using MiteRia.DataTypes;
 
 namespace MiteRia.Controllers.RegistryControllers
 {
@@ -465,6 +466,70 @@ namespace MiteRia.Controllers.RegistryControllers
         public bool GetDumpGetBufferAudioSnippets()
         {
             return m_stateReader.GetRegistryKeyValue("DumpGetBufferSnippets", false);
+        }
+
+        public CalrinoAudioTypes.eWoVSetupErrorCodes GetRegistryOptions(ref IntelWovSetupConfiguration _wovAppConfiguration)
+        {
+            lock (m_syncObj)
+            {
+                try
+                {
+                    bool isDefault;
+                    int wovMasterEnable = m_stateReader.GetRegistryKeyValue("wovMasterEnable", 0, out isDefault);
+                    if (isDefault)
+                    {
+                        return CalrinoAudioTypes.eWoVSetupErrorCodes.WOV_SETUP_ERROR_INVALID_VALUE;
+                    }
+
+                    _wovAppConfiguration.wovMasterEnable = wovMasterEnable != 0;
+                    _wovAppConfiguration.userKPDSensitivity = (uint)m_stateReader.GetRegistryKeyValue("userKPDSensitivity", 0);
+                    _wovAppConfiguration.userSVSensitivity = (uint)m_stateReader.GetRegistryKeyValue("userSVSensitivity", 0);
+                    _wovAppConfiguration.userModelsPath = m_stateReader.GetRegistryKeyValue("userModelsPath", string.Empty);
+                    _wovAppConfiguration.intelKPDSensitivity = (uint)m_stateReader.GetRegistryKeyValue("intelKPDSensitivity", 0);
+                    _wovAppConfiguration.intelDataReservedObjPath = m_stateReader.GetRegistryKeyValue("intelDataReservedObjPath", string.Empty);
+                    _wovAppConfiguration.intelDataBlobObjPath = m_stateReader.GetRegistryKeyValue("intelDataBlobObjPath", string.Empty);
+                    _wovAppConfiguration.microphonePolicy = (uint)m_stateReader.GetRegistryKeyValue("microphonePolicy", 0);
+                    _wovAppConfiguration.useInitialStartupCmd = m_stateReader.GetRegistryKeyValue("useInitialStartupCmd", 0) != 0;
+                    return CalrinoAudioTypes.eWoVSetupErrorCodes.WOV_SETUP_SUCCESS;
+                }
+                catch (Exception e)
+                {
+                    AudioServiceLogger.Instance.LogMessage("Registry access error! Inner message: " + e, EventLogEntryType.Error, ServiceLogComponentsMask.AudioService);
+                    return CalrinoAudioTypes.eWoVSetupErrorCodes.WOV_SETUP_ERROR_OTHER;
+                }
+            }
+        }
+
+        public IntelWovSetupConfiguration GetRegistryOptions()
+        {
+            var wovAppConfiguration = default(IntelWovSetupConfiguration);
+            GetRegistryOptions(ref wovAppConfiguration);
+            return wovAppConfiguration;
+        }
+
+        /// <summary>
+        /// The wake-on-voice mode the service runs in; multi-assistant when not set.
+        /// </summary>
+        public WovMode GetWovMode()
+        {
+            return (WovMode)m_stateReader.GetRegistryKeyValue("WovMode", (int)WovMode.Mpa);
+        }
+
+        public bool Get24BitSupport()
+        {
+            return m_stateReader.GetRegistryKeyValue("24BitSupport", false);
+        }
+
+        public bool GetDspBlobDumpEnable()
+        {
+            return m_stateReader.GetRegistryKeyValue("DspBlobDumpEnable", false);
+        }
+
+        public void GetPpDllConfigurationOptions(ref string _ppDllConfigurationFile, ref string _ppDllOutputFile, ref string _ppDllEventName)
+        {
+            _ppDllConfigurationFile = m_stateReader.GetRegistryKeyPathValue("ppDllConfigurationFile", _ppDllConfigurationFile);
+            _ppDllOutputFile = m_stateReader.GetRegistryKeyPathValue("ppDllOutputFile", _ppDllOutputFile);
+            _ppDllEventName = m_stateReader.GetRegistryKeyValue("ppDllEventName", _ppDllEventName);
         }
     }
 }

@@ -1,4 +1,5 @@
 using MiteRia.Logger;
+using MiteRia.DataTypes;
 
 namespace MiteRia.Controllers.RegistryControllers
 {
@@ -55,5 +56,15 @@ namespace MiteRia.Controllers.RegistryControllers
         bool EnableDebugAsserts();
         bool GetDumpGetBufferAudioSnippets();
         int GetEndpointMigrationErrorNotificationDelay();
+        /// <summary>
+        /// Reads the WoV setup the user and installer stored; a missing master enable value means
+        /// the setup was never stored.
+        /// </summary>
+        CalrinoAudioTypes.eWoVSetupErrorCodes GetRegistryOptions(ref IntelWovSetupConfiguration _wovAppConfiguration);
+        IntelWovSetupConfiguration GetRegistryOptions();
+        bool Get24BitSupport();
+        WovMode GetWovMode();
+        bool GetDspBlobDumpEnable();
+        void GetPpDllConfigurationOptions(ref string _ppDllConfigurationFile, ref string _ppDllOutputFile, ref string _ppDllEventName);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using MiteRia.DataTypes;
 using MiteRia.DataTypes.StreamingSession;
 using MiteRia.OedNotifications;
+using MiteRia.WovNotification;
 
 namespace MiteRia.Controllers.StreamAndNotifications
 {

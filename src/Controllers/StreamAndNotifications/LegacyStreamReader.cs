@@ -5,6 +5,7 @@ using MiteRia.OedNotifications;
 using MiteRia.Logger;
 using System;
 using System.Diagnostics;
+using MiteRia.WovNotification;
 
 namespace MiteRia.Controllers.StreamAndNotifications
 {
@@ -115,7 +116,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
         #endregion
 
         #region Protected methods
-        protected override bool CreateMethod(uint _channelsCount, eCalrinoSpeechMode _speechMode)
+        protected override bool CreateMethod(uint _channelsCount, eIntcSpeechMode _speechMode)
         {
             try
             {

@@ -6,6 +6,7 @@ using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using MiteRia.OedNotifications;
+using MiteRia.WovNotification;
 
 namespace MiteRia.Controllers.StreamAndNotifications
 {
@@ -17,10 +18,10 @@ namespace MiteRia.Controllers.StreamAndNotifications
 
             // One shared instance per event type is returned on every query, so receivers see the
             // same object each time, with all-zero values.
-            m_notifications = new Dictionary<eCalrinoEventNotificationType, OedNotification>
+            m_notifications = new Dictionary<eIntcEventNotificationType, OedNotification>
             {
-                { eCalrinoEventNotificationType.Wup, new KeyPhraseDetectionNotification(0, 0, 0, 0, 0, 0, 0, 0, Guid.Empty) },
-                { eCalrinoEventNotificationType.StreamDataReady, new SpeechPositionNotification(0, 0) }
+                { eIntcEventNotificationType.Wup, new KeyPhraseDetectionNotification(0, 0, 0, 0, 0, 0, 0, 0, Guid.Empty) },
+                { eIntcEventNotificationType.StreamDataReady, new SpeechPositionNotification(0, 0) }
             };
 
             m_notificationReadyEvent = new AutoResetEvent(false);
@@ -30,7 +31,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
 
         public override bool GetNotification(out OedNotification _notifcation)
         {
-            eCalrinoEventNotificationType eventType;
+            eIntcEventNotificationType eventType;
             // The driver is queried per process id; the event type is read regardless of whether
             // anything is pending.
             m_listener.LQueryNotif((uint)Process.GetCurrentProcess().Id, out eventType);
@@ -77,7 +78,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
 
         #region Members
 
-        private readonly Dictionary<eCalrinoEventNotificationType, OedNotification> m_notifications;
+        private readonly Dictionary<eIntcEventNotificationType, OedNotification> m_notifications;
         private readonly IIntelListenerControl m_listener;
 
         #endregion

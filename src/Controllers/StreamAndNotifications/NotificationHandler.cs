@@ -1,3 +1,4 @@
+using MiteRia.OedNotifications;
 namespace MiteRia.Controllers.StreamAndNotifications
 {
     using Logger;

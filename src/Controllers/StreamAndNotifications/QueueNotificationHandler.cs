@@ -1,3 +1,5 @@
+using MiteRia.WovNotification;
+using MiteRia.OedNotifications;
 namespace MiteRia.Controllers.StreamAndNotifications
 {
     using ControlModuleWrapper.Ioctl;

@@ -9,6 +9,7 @@ using MiteRia.DataTypes.Exceptions;
 using MiteRia.DataTypes.StreamingSession;
 using MiteRia.Logger;
 using MiteRia.OedNotifications;
+using MiteRia.WovNotification;
 
 namespace MiteRia.Controllers.StreamAndNotifications
 {
@@ -110,6 +111,17 @@ namespace MiteRia.Controllers.StreamAndNotifications
         private Guid m_detectedVaId;
 
         /// <summary>
+        /// Whether the configured startup command script may run on a wake-up; kept for the
+        /// control, which decides whether the script is trusted.
+        /// </summary>
+        public bool CallScriptOnWup { get; set; }
+
+        /// <summary>
+        /// Set by SetWOVNotifications; streams are created only while notifications are enabled.
+        /// </summary>
+        public bool AreNotificationsEnabled { get; private set; }
+
+        /// <summary>
         /// Indicates whether the reader thread is alive.
         /// </summary>
         public bool IsReaderThreadAlive
@@ -171,7 +183,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
         /// </summary>
         /// <param name="_streamMode">Speech mode of the stream.</param>
         /// <returns>Error code of the function.</returns>
-        public CalrinoAudioTypes.eAudioErrorCodes CreateStream(uint _channelsCount, eCalrinoSpeechMode _streamMode, bool _enablePreprocessing)
+        public CalrinoAudioTypes.eAudioErrorCodes CreateStream(uint _channelsCount, eIntcSpeechMode _streamMode, bool _enablePreprocessing)
         {
             // A stream is only created while the reader thread is alive. Otherwise no one would
             // handle WoV notifications, so the call reports that notifications are disabled.
@@ -328,6 +340,26 @@ namespace MiteRia.Controllers.StreamAndNotifications
                 }
 
                 return result;
+            }
+        }
+
+        /// <summary>
+        /// Enables or disables WoV notifications; disabling destroys the stream and tells the
+        /// clients that notifications are disabled. A repeated call with the same value does nothing.
+        /// </summary>
+        public void SetWOVNotifications(bool _enable)
+        {
+            if (_enable == AreNotificationsEnabled)
+            {
+                return;
+            }
+
+            AreNotificationsEnabled = _enable;
+            AudioServiceLogger.Instance.LogInfoMessage($"WoV notifications enabled: {_enable}.", ServiceLogComponentsMask.SNReaders);
+            if (!_enable)
+            {
+                DestroyStream();
+                SignalError(CalrinoAudioTypes.eAudioErrorCodes.AUDIO_ERROR_NOTIFICATIONS_ARE_DISABLED);
             }
         }
 
@@ -758,7 +790,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
 
                     // In detection speech mode, the control module has to be run before the stream
                     // reader can open the stream.
-                    if (eCalrinoSpeechMode.IntelSpeechModeDetection == m_control.WovStartupData.SpeechMode)
+                    if (eIntcSpeechMode.IntelSpeechModeDetection == m_control.WovStartupData.SpeechMode)
                     {
                         m_control.RunStream();
                     }

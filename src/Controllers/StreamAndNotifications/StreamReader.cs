@@ -1,3 +1,4 @@
+using MiteRia.WovNotification;
 namespace MiteRia.Controllers.StreamAndNotifications
 {
     using DataTypes;
@@ -24,7 +25,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
 
         #region Abstract method template
         protected abstract bool CreateMethod(
-            uint _channelsCount, eCalrinoSpeechMode _speechMode);
+            uint _channelsCount, eIntcSpeechMode _speechMode);
         protected abstract void DestroyMethod();
         protected abstract bool OpenStreamMethod();
         #endregion
@@ -71,7 +72,7 @@ namespace MiteRia.Controllers.StreamAndNotifications
             GC.SuppressFinalize(this);
         }
 
-        public bool CreateStream(uint _channelsCount, eCalrinoSpeechMode _speechMode)
+        public bool CreateStream(uint _channelsCount, eIntcSpeechMode _speechMode)
         {
             // A second call while a stream is already created returns true without creating it
             // again.

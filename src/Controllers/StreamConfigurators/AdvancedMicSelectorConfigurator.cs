@@ -4,6 +4,8 @@ using System.IO;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

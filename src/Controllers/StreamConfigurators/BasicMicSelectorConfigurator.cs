@@ -5,6 +5,8 @@ using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using MiteRia.Misc;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

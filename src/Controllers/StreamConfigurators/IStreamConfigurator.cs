@@ -21,7 +21,7 @@ namespace MiteRia.Controllers.StreamConfigurators
         /// The caller checks IsRequired for each phase and calls Configure only when it returns
         /// true.
         /// </summary>
-        bool IsRequired(KsStatus _deviceConfiguration, eCalrinoSpeechMode _mode, ConfigurationPhase _phase);
+        bool IsRequired(KsStatus _deviceConfiguration, eIntcSpeechMode _mode, ConfigurationPhase _phase);
         void Configure(KsStatus _deviceConfiguration);
         string Name { get; }
         void Reset();

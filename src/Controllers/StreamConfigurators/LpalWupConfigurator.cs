@@ -2,6 +2,8 @@ using System;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.MultiPa;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

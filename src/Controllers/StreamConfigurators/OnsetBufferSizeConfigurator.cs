@@ -3,6 +3,8 @@ using System.Diagnostics;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

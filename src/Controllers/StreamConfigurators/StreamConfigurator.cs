@@ -16,11 +16,17 @@ namespace MiteRia.Controllers.StreamConfigurators
 
         private bool m_isConfigured;
 
+        private string m_name;
+
         public string Name
         {
             get
             {
-                return base.GetType().Name;
+                return m_name ?? base.GetType().Name;
+            }
+            protected set
+            {
+                m_name = value;
             }
         }
 

@@ -8,8 +8,8 @@ using MiteRia.Controllers.PreProcessingControl;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using MiteRia.MultiPa;
-using MiteRia.MultiPa.Messages;
 using MiteRia.Proxy;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

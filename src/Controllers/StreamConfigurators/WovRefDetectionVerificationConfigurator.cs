@@ -5,7 +5,7 @@ using MiteRia.ControlModuleWrapper.MultiChannelWovConfig;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using MiteRia.MultiPa;
-using MiteRia.MultiPa.Messages;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -1,7 +1,8 @@
 using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
-using MiteRia.MultiPa.Messages;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -1,6 +1,7 @@
 using System;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.DataTypes;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -4,6 +4,8 @@ using MiteRia.ControlModuleWrapper;
 using MiteRia.Controllers.PreProcessingControl;
 using MiteRia.DataTypes;
 using MiteRia.MultiPa;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -5,6 +5,7 @@ using MiteRia.ControlModuleWrapper.Farfield;
 using MiteRia.Controllers.PreProcessingControl;
 using MiteRia.DataTypes;
 using MiteRia.MultiPa;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -5,6 +5,8 @@ using MiteRia.DataTypes;
 using MiteRia.DataTypes.FwHeaders;
 using MiteRia.Logger;
 using MiteRia.MultiPa;
+using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Controllers.RegistryControllers;
 
 namespace MiteRia.Controllers.StreamConfigurators
 {

@@ -1,4 +1,4 @@
-using IntcAudioTypes;
+using CalrinoAudioTypes;
 
 namespace MiteRia.DataTypes.StreamingSession {
     /// <summary>

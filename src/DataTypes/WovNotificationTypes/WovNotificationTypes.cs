@@ -1,12 +1,14 @@
-namespace MiteRia.DataTypes.WovNotificationTypes {
+namespace MiteRia.DataTypes.OedNotificationTypes {
 
     /// <summary>
     /// The values must match the first byte of each driver notification.
     /// </summary>
-    public enum OedNotificationTypes : byte {
+    public enum OedNotificationType : byte {
         Unrecognized = 0,
         KeyPhraseDetection = 1,
         StreamDataReady = 2,
+        CortanaStreamState = 3,
+        AcaDetection = 4,
         MockNotification = 255
     }
 
@@ -16,6 +18,7 @@ namespace MiteRia.DataTypes.WovNotificationTypes {
     public enum OedNotificationsHandlingModes {
         Single,
         Threshold,
-        Drain
+        Drain,
+        Immediate = Single
     }
 }

@@ -3,6 +3,7 @@ using MiteRia.Proxy.MultiPaSetupProxy;
 
 namespace MiteRia.Feature.Wov
 { 
+    using IIntelClientProxy = MiteRia.Proxy.ClientProxy.IIntelClientProxy;
     /// <summary>
     /// Gives the wake-on-voice feature both proxies, the multi-assistant setup proxy for models and
     /// the client proxy for streams.

@@ -44,5 +44,9 @@ namespace MiteRia.Misc.DirectoryExplorer
         /// SV threshold file
         /// </summary>
         SvThreshold,
+        /// <summary>
+        /// Second stage (detection verification) model file
+        /// </summary>
+        Hsc,
     }
 }

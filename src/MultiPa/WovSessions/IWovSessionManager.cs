@@ -3,7 +3,7 @@ namespace MiteRia.MultiPa.WovSessions
     /// <summary>
     /// Tracks one wake-on-voice session per assistant and routes stream calls by caller process id.
     /// </summary>
-    public interface IWovSessionManager
+    public interface IWovSessionManager : System.IDisposable
     {
         void Initialize(Controllers.IControl _control, Controllers.IStreamAndNotificationReader _sanReader);
 
@@ -41,5 +41,25 @@ namespace MiteRia.MultiPa.WovSessions
         void RemoveUnsubcribedSessions();
 
         void ConfigurePpDllClients(DataTypes.KsStatus _deviceConfiguration);
+
+        void RemoveSession(IWovSession _session);
+
+        /// <summary>
+        /// A copy of the WoV configuration in use, for a caller to change and hand back through
+        /// UpdateWovConfiguration.
+        /// </summary>
+        IWovConfiguration GetWovConfiguration();
+
+        void UpdateWovConfiguration(IWovConfiguration _configuration);
+
+        /// <summary>
+        /// Ends the HWKWS streams of the assistants whose language no longer matches.
+        /// </summary>
+        void HandleHwkwsLanguagePriority();
+
+        /// <summary>
+        /// Reports an error to every session's client.
+        /// </summary>
+        void SignalError(CalrinoAudioTypes.eAudioErrorCodes _errorCode);
     }
 }

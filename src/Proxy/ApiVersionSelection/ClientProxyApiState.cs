@@ -8,6 +8,8 @@ namespace MiteRia.Proxy.ApiVersionSelection
     {
         Inconclusive,
         LegacyApiMode,
-        Vesion2xMode
+        Vesion2xMode,
+        Unknown = Inconclusive,
+        Api2AndWovBufferSupported = Vesion2xMode
     }
 }

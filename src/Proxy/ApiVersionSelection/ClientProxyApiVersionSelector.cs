@@ -10,6 +10,7 @@ using MiteRia.Proxy.ClientProxy;
 
 namespace MiteRia.Proxy.ApiVersionSelection
 {
+    using IIntelClientProxy = MiteRia.Proxy.ClientProxy.IIntelClientProxy;
     /// <summary>
     /// Chooses the client proxy on the first call to a registered trigger method. Until then it
     /// returns the proxy with the highest ClientProxyApiState.

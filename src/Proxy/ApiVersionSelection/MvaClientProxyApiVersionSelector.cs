@@ -2,6 +2,7 @@ using MiteRia.Proxy.ClientProxy;
 
 namespace MiteRia.Proxy.ApiVersionSelection
 {
+    using IIntelClientProxy = MiteRia.Proxy.ClientProxy.IIntelClientProxy;
     /// <summary>
     /// Selector for the multi-voice-assistant client proxy; it always hands out the same single
     /// proxy and ignores change notifications.

@@ -6,6 +6,7 @@ using MiteRia.MultiPa.WovSessions;
 
 namespace MiteRia.Proxy.ApiVersionSelection
 {
+    using IIntelClientProxy = MiteRia.Proxy.ClientProxy.IIntelClientProxy;
     /// <summary>
     /// A fixed proxy chosen by WovMode. Triggers and notifications are ignored, so the API version
     /// never switches.

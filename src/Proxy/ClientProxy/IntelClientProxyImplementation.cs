@@ -152,9 +152,14 @@ namespace MiteRia.Proxy.ClientProxy
 
             // The geometry struct is filled by the control through ref; on failure the caller gets
             // FEATURE_NOT_AVAILABLE and whatever the struct held.
-            if (!m_control.GetMicArray(ref _micArrayGeometry))
+            var micArrayGeometry = default(INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY);
+            if (!m_control.GetMicArray(ref micArrayGeometry))
             {
                 ret = (uint)eAudioErrorCodes.AUDIO_ERROR_FEATURE_NOT_AVAILABLE;
+            }
+            else
+            {
+                _micArrayGeometry = micArrayGeometry.ToFixedSizeArrayWrapper();
             }
 
             return ret;
@@ -412,7 +417,7 @@ namespace MiteRia.Proxy.ClientProxy
                 // Throws if the caller process has exited; that lands in the generic catch as
                 // AUDIO_ERROR_OTHER.
                 var process = Process.GetProcessById((int) _callerPid);
-                session = new WovSession(assistant, _callerPid, process.SessionId, (eCalrinoSpeechMode)_wupMode, manager, duplicatedHandle);
+                session = new WovSession(assistant, _callerPid, process.SessionId, (eIntcSpeechMode)_wupMode, manager, duplicatedHandle);
                 result = m_wovSessionManager.AddWovSession(session);
 
                 if (result == eAudioErrorCodes.AUDIO_SUCCESS)

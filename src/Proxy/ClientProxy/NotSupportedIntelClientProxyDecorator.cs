@@ -1,4 +1,3 @@
-using MiteRia.Impl;
 using MiteRia.Logger;
 using MiteRia.Proxy.ClientProxy;
 using CalrinoAudioTypes;

@@ -4,11 +4,7 @@ namespace MiteRia.Proxy.ClientsCleaner
     /// Both delegates must be registered before TriggerCleaning; it checks the listed processes and
     /// passes the dead ones to the clear delegate.
     /// </summary>
-    public interface IPhantomClientsCleaner
+    public partial interface IPhantomClientsCleaner
     {
-        void RegisterGetRegisteredEventsProcessListDelegate(GetRegisteredEventsProcessListDelegate _getRegisteredEventsProcessListDelegate);
-        void RegisterClearPhantomClientsDelegate(ClearPhantomClientsDelegate _clearPhantomClientsDelegate);
-
-        void TriggerCleaning();
     }
 }

@@ -4,7 +4,7 @@ namespace MiteRia.Proxy.ClientsCleaner
     /// Periodically removes client registrations whose processes have ended. Both delegates must be
     /// registered before TriggerCleaning does anything.
     /// </summary>
-    public interface IPhantomClientsCleaner
+    public partial interface IPhantomClientsCleaner
     {
         void RegisterGetRegisteredEventsProcessListDelegate(
             GetRegisteredEventsProcessListDelegate _getRegisteredEventsProcessListDelegate);

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 
 using MiteRia.MultiPa;
 using MiteRia.Proxy.ApiVersionSelection;
+using MiteRia.DataTypes;
 
 namespace MiteRia.Proxy.MultiPaSetupProxy
 {

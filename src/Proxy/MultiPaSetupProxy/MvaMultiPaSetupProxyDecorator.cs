@@ -21,7 +21,7 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
         {
             // Calling base.GetParameter here would reach the rejecting override. GetParameterBase
             // skips that override and goes to the real implementation.
-            if(_parameterId == (uint)ParametersHandlingController.MultiPaParameters.MultiPaWovModeParameterId)
+            if(_parameterId == (uint)MultiPaSetupParameter.MvaMode)
             {
                 return GetParameterBase(_appGuid, _parameterId, _reserved, ref _parameterValue, ref _parameterSize);
             }

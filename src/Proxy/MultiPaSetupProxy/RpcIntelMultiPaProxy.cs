@@ -2,7 +2,6 @@ using MiteRia.DataTypes;
 using MiteRia.DataTypes.RpcTypes;
 using System;
 using System.Runtime.InteropServices;
-using MiteRia.Utils;
 using MiteRia.Logger;
 
 namespace MiteRia.Proxy.MultiPaSetupProxy

@@ -1,7 +1,7 @@
 namespace MiteRia.Controllers.StreamAndNotifications.StreamingClient
 {
     using System;
-    using MiteRia.DataTypes.AudioClientTypes;
+    using static MiteRia.DataTypes.AudioClientTypes;
 
     public interface ICaptureStreamingClient : IDisposable
     {
