@@ -21,5 +21,10 @@ namespace MiteRia.Proxy
         /// De-initializes the RPC server
         /// </summary>
         void Deinit();
+
+        /// <summary>
+        /// Hands the feature's proxies to the RPC server, so clients' calls reach them
+        /// </summary>
+        void SetProxy(MiteRia.Feature.IFeature _feature);
     }
 }

@@ -1,6 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using MiteRia.Feature;
+using MiteRia.Feature.Wov;
 using MiteRia.Logger;
 using MiteRia.Proxy;
+using MiteRia.Proxy.ClientProxy;
+using MiteRia.Proxy.MultiPaSetupProxy;
 
 namespace MiteRia.RpcService
 {
@@ -16,7 +22,36 @@ namespace MiteRia.RpcService
         [DllImport("RpcServer.dll", EntryPoint = "RpcServerDeinit")]
         private static extern int RpcServerDeinit();
 
+        private readonly List<IDisposable> m_rpcProxies = new List<IDisposable>();
+
         public bool IsInitialized { get; private set; }
+
+        /// <summary>
+        /// Wraps each of the feature's proxies in its RPC proxy, which hands the proxy's callbacks
+        /// to RpcServer.dll.
+        /// </summary>
+        public void SetProxy(IFeature _feature)
+        {
+            var wovFeature = _feature as IWovFeature;
+            if (wovFeature != null)
+            {
+                if (wovFeature.MultiPaSetupProxy != null)
+                {
+                    var multiPaProxy = new RpcIntelMultiPaProxy(wovFeature.MultiPaSetupProxy);
+                    multiPaProxy.Init();
+                    m_rpcProxies.Add(multiPaProxy);
+                }
+
+                if (wovFeature.IntelClientProxy != null)
+                {
+                    var clientProxy = new RpcIntelClientProxy(wovFeature.IntelClientProxy);
+                    clientProxy.Init();
+                    m_rpcProxies.Add(clientProxy);
+                }
+            }
+
+            AudioServiceLogger.Instance.LogInfoMessage($"RPC proxies of feature {_feature.Name} registered.");
+        }
 
         public void Init()
         {
@@ -39,6 +74,10 @@ namespace MiteRia.RpcService
 
         public void Deinit()
         {
+            // The callbacks are taken back before the server stops, so no call reaches a proxy
+            // that is going away.
+            m_rpcProxies.ForEach(proxy => proxy.Dispose());
+            m_rpcProxies.Clear();
             if (IsInitialized)
             {
                 RpcServerDeinit();

@@ -8,6 +8,7 @@ using MiteRia.Proxy;
 using MiteRia.RpcService;
 using MiteRia.ControlModuleWrapper;
 using MiteRia.Logger.LoggerSettings;
+using MiteRia.Feature.Wov;
 
 
 namespace MiteRia.Core.Builders
@@ -91,6 +92,10 @@ namespace MiteRia.Core.Builders
 
         public void BuildFeatures()
         {
+            var wovFeature = new WovFeature(m_serviceCore.IoctlManager, m_serviceCore.StorageController, m_serviceCore.EndpointActionScheduler);
+            m_serviceCore.Features.Add(wovFeature);
+            wovFeature.Initialize();
+            m_serviceCore.RpcServer?.SetProxy(wovFeature);
         }
 
         /// <summary>
