@@ -40,6 +40,7 @@ namespace MiteRia.MultiPa
 
         private List<PaWovConfiguration> m_paConfigurations = new List<PaWovConfiguration>();
         private Dictionary<PersonalAssistant, ISinglePaModelsExplorer> m_singlePaExplorers = new Dictionary<PersonalAssistant, ISinglePaModelsExplorer>();
+        private Dictionary<ConfigurationStage, IMultiPaModelsExplorer> m_multiPaExplorers = new Dictionary<ConfigurationStage, IMultiPaModelsExplorer>();
         private List<Guid> m_selfBargeInAssistants = new List<Guid>();
         private uint m_languageId;
         private uint m_onsetBufferLength = DefaultOnsetBufferLength;
@@ -105,7 +106,9 @@ namespace MiteRia.MultiPa
             };
 
             var strategy = m_paConfigurations.Any() ? m_paSubscribeStrategy : m_singlePaSubscribeStrategy;
-            var multiPaModels = GetMultiPaModelsExplorers(language);
+            // The explorers the strategy checks learn the assistant's models and are kept for the
+            // composers.
+            var multiPaModels = m_paConfigurations.Any() ? m_multiPaExplorers : GetMultiPaModelsExplorers(language);
             ISinglePaModelsExplorer singlePaModels;
             if (!strategy.IsPaSupported(assistant, language, m_modelsController, m_supportedStages, multiPaModels, out singlePaModels))
             {
@@ -114,6 +117,7 @@ namespace MiteRia.MultiPa
 
             m_paConfigurations.Add(new PaWovConfiguration(assistant));
             m_singlePaExplorers[assistant] = singlePaModels;
+            m_multiPaExplorers = multiPaModels;
             m_languageId = _appLanguage;
             AudioServiceLogger.Instance.LogInfoMessage($"Assistant subscribed: {assistant} Language: {language}.", ServiceLogComponentsMask.AudioService);
             return MultiPaSetupErrorCodes.MultiPaSuccess;
@@ -133,6 +137,7 @@ namespace MiteRia.MultiPa
             if (!m_paConfigurations.Any())
             {
                 m_languageId = 0;
+                m_multiPaExplorers = new Dictionary<ConfigurationStage, IMultiPaModelsExplorer>();
             }
         }
 
@@ -320,6 +325,7 @@ namespace MiteRia.MultiPa
             m_selfBargeInAssistants = data.SelfBargeInAssistants ?? new List<Guid>();
             m_paConfigurations = new List<PaWovConfiguration>();
             m_singlePaExplorers = new Dictionary<PersonalAssistant, ISinglePaModelsExplorer>();
+            m_multiPaExplorers = GetMultiPaModelsExplorers(Language);
             foreach (var config in data.Assistants ?? new List<PaWovConfiguration>())
             {
                 var explorer = m_modelsController.GetSinglePaDirectoryExplorer(config.Assistant, Language);
@@ -331,6 +337,7 @@ namespace MiteRia.MultiPa
 
                 m_paConfigurations.Add(config);
                 m_singlePaExplorers[config.Assistant] = explorer;
+                m_multiPaExplorers.Values.ToList().ForEach(multiPaExplorer => multiPaExplorer.AreMultiPaModelsAvailable(config.Assistant));
             }
 
             if (!m_paConfigurations.Any())
@@ -343,7 +350,8 @@ namespace MiteRia.MultiPa
 
         public IMultiPaModelsExplorer GetMultiPaModelsExplorer(ConfigurationStage _stage)
         {
-            return m_modelsController.GetMultiPaDirectoryExplorer(Language, _stage);
+            IMultiPaModelsExplorer explorer;
+            return m_multiPaExplorers.TryGetValue(_stage, out explorer) ? explorer : m_modelsController.GetMultiPaDirectoryExplorer(Language, _stage);
         }
 
         public Dictionary<PersonalAssistant, ISinglePaModelsExplorer> GetSinglePaModelsExplorers()
@@ -386,6 +394,7 @@ namespace MiteRia.MultiPa
                 ModelsStorePath = ModelsStorePath,
                 m_paConfigurations = m_paConfigurations.Select(config => config.Copy()).ToList(),
                 m_singlePaExplorers = new Dictionary<PersonalAssistant, ISinglePaModelsExplorer>(m_singlePaExplorers),
+                m_multiPaExplorers = new Dictionary<ConfigurationStage, IMultiPaModelsExplorer>(m_multiPaExplorers),
                 m_selfBargeInAssistants = new List<Guid>(m_selfBargeInAssistants),
                 m_languageId = m_languageId,
                 m_onsetBufferLength = m_onsetBufferLength

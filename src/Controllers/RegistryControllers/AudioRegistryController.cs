@@ -484,10 +484,10 @@ namespace MiteRia.Controllers.RegistryControllers
                     _wovAppConfiguration.wovMasterEnable = wovMasterEnable != 0;
                     _wovAppConfiguration.userKPDSensitivity = (uint)m_stateReader.GetRegistryKeyValue("userKPDSensitivity", 0);
                     _wovAppConfiguration.userSVSensitivity = (uint)m_stateReader.GetRegistryKeyValue("userSVSensitivity", 0);
-                    _wovAppConfiguration.userModelsPath = m_stateReader.GetRegistryKeyValue("userModelsPath", string.Empty);
+                    _wovAppConfiguration.userModelsPath = m_stateReader.GetRegistryKeyValue("userModelsPath", (string)null);
                     _wovAppConfiguration.intelKPDSensitivity = (uint)m_stateReader.GetRegistryKeyValue("intelKPDSensitivity", 0);
-                    _wovAppConfiguration.intelDataReservedObjPath = m_stateReader.GetRegistryKeyValue("intelDataReservedObjPath", string.Empty);
-                    _wovAppConfiguration.intelDataBlobObjPath = m_stateReader.GetRegistryKeyValue("intelDataBlobObjPath", string.Empty);
+                    _wovAppConfiguration.intelDataReservedObjPath = m_stateReader.GetRegistryKeyValue("intelDataReservedObjPath", (string)null);
+                    _wovAppConfiguration.intelDataBlobObjPath = m_stateReader.GetRegistryKeyValue("intelDataBlobObjPath", (string)null);
                     _wovAppConfiguration.microphonePolicy = (uint)m_stateReader.GetRegistryKeyValue("microphonePolicy", 0);
                     _wovAppConfiguration.useInitialStartupCmd = m_stateReader.GetRegistryKeyValue("useInitialStartupCmd", 0) != 0;
                     return CalrinoAudioTypes.eWoVSetupErrorCodes.WOV_SETUP_SUCCESS;
