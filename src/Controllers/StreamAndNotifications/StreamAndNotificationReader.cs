@@ -193,6 +193,11 @@ namespace MiteRia.Controllers.StreamAndNotifications
                 return CalrinoAudioTypes.eAudioErrorCodes.AUDIO_ERROR_NOTIFICATIONS_ARE_DISABLED;
             }
 
+            if (!AreNotificationsEnabled)
+            {
+                return CalrinoAudioTypes.eAudioErrorCodes.AUDIO_ERROR_NOTIFICATIONS_ARE_DISABLED;
+            }
+
             CalrinoAudioTypes.eAudioErrorCodes result = CalrinoAudioTypes.eAudioErrorCodes.AUDIO_SUCCESS;
 
             lock (m_streamStateLock)
