@@ -12,6 +12,7 @@ using MiteRia.MeetingTranscription.Feature;
 using MiteRia.Detector.Feature;
 using MiteRia.Aca2.Aca2Feature;
 using MiteRia.NoiseLevelDetector.Feature;
+using MiteRia.Feature.Wov;
 
 
 namespace MiteRia.Core.Builders
@@ -108,6 +109,10 @@ namespace MiteRia.Core.Builders
                 m_serviceCore.MicrophoneAccessVerifier);
             nldFeature.Initialize();
             m_serviceCore.Features.Add(nldFeature);
+            var wovFeature = new WovFeature(m_serviceCore.IoctlManager, m_serviceCore.StorageController, m_serviceCore.EndpointActionScheduler);
+            m_serviceCore.Features.Add(wovFeature);
+            wovFeature.Initialize();
+            m_serviceCore.RpcServer?.SetProxy(wovFeature);
         }
 
         /// <summary>
