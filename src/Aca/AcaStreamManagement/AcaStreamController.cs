@@ -6,6 +6,7 @@ using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.AcaStreamManagement.StreamConfigurators;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Aca.EndpointManagement;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 
@@ -21,7 +22,7 @@ namespace MiteRia.Aca.AcaStreamManagement
         private readonly IAcaEndpointSelector m_acaEndpointSelector;
         private List<IAcaRequest> m_activeRequests = new List<IAcaRequest>();
         private List<IAcaStreamConfigurator> m_configurators;
-        private EndpointProxy m_currentEndpoint;
+        private IKsEndpointProxy m_currentEndpoint;
 
         public AcaStreamController(IAcaEndpointSelector _acaEndpointSelector,
             List<IAcaStreamConfigurator> _configurators)

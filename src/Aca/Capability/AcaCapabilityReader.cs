@@ -1,5 +1,6 @@
 using FenmeDor.DataTypes;
 using MiteRia.Aca.KsProperty;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using System;
@@ -31,7 +32,7 @@ namespace MiteRia.Aca.Capability
         /// Fills the dictionary of modules supported by the driver on each known mode.
         /// </summary>
         /// <returns>Status of reading.</returns>
-        public AcaStatus AcaDetectorGetCaps(EndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules)
+        public AcaStatus AcaDetectorGetCaps(IKsEndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules)
         {
             // An empty mode list leaves the dictionary untouched and returns success.
             var result = AcaStatus.AcaStatusSuccess;
@@ -64,7 +65,7 @@ namespace MiteRia.Aca.Capability
         /// <param name="_mode">Mode.</param>
         /// <param name="_supportedModules">Supported module out list.</param>
         /// <returns>Status of reading.</returns>
-        private AcaStatus GetSupportedModulesOnMode(EndpointProxy _endpointProxy, Guid _mode, out List<Guid> _supportedModules)
+        private AcaStatus GetSupportedModulesOnMode(IKsEndpointProxy _endpointProxy, Guid _mode, out List<Guid> _supportedModules)
         {
             _supportedModules = new List<Guid>();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FenmeDor.DataTypes;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.Capability
@@ -10,7 +11,7 @@ namespace MiteRia.Aca.Capability
     /// </summary>
     public interface IAcaCapabilityReader
     {
-        AcaStatus AcaDetectorGetCaps(EndpointProxy _endpointProxy,
+        AcaStatus AcaDetectorGetCaps(IKsEndpointProxy _endpointProxy,
             ref Dictionary<Guid, List<Guid>> _supportedModules);
     }
 }

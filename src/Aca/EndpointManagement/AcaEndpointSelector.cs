@@ -1,9 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.EndpointManagement
 {
-    public class AcaEndpointSelector : IAcaEndpointSelector
+    public class AcaEndpointSelector : IAcaEndpointSelector, IEndpointSelector
     {
         private IAcaEndpointSelectionPolicy m_endpointSelectionPolicy;
         private IEndpointDeviceManager m_endpointDeviceManager;
@@ -18,11 +20,16 @@ namespace MiteRia.Aca.EndpointManagement
         /// The device manager supplies the list and the injected policy picks one endpoint from it.
         /// The result may be null.
         /// </summary>
-        public EndpointProxy GetAcaEndpoint()
+        public IKsEndpointProxy GetAcaEndpoint()
         {
-            m_endpointDeviceManager.GetEndpoints(out var endpointList);
+            m_endpointDeviceManager.GetEndpoint(this, out var endpoint);
 
-            return m_endpointSelectionPolicy.Select(endpointList);
+            return endpoint;
+        }
+
+        public IKsEndpointProxy GetEndpoint(IEnumerable<IKsEndpointProxy> _availableEndpoints)
+        {
+            return m_endpointSelectionPolicy.Select(_availableEndpoints.ToList());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.EndpointManagement
@@ -8,6 +9,6 @@ namespace MiteRia.Aca.EndpointManagement
     /// </summary>
     public interface IAcaEndpointSelectionPolicy
     {
-        EndpointProxy Select(List<EndpointProxy> _endpointProxyList);
+        IKsEndpointProxy Select(List<IKsEndpointProxy> _endpointProxyList);
     }
 }

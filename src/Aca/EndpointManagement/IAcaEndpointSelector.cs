@@ -1,9 +1,10 @@
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.EndpointManagement
 {
     public interface IAcaEndpointSelector
     {
-        EndpointProxy GetAcaEndpoint();
+        IKsEndpointProxy GetAcaEndpoint();
     }
 }

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.EndpointManagement
 {
     public class IntegratedArraySelectionPolicy : IAcaEndpointSelectionPolicy
     {
-        public EndpointProxy Select(List<EndpointProxy> _endpointProxyList)
+        public IKsEndpointProxy Select(List<IKsEndpointProxy> _endpointProxyList)
         {
             // Returns the first integrated array in list order, or null when there is none.
             return _endpointProxyList.FirstOrDefault((ep) => ep.IsIntegratedArray);

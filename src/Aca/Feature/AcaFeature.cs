@@ -12,7 +12,6 @@ using MiteRia.Core.DataTypes;
 using MiteRia.Core.EndpointManagement;
 using MiteRia.Core.DriverRelatedStuff;
 using MiteRia.ControlModuleWrapper.Ioctl;
-using MiteRia.Factory;
 using MiteRia.Logger;
 using MiteRia.Proxy.AcaProxy;
 using MiteRia.Aca.KsProperty;
@@ -79,7 +78,7 @@ namespace MiteRia.Aca.Feature
             }
         }
 
-        public bool Initialize()
+        public void Initialize()
         {
             AudioServiceLogger.Instance.LogInfoMessage(
                 "Initializing feature: " + Name + ".", ServiceLogComponentsMask.AudioService);
@@ -133,7 +132,7 @@ namespace MiteRia.Aca.Feature
             catch (Exception ex)
             {
                 // Every failure ends here and is logged at info level; the caller learns of it
-                // only from the false return value.
+                // only from IsInitialized.
                 AudioServiceLogger.Instance.LogInfoMessage(
                     $"Failed to initialize {Name} feature:\n{ex}.", ServiceLogComponentsMask.AudioService);
                 IsInitialized = false;
@@ -141,11 +140,9 @@ namespace MiteRia.Aca.Feature
 
             AudioServiceLogger.Instance.LogInfoMessage(
                 $"{Name} is initialized: {IsInitialized}.", ServiceLogComponentsMask.AudioService);
-
-            return IsInitialized;
         }
 
-        public bool Uninitialize()
+        public void Uninitialize()
         {
             AudioServiceLogger.Instance.LogInfoMessage(
                 "Uninitializing feature: " + Name + ".", ServiceLogComponentsMask.AudioService);
@@ -163,14 +160,11 @@ namespace MiteRia.Aca.Feature
                 // Rebuilding with the mock builder replaces the collaborators, so later calls on
                 // this feature reach the mock implementations and not the driver.
                 m_mockAcaFeatureBuilder.Build(this);
-
-                return true;
             }
             catch (Exception ex)
             {
                 AudioServiceLogger.Instance.LogInfoMessage(
                     $"Failed to uninitialize {Name} feature:\n{ex}.", ServiceLogComponentsMask.AudioService);
-                return false;
             }
         }
 

@@ -18,6 +18,7 @@ using MiteRia.ControlModuleWrapper;
 using MiteRia.ControlModuleWrapper.DllClientWrapper;
 using MiteRia.DataTypes;
 using MiteRia.OedNotifications;
+using MiteRia.WovNotification;
 using MiteRia.Proxy.ClientsCleaner;
 
 namespace MiteRia.Aca.Feature
@@ -98,7 +99,7 @@ namespace MiteRia.Aca.Feature
 
         private void BuildEndpointSelector(IAcaFeature _acaFeature)
         {
-            IEndpointSelectionPolicy _endpointSelectorPolicy = new IntegratedArraySelectionPolicy();
+            IAcaEndpointSelectionPolicy _endpointSelectorPolicy = new IntegratedArraySelectionPolicy();
             _acaFeature.EndpointSelector = new AcaEndpointSelector(_endpointSelectorPolicy, _acaFeature.EndpointManager);
         }
 

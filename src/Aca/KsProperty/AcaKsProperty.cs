@@ -1,7 +1,9 @@
 using FenmeDor.DataTypes;
 using MiteRia.Aca.DataTypes;
 using MiteRia.ControlModuleWrapper;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
+using MiteRia.DataTypes.KsProperty;
 using MiteRia.Logger;
 using System;
 using System.Runtime.InteropServices;
@@ -33,7 +35,7 @@ namespace MiteRia.Aca.KsProperty
         /// <param name="_endpointProxy">Endpoint.</param>
         /// <param name="_modeId">Mode Id.</param>
         /// <returns>Ks Property status.</returns>
-        public AcaStatus AcaArm(EndpointProxy _endpointProxy, Guid _modeId)
+        public AcaStatus AcaArm(IKsEndpointProxy _endpointProxy, Guid _modeId)
         {
             // Arm sends the mode GUID as the payload of property Id 0 in the detector property
             // set, addressed to the endpoint's detection pin.
@@ -47,14 +49,13 @@ namespace MiteRia.Aca.KsProperty
                 var ksPinProperty = new KspPin
                 {
                     Property = { Set = AcaGuids.FenmeDorPropertySetId, Id = 0u, Flags = 2u },
-                    PinId = _endpointProxy.AcaPinId,
+                    PinId = _endpointProxy.GetPinId(PinType.ACA),
                 };
                 var ksPinPropertyBuffer = new PtrToStructSafeHandle<KspPin>(ksPinProperty);
 
                 // Only a positive KS error counts as failure; zero and negative results leave the
                 // status at success.
-                var ksError = m_ksPropertyWrapper.KsPropertyCall(
-                        _endpointProxy.WaveKsControl,
+                var ksError = _endpointProxy.KsWavePropertyCall(
                         ksPinPropertyBuffer.DangerousGetHandle(),
                         (UInt32)Marshal.SizeOf(typeof(KspPin)),
                         modeBuffer.DangerousGetHandle(),
@@ -83,7 +84,7 @@ namespace MiteRia.Aca.KsProperty
         /// <param name="_endpointProxy">Endpoint.</param>
         /// <param name="_modeId">Mode Id.</param>
         /// <returns>Ks Property status.</returns>
-        public AcaStatus AcaDisarm(EndpointProxy _endpointProxy, Guid _modeId)
+        public AcaStatus AcaDisarm(IKsEndpointProxy _endpointProxy, Guid _modeId)
         {
             // Disarm mirrors arm except for property Id 1, so both methods must keep the same set,
             // flags and pin addressing.
@@ -95,12 +96,11 @@ namespace MiteRia.Aca.KsProperty
                 var ksPinProperty = new KspPin
                 {
                     Property = { Set = AcaGuids.FenmeDorPropertySetId, Id = 1u, Flags = 2u },
-                    PinId = _endpointProxy.AcaPinId,
+                    PinId = _endpointProxy.GetPinId(PinType.ACA),
                 };
                 var ksPinPropertyBuffer = new PtrToStructSafeHandle<KspPin>(ksPinProperty);
 
-                var ksError = m_ksPropertyWrapper.KsPropertyCall(
-                        _endpointProxy.WaveKsControl,
+                var ksError = _endpointProxy.KsWavePropertyCall(
                         ksPinPropertyBuffer.DangerousGetHandle(),
                         (UInt32)Marshal.SizeOf(typeof(KspPin)),
                         modeBuffer.DangerousGetHandle(),
@@ -130,7 +130,7 @@ namespace MiteRia.Aca.KsProperty
         /// <param name="_mode">Mode to query.</param>
         /// <param name="_propertyData">PropertyData.</param>
         /// <returns>Success or failure.</returns>
-        public AcaStatus GetAcaModeCapabilities(EndpointProxy _endpointProxy, Guid _mode, out ManagedMemoryRegion _propertyData)
+        public AcaStatus GetAcaModeCapabilities(IKsEndpointProxy _endpointProxy, Guid _mode, out ManagedMemoryRegion _propertyData)
         {
             // Two-phase read: the size query comes first, then a buffer of exactly that size is
             // filled with the per-mode module list.
@@ -143,10 +143,10 @@ namespace MiteRia.Aca.KsProperty
             // The mode GUID travels inside the request structure after the pin header, so the
             // request size is that of the combined structure.
             KspPinMode ksProperty = new KspPinMode();
-            ksProperty.KspPin.Property.Set = KsGuids.KsPropSetIdAudioProcessing;
+            ksProperty.KspPin.Property.Set = KsCalrinoAudioProcessing.KSPROPSETID_IntelAudioProcessing;
             ksProperty.KspPin.Property.Id = 1u;
             ksProperty.KspPin.Property.Flags = 1u;
-            ksProperty.KspPin.PinId = _endpointProxy.AcaPinId;
+            ksProperty.KspPin.PinId = _endpointProxy.GetPinId(PinType.ACA);
             ksProperty.Mode = _mode;
 
             var ksPropertyBuffer = new PtrToStructSafeHandle<KspPinMode>(ksProperty);
@@ -158,11 +158,10 @@ namespace MiteRia.Aca.KsProperty
                 //
                 // Get Property size.
                 //
-                var ksError = m_ksPropertyWrapper.KsPropertyGetSizeCall(
-                                _endpointProxy.WaveKsControl,
+                var ksError = _endpointProxy.KsWavePropertyGetSizeCall(
                                 ksPropertyBuffer.DangerousGetHandle(),
                                 (UInt32)Marshal.SizeOf(typeof(KspPinMode)),
-                                ref propertySize);
+                                out propertySize);
 
                 if (ksError > 0)
                 {
@@ -173,7 +172,7 @@ namespace MiteRia.Aca.KsProperty
                 }
                 else if (propertySize == 0)
                 {
-                    AudioServiceLogger.Instance.LogErrorMessage(string.Format("No modules supported on pin: {0}, with mode: {1}", _endpointProxy.AcaPinId, _mode),
+                    AudioServiceLogger.Instance.LogErrorMessage(string.Format("No modules supported on pin: {0}, with mode: {1}", _endpointProxy.GetPinId(PinType.ACA), _mode),
                         ServiceLogComponentsMask.AudioService);
                 }
                 else
@@ -184,8 +183,7 @@ namespace MiteRia.Aca.KsProperty
                     //
                     // Try to actually get the property.
                     //
-                    ksError = m_ksPropertyWrapper.KsPropertyCall(
-                                _endpointProxy.WaveKsControl,
+                    ksError = _endpointProxy.KsWavePropertyCall(
                                 ksPropertyBuffer.DangerousGetHandle(),
                                 (UInt32)Marshal.SizeOf(typeof(KspPinMode)),
                                 _propertyData.Memory.Data,

@@ -1,5 +1,6 @@
 using System;
 using FenmeDor.DataTypes;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.KsProperty
@@ -10,10 +11,10 @@ namespace MiteRia.Aca.KsProperty
     /// </summary>
     public interface IAcaKsProperty
     {
-        AcaStatus GetAcaModeCapabilities(EndpointProxy _endpointProxy, Guid _mode, out ManagedMemoryRegion _propertyData);
+        AcaStatus GetAcaModeCapabilities(IKsEndpointProxy _endpointProxy, Guid _mode, out ManagedMemoryRegion _propertyData);
 
-        AcaStatus AcaArm(EndpointProxy _endpointProxy, Guid _modeId);
+        AcaStatus AcaArm(IKsEndpointProxy _endpointProxy, Guid _modeId);
 
-        AcaStatus AcaDisarm(EndpointProxy _endpointProxy, Guid _modeId);
+        AcaStatus AcaDisarm(IKsEndpointProxy _endpointProxy, Guid _modeId);
     }
 }

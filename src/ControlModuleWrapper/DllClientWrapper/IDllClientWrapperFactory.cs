@@ -1,7 +1,7 @@
 namespace MiteRia.ControlModuleWrapper.DllClientWrapper
 {
     /// <summary>
-    /// Builds one wrapper of type T for a library path.
+    /// Creates the client wrapper of one library file.
     /// </summary>
     public interface IDllClientWrapperFactory<T>
     {

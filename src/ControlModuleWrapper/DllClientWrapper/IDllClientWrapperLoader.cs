@@ -2,11 +2,11 @@ using System.Collections.Generic;
 
 namespace MiteRia.ControlModuleWrapper.DllClientWrapper
 {
+    /// <summary>
+    /// Finds the libraries installed in a directory and gives each its client wrapper.
+    /// </summary>
     public interface IDllClientWrapperLoader<T>
     {
-        /// <summary>
-        /// One path can yield several wrappers.
-        /// </summary>
-        List<T> LoadDllClientWrappers(string _dllPath);
+        List<T> LoadDllClientWrappers(string _dllDirectory);
     }
 }

@@ -9,6 +9,7 @@ namespace FenmeDor.DataTypes
         /// </summary>
         AcaStatusBufferTooSmall = -1,
         AcaStatusSuccess = 0,
+        AcaStatusOk = AcaStatusSuccess,
         AcaStatusError = 1,
         AcaStatusInvalidConfig = 2,
         AcaStatusMissingConfigData = 3,

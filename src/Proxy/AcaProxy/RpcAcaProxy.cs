@@ -27,7 +27,7 @@ namespace MiteRia.Proxy.AcaProxy
         private AcaUnregisterNotificationHandleDelegate m_acaUnregisterNotificationHandleDelegate;
         private AcaStartSoundDetectDelegate m_acaStartSoundDetectDelegate;
         private AcaStopSoundDetectDelegate m_acaStopSoundDetectDelegate;
-        private AcaSetIpParamDelegate m_acaSetIpParamDelegate;
+        private AcaSetIpPramDelegate m_acaSetIpParamDelegate;
         private AcaGetIpParamDelegate m_acaGetIpParamDelegate;
         private AcaContextQueryDelegate m_acaContextQueryDelegate;
         private GetAcaApiVersionDelegate m_getAcaApiVersionDelegate;
@@ -54,7 +54,7 @@ namespace MiteRia.Proxy.AcaProxy
 
         [DllImport("RpcServer.dll", CharSet = CharSet.Unicode)]
         private static extern int SetAcaProxyAcaSetIpParamDelegate(
-            AcaSetIpParamDelegate _acaSetIpParamDelegate);
+            AcaSetIpPramDelegate _acaSetIpParamDelegate);
 
         [DllImport("RpcServer.dll", CharSet = CharSet.Unicode)]
         private static extern int SetAcaProxyAcaGetIpParamDelegate(
@@ -85,7 +85,7 @@ namespace MiteRia.Proxy.AcaProxy
             m_acaStartSoundDetectDelegate = new AcaStartSoundDetectDelegate(ACAStartSoundDetect);
             m_acaStopSoundDetectDelegate = new AcaStopSoundDetectDelegate(ACAStopSoundDetect);
             m_acaGetIpParamDelegate = new AcaGetIpParamDelegate(ACAGetIpParam);
-            m_acaSetIpParamDelegate = new AcaSetIpParamDelegate(ACASetIpParam);
+            m_acaSetIpParamDelegate = new AcaSetIpPramDelegate(ACASetIpParam);
             m_acaContextQueryDelegate = new AcaContextQueryDelegate(ACAContextQuery);
             m_getAcaApiVersionDelegate = new GetAcaApiVersionDelegate(GetAcaApiVersion);
 
@@ -186,10 +186,19 @@ namespace MiteRia.Proxy.AcaProxy
             return m_acaProxy.ACASetIpParam(_appId, _moduleId, _paramId, _paramValue, _paramSize);
         }
 
+        /// <summary>
+        /// A value the proxy hands back is passed on as native memory the RPC server frees.
+        /// </summary>
         private uint ACAGetIpParam(
-            Guid _appId, Guid _moduleId, uint _paramId, ref byte[] _paramValue, ref uint _paramSize)
+            Guid _appId, Guid _moduleId, uint _paramId, ref IntPtr _paramValue, ref uint _paramSize)
         {
-            return m_acaProxy.ACAGetIpParam(_appId, _moduleId, _paramId, ref _paramValue, ref _paramSize);
+            byte[] paramValue = null;
+            var result = m_acaProxy.ACAGetIpParam(_appId, _moduleId, _paramId, ref paramValue, ref _paramSize);
+            if (paramValue != null)
+            {
+                _paramValue = paramValue.ToIntPtr();
+            }
+            return result;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using FenmeDor.DataTypes;
 using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Core.DriverRelatedStuff;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 
@@ -21,7 +22,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
             m_modeManager = _modeManager;
         }
 
-        protected override AcaStatus ConfigureMethod(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy)
+        protected override AcaStatus ConfigureMethod(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy)
         {
             // InsufficientResources is the result when the mode manager has no free mode for this
             // module.
@@ -40,7 +41,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         /// Always reports success. ModeId is reset to Guid.Empty, so the mode cannot be freed a
         /// second time by this request.
         /// </summary>
-        protected override AcaStatus DeConfigureMethod(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy)
+        protected override AcaStatus DeConfigureMethod(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy)
         {
             var freedMode = _request.ModeId;
             m_modeManager.FreeMode(_request.Description.ModuleId, _request.ModeId);
@@ -50,7 +51,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
             return AcaStatus.AcaStatusSuccess;
         }
 
-        protected override bool IsRequired(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy)
+        protected override bool IsRequired(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy)
         {
             return true;
         }

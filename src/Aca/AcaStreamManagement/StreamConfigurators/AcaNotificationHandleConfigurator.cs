@@ -4,6 +4,7 @@ using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Aca.Notification;
 using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 
@@ -28,7 +29,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         }
 
         protected override AcaStatus ConfigureMethod(IAcaPhysicalRequest _acaPhysicalRequest,
-            EndpointProxy _endpointProxy)
+            IKsEndpointProxy _endpointProxy)
         {
             if (IsConfigured)
             {
@@ -62,7 +63,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         }
 
         protected override AcaStatus DeConfigureMethod(IAcaPhysicalRequest _acaPhysicalRequest,
-            EndpointProxy _endpointProxy)
+            IKsEndpointProxy _endpointProxy)
         {
             if (!IsConfigured)
             {
@@ -91,7 +92,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
             return AcaStatus.AcaStatusSuccess;
         }
 
-        protected override bool IsRequired(IAcaPhysicalRequest _acaPhysicalRequest, EndpointProxy _endpointProxy)
+        protected override bool IsRequired(IAcaPhysicalRequest _acaPhysicalRequest, IKsEndpointProxy _endpointProxy)
         {
             return true;
         }

@@ -1,5 +1,6 @@
 using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.DataTypes;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using FenmeDor.DataTypes;
@@ -12,10 +13,10 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
     /// </summary>
     public abstract class AcaStreamConfigurator : IAcaStreamConfigurator
     {
-        protected abstract AcaStatus ConfigureMethod(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy);
-        protected abstract AcaStatus DeConfigureMethod(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy);
+        protected abstract AcaStatus ConfigureMethod(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy);
+        protected abstract AcaStatus DeConfigureMethod(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy);
 
-        protected abstract bool IsRequired(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy);
+        protected abstract bool IsRequired(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy);
         public AcaStreamConfiguratorType ConfiguratorType { get; }
         public AcaStreamConfiguratorSequence ConfiguratorSequence { get; }
         public string Name { get; }
@@ -37,7 +38,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         /// Logs Start and End around the call, so the log shows which configurator was running if
         /// it hangs or throws.
         /// </summary>
-        public AcaStatus Configure(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy)
+        public AcaStatus Configure(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy)
         {
             AudioServiceLogger.Instance.LogInfoMessage(Name + "::Configure Start.", ServiceLogComponentsMask.AcaStreamConfiguration);
             var ret = ConfigureMethod(_request, _endpointProxy);
@@ -45,7 +46,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
             return ret;
         }
 
-        public AcaStatus DeConfigure(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy)
+        public AcaStatus DeConfigure(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy)
         {
             AudioServiceLogger.Instance.LogInfoMessage(Name + "::DeConfigure Start.", ServiceLogComponentsMask.AcaStreamConfiguration);
             var ret = DeConfigureMethod(_request, _endpointProxy);

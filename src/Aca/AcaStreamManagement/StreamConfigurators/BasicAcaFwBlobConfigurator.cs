@@ -6,6 +6,7 @@ using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Aca.KsProperty;
 using MiteRia.ControlModuleWrapper.Ioctl;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 
@@ -32,7 +33,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         }
 
         protected override AcaStatus ConfigureMethod(IAcaPhysicalRequest _acaPhysicalRequest,
-            EndpointProxy _endpointProxy)
+            IKsEndpointProxy _endpointProxy)
         {
             if (!IsRequired(_acaPhysicalRequest, _endpointProxy))
             {
@@ -89,7 +90,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
         }
 
         protected override AcaStatus DeConfigureMethod(IAcaPhysicalRequest _acaPhysicalRequest,
-            EndpointProxy _endpointProxy)
+            IKsEndpointProxy _endpointProxy)
         {
             if (!IsRequired(_acaPhysicalRequest, _endpointProxy))
             {
@@ -109,7 +110,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
             return ret;
         }
 
-        protected override bool IsRequired(IAcaPhysicalRequest _acaPhysicalRequest, EndpointProxy _endpointProxy)
+        protected override bool IsRequired(IAcaPhysicalRequest _acaPhysicalRequest, IKsEndpointProxy _endpointProxy)
         {
             return true;
         }

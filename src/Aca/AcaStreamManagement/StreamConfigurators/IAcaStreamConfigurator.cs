@@ -1,6 +1,7 @@
 using FenmeDor.DataTypes;
 using MiteRia.Aca.AcaRequest;
 using MiteRia.Aca.DataTypes;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
@@ -12,7 +13,7 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
     public interface IAcaStreamConfigurator
     {
         AcaStreamConfiguratorType ConfiguratorType { get; }
-        AcaStatus Configure(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy);
-        AcaStatus DeConfigure(IAcaPhysicalRequest _request, EndpointProxy _endpointProxy);
+        AcaStatus Configure(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy);
+        AcaStatus DeConfigure(IAcaPhysicalRequest _request, IKsEndpointProxy _endpointProxy);
     }
 }
