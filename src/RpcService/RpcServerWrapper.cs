@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using MiteRia.Aca.Feature;
 using MiteRia.Feature;
 using MiteRia.Feature.Wov;
 using MiteRia.Logger;
 using MiteRia.Proxy;
+using MiteRia.Proxy.AcaProxy;
 using MiteRia.Proxy.ClientProxy;
 using MiteRia.Proxy.MultiPaSetupProxy;
 
@@ -48,6 +50,14 @@ namespace MiteRia.RpcService
                     clientProxy.Init();
                     m_rpcProxies.Add(clientProxy);
                 }
+            }
+
+            var acaFeature = _feature as IAcaFeature;
+            if (acaFeature?.Proxy != null)
+            {
+                var acaProxy = new RpcAcaProxy(acaFeature.Proxy);
+                acaProxy.Init();
+                m_rpcProxies.Add(acaProxy);
             }
 
             AudioServiceLogger.Instance.LogInfoMessage($"RPC proxies of feature {_feature.Name} registered.");

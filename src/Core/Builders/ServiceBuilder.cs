@@ -13,6 +13,7 @@ using MiteRia.Detector.Feature;
 using MiteRia.Aca2.Aca2Feature;
 using MiteRia.NoiseLevelDetector.Feature;
 using MiteRia.Feature.Wov;
+using MiteRia.Aca.Feature;
 
 
 namespace MiteRia.Core.Builders
@@ -109,6 +110,10 @@ namespace MiteRia.Core.Builders
                 m_serviceCore.MicrophoneAccessVerifier);
             nldFeature.Initialize();
             m_serviceCore.Features.Add(nldFeature);
+            var acaFeature = new AcaFeature(new AcaFeatureBuilder(m_serviceCore), new AcaFeatureMockBuilder());
+            acaFeature.Initialize();
+            m_serviceCore.Features.Add(acaFeature);
+            m_serviceCore.RpcServer?.SetProxy(acaFeature);
             var wovFeature = new WovFeature(m_serviceCore.IoctlManager, m_serviceCore.StorageController, m_serviceCore.EndpointActionScheduler);
             m_serviceCore.Features.Add(wovFeature);
             wovFeature.Initialize();

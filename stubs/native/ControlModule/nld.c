@@ -96,6 +96,7 @@ static uint32_t nld_set(void *ks, const ks_property *prop, uint32_t prop_size, v
                         uint32_t data_size, uint32_t *returned)
 {
     const ksp_pin_mode *p = (const ksp_pin_mode *)prop;
+    if (prop_size >= sizeof(ksp_pin) && p->Pin.PinId != NLD_PIN) return KS_STATUS_NOT_FOUND;   /* e.g. the ACA pin */
     if (prop_size < sizeof(*p) || p->Pin.PinId != NLD_PIN || !(prop->Flags & KSPROPERTY_TYPE_SET) ||
         data_size < sizeof(stub_guid) || !same(data, &mode_id))
         return ST_INVALID_REQUEST;
