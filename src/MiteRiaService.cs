@@ -4,6 +4,7 @@ namespace MiteRia
     using System.ServiceProcess;
     using MiteRia.Core;
     using MiteRia.Core.Builders;
+    using MiteRia.DataTypes;
     using MiteRia.Logger;
 
     /// <summary>
@@ -51,6 +52,15 @@ namespace MiteRia
         protected override bool OnPowerEvent(PowerBroadcastStatus _powerStatus)
         {
             return m_serviceCore?.HandlePowerEvent(_powerStatus) ?? true;
+        }
+
+        /// <summary>
+        /// The host's power-setting notification for the display state (GUID_CONSOLE_DISPLAY_STATE)
+        /// calls this with the state it carries; ServiceBase has no override for it.
+        /// </summary>
+        public void OnMonitorPowerEvent(MonitorPowerState _state)
+        {
+            m_serviceCore?.HandleMonitorPowerEvent(_state);
         }
 
         protected override void OnSessionChange(SessionChangeDescription _changeDescription)

@@ -5,6 +5,7 @@ namespace MiteRia.Core
     using MiteRia.Feature;
     using System.ServiceProcess;
     using MiteRia.Core.Controllers;
+    using MiteRia.Core.DataTypes;
     using MiteRia.Core.Controllers.RegistryControl;
     using MiteRia.Core.Controllers.StorageControl;
     using MiteRia.Core.EndpointManagement;
@@ -28,9 +29,17 @@ namespace MiteRia.Core
         public IIoctlManager IoctlManager { get; set; }
         public List<IFeature> Features { get; } = new List<IFeature>();
 
-        public EventHandler<uint> OnSessionLogoff { get; }
-        public EventHandler<PowerBroadcastStatus> OnPowerEvent { get; }
-        public EventHandler<MonitorPowerState> OnMonitorPowerEvent { get; }
+        public EventHandler<uint> OnSessionLogoff => (_sender, _sid) => NotifyFeatures(CoreEventType.SessionLogoff, _sid);
+        public EventHandler<PowerBroadcastStatus> OnPowerEvent => (_sender, _status) => NotifyFeatures(CoreEventType.PowerEvent, _status);
+        public EventHandler<MonitorPowerState> OnMonitorPowerEvent => (_sender, _state) => NotifyFeatures(CoreEventType.MonitorPowerEvent, _state);
+
+        /// <summary>
+        /// Hands the event to each feature that returns a handler for its type.
+        /// </summary>
+        private void NotifyFeatures(CoreEventType _eventType, object _argument)
+        {
+            Features.ForEach(feature => feature.GetFunctionDelegate(_eventType)?.Invoke(_argument));
+        }
 
         /// <summary>
         /// Tears down in a fixed order: RPC first so no new remote calls arrive, then the features, then storage,

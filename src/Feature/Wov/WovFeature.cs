@@ -131,10 +131,34 @@ namespace MiteRia.Feature.Wov
 
         /// <summary>
         /// The WoV stack follows endpoint changes itself, through its endpoint action controller.
+        /// On session logoff the user's sessions go and the HWKWS assistant is unsubscribed; monitor
+        /// off migrates the HPAL stream to LPAL, monitor on reverts it.
         /// </summary>
         public Action<object> GetFunctionDelegate(CoreEventType _eventType)
         {
-            return null;
+            switch (_eventType)
+            {
+                case CoreEventType.SessionLogoff:
+                    return _sid =>
+                    {
+                        m_wovSessionManager?.RemoveSessionsOwnedByTheUser((uint)_sid);
+                        new IntelMultiPaSetupProxyImplementation(m_wovSessionManager).AssistantUnsubscribe(PersonalAssistant.HwkwsAssistant.Id);
+                    };
+                case CoreEventType.MonitorPowerEvent:
+                    return _state =>
+                    {
+                        if ((MonitorPowerState)_state == MonitorPowerState.Off)
+                        {
+                            m_endpointActionController?.MigrateHpalToLpal();
+                        }
+                        else if ((MonitorPowerState)_state == MonitorPowerState.On)
+                        {
+                            m_endpointActionController?.RevertHpal2LpalMigration();
+                        }
+                    };
+                default:
+                    return null;
+            }
         }
 
         public void Dispose()

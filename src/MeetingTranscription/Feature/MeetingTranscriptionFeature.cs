@@ -84,7 +84,7 @@ namespace MiteRia.MeetingTranscription.Feature
 
         public Action<object> GetFunctionDelegate(Core.DataTypes.CoreEventType _eventType)
         {
-            throw new NotImplementedException();
+            return null;
         }
 
         public void Dispose()
