@@ -130,7 +130,13 @@ static int is_array(const uint16_t *device_id)
 
 int32_t IsCaptureDevice(struct wov_control *h, const uint16_t *device_id) { return is_array(device_id); }
 int32_t IsLpCapableDevice(struct wov_control *h, const uint16_t *device_id) { return is_array(device_id); }
-int32_t ActivateDevice(struct wov_control *h, const uint16_t *device_id) { return is_array(device_id) && endpoint_is_active(); }
+/* Activating the returned array is the WoV capable device's arrival: the config event is signalled. */
+int32_t ActivateDevice(struct wov_control *h, const uint16_t *device_id)
+{
+    int active = is_array(device_id) && endpoint_is_active();
+    if (active && h->config_event) stub_mono_event_set(h->config_event);
+    return active;
+}
 void AddDevice(struct wov_control *h, const uint16_t *device_id) {}
 
 int32_t RemoveDevice(struct wov_control *h, const uint16_t *device_id, int32_t *devices_left)
