@@ -68,6 +68,38 @@ namespace MiteRia.Tests
             }
         }
 
+        [Fact]
+        public void RemovedArrayMovesFeaturesToDummyProxiesAndWovToMigrationAndBack()
+        {
+            IServiceCore core = ServiceInitializer.Initialize(new LegacyServiceBuilder());
+            try
+            {
+                string log = core.StorageController.MutableStorage.GetFileFullPath("MiteRia.log");
+                Assert.True(Within(() => TestEnvironment.Call("NLDGetApiVersion") == "OK 0 1 1"));
+                Assert.EndsWith("state 4", TestEnvironment.Call("endpoint_remove", true));
+                Assert.True(Within(() => TestEnvironment.Call("NLDGetApiVersion") == "OK 1 0 0"));
+                Assert.Contains("Endpoint migration state: Initial -> StreamSuspended.", File.ReadAllText(log));
+
+                Assert.EndsWith("state 1", TestEnvironment.Call("endpoint_add", true));
+                Assert.True(Within(() => TestEnvironment.Call("NLDGetApiVersion") == "OK 0 1 1"));
+                Assert.True(Within(() => File.ReadAllText(log).Contains("Device event detected, configuring the WOV feature...")));
+                Assert.Contains("Endpoint migration state: StreamResumed -> Initial.", File.ReadAllText(log));
+            }
+            finally
+            {
+                core.Dispose();
+            }
+        }
+
+        private static bool Within(Func<bool> _condition)
+        {
+            for (int i = 0; i < 100 && !_condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return _condition();
+        }
+
         /// <summary>
         /// An open stream of the assistant, set up as the client proxy sets up its session.
         /// </summary>
