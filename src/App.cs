@@ -1,4 +1,4 @@
-using ModelsControllerLib;
+using IntelModelsControllerLib;
 using System;
 using System.Configuration.Install;
 using System.Runtime.CompilerServices;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using IntelEventLogger = MiteRia.Logger.AudioServiceLogger;
 
 namespace MiteRia
 {

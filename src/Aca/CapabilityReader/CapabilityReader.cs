@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using FenmeDor.DataTypes;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Aca.KsProperty;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 
@@ -27,7 +29,7 @@ namespace MiteRia.Aca.CapabilityReader
         /// error it keeps only the modes read before that failure. Dictionary.Add throws if a mode
         /// key is already present, so pass an empty dictionary.
         /// </summary>
-        public AcaStatus AcaDetectorGetCaps(EndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules)
+        public AcaStatus AcaDetectorGetCaps(IKsEndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules)
         {
             AcaStatus status = AcaStatus.AcaStatusSuccess;
 
@@ -55,7 +57,7 @@ namespace MiteRia.Aca.CapabilityReader
         /// <summary>
         /// Always hands back a list, left empty unless the buffer passes both size checks.
         /// </summary>
-        private AcaStatus GetSupportedModulesOnMode(EndpointProxy _endpointProxy, Guid _mode, out List<Guid> _supportedModules)
+        private AcaStatus GetSupportedModulesOnMode(IKsEndpointProxy _endpointProxy, Guid _mode, out List<Guid> _supportedModules)
         {
             _supportedModules = new List<Guid>();
             AcaStatus status = AcaStatus.AcaStatusSuccess;

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using FenmeDor.DataTypes;
 using MiteRia.Aca.DataTypes;
 using MiteRia.Aca.KsProperty;
+using MiteRia.Core.EndpointManagement;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Aca.CapabilityReader
@@ -15,6 +17,6 @@ namespace MiteRia.Aca.CapabilityReader
         /// <summary>
         /// The caller owns the dictionary; on failure it may be partly filled.
         /// </summary>
-        AcaStatus AcaDetectorGetCaps(EndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules);
+        AcaStatus AcaDetectorGetCaps(IKsEndpointProxy _endpointProxy, ref Dictionary<Guid, List<Guid>> _supportedModules);
     }
 }

@@ -1,10 +1,12 @@
 namespace MiteRia.Controllers.StreamAndNotifications {
     using ControlModuleWrapper;
     using DataTypes;
+    using eCalrinoEventNotificationType = MiteRia.DataTypes.eIntcEventNotificationType;
     using Logger;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Threading;
+    using MiteRia.OedNotifications;
     using WovNotification;
 
     /// <summary>

@@ -2,6 +2,7 @@ namespace MiteRia.Controllers.StreamAndNotifications {
     using Logger;
     using System;
     using System.Threading;
+    using MiteRia.OedNotifications;
     using WovNotification;
 
     public interface IWovNotificationHandler : IDisposable {

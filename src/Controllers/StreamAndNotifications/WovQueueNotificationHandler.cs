@@ -1,10 +1,11 @@
 namespace MiteRia.Controllers.StreamAndNotifications {
     using ControlModuleWrapper.Ioctl;
     using DataTypes;
-    using DataTypes.WovNotificationTypes;
+    using DataTypes.OedNotificationTypes;
     using Logger;
     using System;
     using System.Threading;
+    using MiteRia.OedNotifications;
     using WovNotification;
 
     /// <summary>

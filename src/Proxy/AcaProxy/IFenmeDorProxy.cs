@@ -1,4 +1,4 @@
-using MiteRia.Aca.DataTypes;
+using FenmeDor.DataTypes;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -418,8 +418,8 @@ namespace MiteRia.Core.Controllers.DriverControl
             if (GetKsStatus(ksStatus))
             {
                 m_ioctlManager.SetCurrentIoctlControl(ksStatus.DeviceInfo.IsLpCapable
-                    ? IoctlControlType.Lowpower
-                    : IoctlControlType.Highperformance);
+                    ? IoctlControlType.Oed
+                    : IoctlControlType.Hpal);
             }
         }
 

@@ -9,7 +9,7 @@ using MiteRia.DataTypes;
 using MiteRia.DataTypes.ComTypes;
 using MiteRia.EndpointTracking;
 using MiteRia.Logger;
-using CalrinoAudioTypes = MiteRia.ControlModuleWrapper.Ioctl.CalrinoAudioTypes;
+using CalrinoAudioTypes;
 
 namespace MiteRia.Core.Controllers.EndpointControl
 {

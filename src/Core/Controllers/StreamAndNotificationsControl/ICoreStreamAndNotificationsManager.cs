@@ -13,12 +13,12 @@ namespace MiteRia.Core.Controllers.StreamAndNotificationsControl
         event System.EventHandler StreamingStarted;
         event System.EventHandler StreamingStopped;
 
-        void SignalError(IntcAudioTypes.eAudioErrorCodes _errorCode);
+        void SignalError(CalrinoAudioTypes.eAudioErrorCodes _errorCode);
 
         void SignalDefaultEndpointDeviceChanged(KsStatus _deviceConfiguration);
 
         void ResetStreamNotifications();
-        IntcAudioTypes.eAudioErrorCodes CreateStream(StreamConfiguration _streamInfo);
+        CalrinoAudioTypes.eAudioErrorCodes CreateStream(StreamConfiguration _streamInfo);
         void DestroyStream();
     }
 }

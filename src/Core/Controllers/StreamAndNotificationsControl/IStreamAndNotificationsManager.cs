@@ -1,5 +1,5 @@
 using System;
-using IntcAudioTypes;
+using CalrinoAudioTypes;
 using MiteRia.DataTypes;
 using MiteRia.OedNotifications;
 

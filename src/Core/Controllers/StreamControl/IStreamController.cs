@@ -1,5 +1,5 @@
 using System;
-using IntcAudioTypes;
+using CalrinoAudioTypes;
 using MiteRia.DataTypes;
 
 namespace MiteRia.Core.Controllers.StreamControl

@@ -2,7 +2,8 @@ namespace MiteRia.Core.Controllers.StreamControl
 {
     using Controllers.DriverControl;
     using Controllers.StreamAndNotificationsControl;
-    using DataTypes;
+    using MiteRia.DataTypes;
+    using IntcAudioTypes = CalrinoAudioTypes;
     using Logger;
     using System;
     using System.Diagnostics;
@@ -50,17 +51,17 @@ namespace MiteRia.Core.Controllers.StreamControl
         /// <summary>
         /// Occurs when KS stream creation is started.
         /// </summary>
-        public event EventHandler<DataTypes.StreamConfiguration> OnStreamCreationStart;
+        public event EventHandler<StreamConfiguration> OnStreamCreationStart;
 
         /// <summary>
         /// Occurs when KS stream is created.
         /// </summary>
-        public event EventHandler<DataTypes.StreamConfiguration> OnStreamCreated;
+        public event EventHandler<StreamConfiguration> OnStreamCreated;
 
         /// <summary>
         /// Occurs when KS stream creation is ended.
         /// </summary>
-        public event EventHandler<DataTypes.StreamConfiguration> OnStreamCreationEnd;
+        public event EventHandler<StreamConfiguration> OnStreamCreationEnd;
 
         /// <summary>
         /// Occurs when KS stream is stopped.
