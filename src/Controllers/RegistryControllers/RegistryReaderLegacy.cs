@@ -110,11 +110,11 @@ namespace MiteRia.Controllers.RegistryControllers
         public string GetRegistryKeyPathValue(string _valueName, string _defaultValue, string _subKey = "")
         {
             // The registry read itself never throws, so a missing value falls through to the link
-            // check with the default path.
+            // check with the default path; an empty path names no file and is returned as it is.
             string path = GetRegistryKeyValue<string>(_valueName, _defaultValue, _subKey);
 
             //Check if the windows service directory path is not a reparse point
-            if (RegistryUtils.IsReparsePoint(path))
+            if (!string.IsNullOrEmpty(path) && RegistryUtils.IsReparsePoint(path))
             {
                 // Any link on the path or in a parent directory makes the whole registry value
                 // rejected in favour of the default.

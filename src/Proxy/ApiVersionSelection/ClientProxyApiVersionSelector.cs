@@ -153,7 +153,7 @@ namespace MiteRia.Proxy.ApiVersionSelection
                             "Found type: " + type.Name + " implementing interface: IIntelClientProxy",
                             ServiceLogComponentsMask.ApiDiscovery);
 
-                        var attribute = type.GetCustomAttribute<ApiSwitchTriggerAttribute>();
+                        var attribute = type.GetCustomAttribute<ApiSwitchTriggerAttribute>(false);
                         if (attribute != null)
                         {
                             AudioServiceLogger.Instance.LogVerboseMessage(

@@ -60,8 +60,11 @@ uint32_t SetTinyParameter(void *h, uint32_t feature, uint32_t id, uint32_t data,
 
 /* *blob is the caller's buffer of *size bytes (NULL: one is malloc'ed, freed by the caller with
    Marshal.FreeCoTaskMem, i.e. free()); on return *size is the number of bytes written. */
+uint32_t wov_read_notification(uint8_t *out, uint64_t *size);   /* wovstream.c */
+
 uint32_t GetBigParameter(void *h, uint32_t feature, uint32_t id, void **blob, uint64_t *size)
 {
+    if (feature == 0x10000 && id == 15 && *blob) return wov_read_notification(*blob, size);   /* WoV notifications */
     pthread_mutex_lock(&lock);
     struct param *p = find(feature, id, 0);
     uint64_t n = p ? p->size : 0;

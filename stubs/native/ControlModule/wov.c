@@ -1,5 +1,5 @@
 /* Stand-in for the wake-on-voice exports of ControlModule.dll: the WoV control of the DSP driver
-   (KS status, microphone array, pipeline and stream), the listener, the far-field (detection
+   (KS status, microphone array, pipeline and stream), the far-field (detection
    verification) client, the pre-processing library client, and the multi-channel WoV
    configuration objects (detection and speaker model configurations, serializer).
    The device is the one integrated array of endpoints.c: 2 microphones + 1 reference channel,
@@ -103,10 +103,13 @@ int32_t GetMicArray(struct wov_control *h, mic_array_geometry *g)
     return 1;
 }
 
+uint16_t wov_stream_container = 32;   /* the loaded pipeline's container bits (wovstream.c) */
+
 void LoadKsPipeline(struct wov_control *h, uint32_t mics, uint32_t refs, uint16_t bit_depth, uint16_t container,
                     uint32_t mode, int32_t preprocessed, uint32_t coordinates, int32_t *uses_pp_dll)
 {
     h->pipeline_loaded = 1;
+    wov_stream_container = container;
     *uses_pp_dll = 0;
 }
 
@@ -137,19 +140,6 @@ int32_t RemoveDevice(struct wov_control *h, const uint16_t *device_id, int32_t *
 {
     *devices_left = endpoint_is_active() ? 1 : 0;
     return is_array(device_id);
-}
-
-/* ---- listener: one per service; its per-stream calls come with the detection stream ---- */
-struct listener { void *event; };
-
-void *CreateLpalListenerInstance(void) { return calloc(1, sizeof(struct listener)); }
-void DisposeLpalListener(struct listener *l) { free(l); }
-void LCloseAllSessions(struct listener *l) {}
-
-void *LWaitHandle(struct listener *l, uint32_t pid)
-{
-    if (!l->event) l->event = stub_mono_event_create();
-    return l->event;
 }
 
 /* ---- far-field (detection verification) client: the verification library is loaded from the
@@ -203,13 +193,49 @@ uint64_t Verify(struct farfield *f, const void *in, uint64_t in_size, void *out,
 
 void Reset(struct farfield *f) {}
 
-/* ---- pre-processing library client: the library is named by path; sizes and configuration ---- */
-struct pp_client { memory_region config; };
+/* ---- pre-processing library client: the library is named by path; sizes and configuration.
+   Processing mixes the microphone channels of each multiplexed frame down to one (their mean, the
+   reference channels left out) in the output's sample size; burst processing is not supported. ---- */
+typedef struct { uint16_t tag, channels; uint32_t rate, bytes_per_sec; uint16_t block_align, bits, extra; }
+    __attribute__((packed, aligned(2))) wave_format;            /* WaveFormatEx */
+typedef struct { int32_t inputs; wave_format in, out; int32_t chunk_10ms; void *geometry; } pp_configuration;
+struct pp_client { memory_region config; pp_configuration format; };
 
 void *CreatePpDllClientInstance(const uint16_t *path) { return calloc(1, sizeof(struct pp_client)); }
 void DisposePpDllClient(struct pp_client *c) { if (c) free_region(&c->config); free(c); }
 int32_t IntelSstPreProcGetSize(struct pp_client *c, void *configuration, int32_t *size) { *size = 0; return 0; }
-int32_t IntelSstPreProcInitialize(struct pp_client *c, void **instance, void *configuration, void *logger) { *instance = c; return 0; }
+int32_t IntelSstPreProcInitialize(struct pp_client *c, void **instance, pp_configuration *configuration, void *logger)
+{
+    c->format = *configuration;
+    *instance = c;
+    return 0;
+}
+
+static int64_t sample(const uint8_t *p, int bytes)
+{
+    int64_t v = 0;
+    for (int i = 0; i < bytes; i++) v |= (int64_t)p[i] << (8 * i);
+    return v - ((v >> (8 * bytes - 1)) ? (int64_t)1 << (8 * bytes) : 0);   /* sign */
+}
+
+int32_t IntelSstPreProcProcess(struct pp_client *c, struct pp_client *instance, void **input, uint8_t *output)
+{
+    const wave_format *in = &c->format.in, *out = &c->format.out;
+    int in_bytes = in->bits / 8, out_bytes = out->bits / 8, mics = c->format.inputs;
+    if (!in_bytes || !out_bytes || mics <= 0 || mics > in->channels) return 2;   /* INTEL_SST_INVALID_PARAMETER */
+    const uint8_t *frame = *input;
+    uint32_t frames = in->rate * (uint32_t)c->format.chunk_10ms / 100;
+    for (uint32_t f = 0; f < frames; f++, frame += in->block_align, output += out_bytes) {
+        int64_t sum = 0;
+        for (int m = 0; m < mics; m++) sum += sample(frame + m * in_bytes, in_bytes);
+        int64_t v = sum / mics;
+        v = in_bytes > out_bytes ? v >> (8 * (in_bytes - out_bytes)) : v << (8 * (out_bytes - in_bytes));
+        for (int i = 0; i < out_bytes; i++) output[i] = (uint8_t)(v >> (8 * i));
+    }
+    return 0;
+}
+
+int32_t IntelSstPreProcBurstProcess(struct pp_client *c, void *instance, void *input, void *output) { return 3; }
 int32_t IntelSstPreProcSetConfig(struct pp_client *c, void *instance, void *blob, uint32_t size)
 {
     free_region(&c->config);

@@ -219,8 +219,10 @@ static void get_parameter(int argc, char **argv, char *reply, size_t cap)
 }
 RPC_CALL(GetMultiPaParameter, get_parameter_slot, get_parameter)
 
-/* ---- client proxy (detection stream) callbacks: stored here; their requests come with the
-   detection stream job ---- */
+/* ---- client proxy (detection stream): a voice assistant's calls. <pid> is the client's process
+   (a running process, e.g. the shell's $$); a shared memory name "-" is none (the service keeps the
+   audio in its own buffer). The client's wake-up event is made here, one per pid, when a stream is
+   created; CpWaitEvent shows whether the service signalled it. ---- */
 void *wov_cp_slots[13];
 
 #define CP_SETTER(index, name) \
@@ -240,3 +242,261 @@ CP_SETTER(9, CpEventQuery)
 CP_SETTER(10, CpFarfieldSupportQuery)
 CP_SETTER(11, CpAudioFormatQuery)
 CP_SETTER(12, CpApiVersionQuery)
+
+#define CP(i) slot(&wov_cp_slots[i])
+#define MAX_CLIENTS 16
+
+static pthread_mutex_t events_lock = PTHREAD_MUTEX_INITIALIZER;
+static struct { uint32_t pid; void *event; } events[MAX_CLIENTS];
+
+/* The wake-up event of pid (NULL if none); with create, a new one replaces it. */
+static void *client_event(uint32_t pid, int create)
+{
+    void *e = NULL;
+    pthread_mutex_lock(&events_lock);
+    int i, free_i = -1;
+    for (i = 0; i < MAX_CLIENTS && !(events[i].event && events[i].pid == pid); i++)
+        if (free_i < 0 && !events[i].event) free_i = i;
+    if (i < MAX_CLIENTS && !create) e = events[i].event;
+    if (create && (i < MAX_CLIENTS || (i = free_i) >= 0) && (e = stub_mono_event_create())) {
+        events[i].pid = pid;
+        events[i].event = e;
+    }
+    pthread_mutex_unlock(&events_lock);
+    return e;
+}
+
+/* The service closes the event with the stream. */
+static void forget_event(uint32_t pid)
+{
+    pthread_mutex_lock(&events_lock);
+    for (int i = 0; i < MAX_CLIENTS; i++)
+        if (events[i].event && events[i].pid == pid) events[i].event = NULL;
+    pthread_mutex_unlock(&events_lock);
+}
+
+static uint16_t *memory_name(int argc, char **argv, int i)
+{
+    return i < argc && strcmp(argv[i], "-") ? wide(argc, argv, i) : NULL;
+}
+
+/* CpQuery <application guid> <pid>: OK <rc> <vendor> <dsp pp> <dingless> <cs detection> <mics>
+   <loopback channels> <default pp> <coordinates> */
+static void cp_query(int argc, char **argv, char *reply, size_t cap)
+{
+    stub_guid g;
+    if (usage(argc, 3, argv, "<application guid> <pid>", reply, cap) || guid_arg(argc, argv, 1, &g, reply, cap)) return;
+    uint16_t vendor[256] = {0};
+    char name[256];
+    uint32_t size = 0, mics = 0, loopback = 0, pp = 0, coordinates = 0;
+    int32_t dsp = 0, dingless = 0, cs = 0;
+    uint32_t rc = ((uint32_t (*)(stub_guid, uint32_t, uint32_t *, uint16_t *, int32_t *, int32_t *, int32_t *, uint32_t *,
+                                 uint32_t *, uint32_t *, uint32_t *))CP(0))(
+        g, num(argv[2]), &size, vendor, &dsp, &dingless, &cs, &mics, &loopback, &pp, &coordinates);
+    stub_utf16_to_utf8(vendor, name, sizeof name);
+    snprintf(reply, cap, "OK %u %s %d %d %d %u %u %u %u", rc, name[0] ? name : "-", dsp, dingless, cs, mics, loopback, pp, coordinates);
+}
+RPC_CALL(CpQuery, wov_cp_slots[0], cp_query)
+
+typedef struct { uint16_t usType; int16_t x, y, z, vertical, horizontal; } __attribute__((packed)) mic_coordinates;
+typedef struct {
+    uint16_t usVersion, usMicArrayType;
+    int16_t wVerticalAngleBegin, wVerticalAngleEnd, wHorizontalAngleBegin, wHorizontalAngleEnd;
+    uint16_t usFrequencyBandLo, usFrequencyBandHi, usNumberOfMicrophones;
+    mic_coordinates KsMicCoord[8];
+} __attribute__((packed)) mic_array_geometry;                    /* KSAUDIO_MIC_ARRAY_GEOMETRY_WRAPPER */
+
+/* CpMicArrayQuery <pid>: OK <rc> <array type> <microphones> <vertical angles> <horizontal angles>
+   <frequency band> <x,y,z of each microphone> */
+static void cp_mic_array_query(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid>", reply, cap)) return;
+    mic_array_geometry g = {0};
+    uint32_t rc = ((uint32_t (*)(uint32_t, mic_array_geometry *))CP(1))(num(argv[1]), &g);
+    size_t n = snprintf(reply, cap, "OK %u %u %u %d..%d %d..%d %u-%u", rc, g.usMicArrayType, g.usNumberOfMicrophones,
+                        g.wVerticalAngleBegin, g.wVerticalAngleEnd, g.wHorizontalAngleBegin, g.wHorizontalAngleEnd,
+                        g.usFrequencyBandLo, g.usFrequencyBandHi);
+    for (int i = 0; rc == 0 && i < g.usNumberOfMicrophones && i < 8 && n < cap; i++)
+        n += snprintf(reply + n, cap - n, " %d,%d,%d", g.KsMicCoord[i].x, g.KsMicCoord[i].y, g.KsMicCoord[i].z);
+}
+RPC_CALL(CpMicArrayQuery, wov_cp_slots[1], cp_mic_array_query)
+
+/* Calls a stream creation with a new wake-up event for pid; replies OK <rc>. */
+static void create_stream(uint32_t pid, uint32_t (*call)(void *event, void *args), void *args, char *reply, size_t cap)
+{
+    void *event = client_event(pid, 1);
+    if (!event) {
+        snprintf(reply, cap, "ERR cannot make the wake-up event");
+        return;
+    }
+    uint32_t rc = call(event, args);
+    if (rc) forget_event(pid);
+    snprintf(reply, cap, "OK %u", rc);
+}
+
+struct create_args { int argc; char **argv; };
+
+static uint32_t call_v1(void *event, void *a)
+{
+    char **argv = ((struct create_args *)a)->argv;
+    uint16_t *name = memory_name(((struct create_args *)a)->argc, argv, 2);
+    uint32_t rc = ((uint32_t (*)(uint32_t, uint16_t *, uint32_t, uint32_t, void *))CP(2))(
+        num(argv[1]), name, num(argv[3]), num(argv[4]), event);
+    free(name);
+    return rc;
+}
+
+static uint32_t call_v2(void *event, void *a)
+{
+    int argc = ((struct create_args *)a)->argc;
+    char **argv = ((struct create_args *)a)->argv;
+    uint16_t *pp = memory_name(argc, argv, 2), *raw = memory_name(argc, argv, 3);
+    uint32_t rc = ((uint32_t (*)(uint32_t, uint16_t *, uint16_t *, uint32_t, void *))CP(3))(
+        num(argv[1]), pp, raw, num(argv[4]), event);
+    free(pp);
+    free(raw);
+    return rc;
+}
+
+static uint32_t call_v3(void *event, void *a)
+{
+    int argc = ((struct create_args *)a)->argc;
+    char **argv = ((struct create_args *)a)->argv;
+    stub_guid g;
+    stub_parse_guid(argv[1], &g);
+    uint16_t *pp = memory_name(argc, argv, 3), *raw = memory_name(argc, argv, 4);
+    uint32_t rc = ((uint32_t (*)(stub_guid, uint32_t, uint16_t *, uint16_t *, uint32_t, void *))CP(4))(
+        g, num(argv[2]), pp, raw, num(argv[5]), event);
+    free(pp);
+    free(raw);
+    return rc;
+}
+
+/* CpCreateStreamV1 <pid> <shared memory|-> <wake-up mode> <stream type> */
+static void cp_create_stream_v1(int argc, char **argv, char *reply, size_t cap)
+{
+    struct create_args a = { argc, argv };
+    if (usage(argc, 5, argv, "<pid> <shared memory|-> <wake-up mode> <stream type>", reply, cap)) return;
+    create_stream(num(argv[1]), call_v1, &a, reply, cap);
+}
+RPC_CALL(CpCreateStreamV1, wov_cp_slots[2], cp_create_stream_v1)
+
+/* CpCreateStreamV2 <pid> <pp shared memory|-> <raw shared memory|-> <wake-up mode> */
+static void cp_create_stream_v2(int argc, char **argv, char *reply, size_t cap)
+{
+    struct create_args a = { argc, argv };
+    if (usage(argc, 5, argv, "<pid> <pp shared memory|-> <raw shared memory|-> <wake-up mode>", reply, cap)) return;
+    create_stream(num(argv[1]), call_v2, &a, reply, cap);
+}
+RPC_CALL(CpCreateStreamV2, wov_cp_slots[3], cp_create_stream_v2)
+
+/* CpCreateStreamV3 <application guid> <pid> <pp shared memory|-> <raw shared memory|-> <wov mode> */
+static void cp_create_stream_v3(int argc, char **argv, char *reply, size_t cap)
+{
+    struct create_args a = { argc, argv };
+    stub_guid g;
+    if (usage(argc, 6, argv, "<application guid> <pid> <pp shared memory|-> <raw shared memory|-> <wov mode>", reply, cap) ||
+        guid_arg(argc, argv, 1, &g, reply, cap)) return;
+    create_stream(num(argv[2]), call_v3, &a, reply, cap);
+}
+RPC_CALL(CpCreateStreamV3, wov_cp_slots[4], cp_create_stream_v3)
+
+static void cp_destroy_stream(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid>", reply, cap)) return;
+    uint32_t rc = ((uint32_t (*)(uint32_t))CP(5))(num(argv[1]));
+    if (rc == 0) forget_event(num(argv[1]));
+    snprintf(reply, cap, "OK %u", rc);
+}
+RPC_CALL(CpDestroyStream, wov_cp_slots[5], cp_destroy_stream)
+
+static void cp_start(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid>", reply, cap)) return;
+    snprintf(reply, cap, "OK %u", ((uint32_t (*)(uint32_t))CP(6))(num(argv[1])));
+}
+RPC_CALL(CpStart, wov_cp_slots[6], cp_start)
+
+/* CpStop <pid> [re-arm 0|1] */
+static void cp_stop(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid> [re-arm 0|1]", reply, cap)) return;
+    snprintf(reply, cap, "OK %u", ((uint32_t (*)(uint32_t, int32_t))CP(7))(num(argv[1]), argc > 2 ? (int32_t)num(argv[2]) : 1));
+}
+RPC_CALL(CpStop, wov_cp_slots[7], cp_stop)
+
+/* CpGetBuffer <pid> <pre-processed 0|1> <buffer size>: OK <rc> <bytes read> <bytes as hex> */
+static void cp_get_buffer(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 4, argv, "<pid> <pre-processed 0|1> <buffer size>", reply, cap)) return;
+    uint32_t size = num(argv[3]), max = (uint32_t)(cap - 64) / 2;
+    if (size > max) {
+        snprintf(reply, cap, "ERR %s: at most %u bytes a read", argv[0], max);
+        return;
+    }
+    uint8_t *buffer = calloc(1, size + 1);
+    if (!buffer) {
+        snprintf(reply, cap, "ERR %s: out of memory", argv[0]);
+        return;
+    }
+    uint32_t rc = ((uint32_t (*)(uint32_t, int32_t, uint8_t *, uint32_t *))CP(8))(num(argv[1]), (int32_t)num(argv[2]), buffer, &size);
+    if (rc) size = 0;   /* on an error the service leaves the size as it was given */
+    size_t n = snprintf(reply, cap, "OK %u %u ", rc, size);
+    stub_bytes_to_hex(buffer, size <= max ? size : max, reply + n, cap - n);
+    free(buffer);
+}
+RPC_CALL(CpGetBuffer, wov_cp_slots[8], cp_get_buffer)
+
+/* CpEventQuery <pid>: OK <rc> <onset begin> <onset end> <onset discontinuous> <key phrase begin>
+   <key phrase end> <discontinuity> <key phrase id> <sv score> <kpd score> (positions in frames) */
+static void cp_event_query(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid>", reply, cap)) return;
+    uint32_t onset_begin = 0, onset_end = 0, kp_begin = 0, kp_end = 0, discontinuity = 0;
+    int32_t onset_discontinuous = 0;
+    uint16_t kp_id = 0;
+    int16_t sv_score = 0, kpd_score = 0;
+    uint32_t rc = ((uint32_t (*)(uint32_t, uint32_t *, uint32_t *, int32_t *, uint32_t *, uint32_t *, uint32_t *, uint16_t *,
+                                 int16_t *, int16_t *))CP(9))(
+        num(argv[1]), &onset_begin, &onset_end, &onset_discontinuous, &kp_begin, &kp_end, &discontinuity, &kp_id, &sv_score, &kpd_score);
+    snprintf(reply, cap, "OK %u %u %u %d %u %u %u %u %d %d", rc, onset_begin, onset_end, onset_discontinuous, kp_begin, kp_end,
+             discontinuity, kp_id, sv_score, kpd_score);
+}
+RPC_CALL(CpEventQuery, wov_cp_slots[9], cp_event_query)
+
+static void cp_farfield_support_query(int argc, char **argv, char *reply, size_t cap)
+{
+    int32_t supported = 0;
+    uint32_t rc = ((uint32_t (*)(int32_t *))CP(10))(&supported);
+    snprintf(reply, cap, "OK %u %d", rc, supported);
+}
+RPC_CALL(CpFarfieldSupportQuery, wov_cp_slots[10], cp_farfield_support_query)
+
+/* OK <rc> <mic channels> <reference channels> <bit depth> <container size> <reserved> */
+static void cp_audio_format_query(int argc, char **argv, char *reply, size_t cap)
+{
+    uint32_t mics = 0, refs = 0, bits = 0, container = 0, reserved = 0;
+    uint32_t rc = ((uint32_t (*)(uint32_t *, uint32_t *, uint32_t *, uint32_t *, uint32_t *))CP(11))(&mics, &refs, &bits, &container, &reserved);
+    snprintf(reply, cap, "OK %u %u %u %u %u %u", rc, mics, refs, bits, container, reserved);
+}
+RPC_CALL(CpAudioFormatQuery, wov_cp_slots[11], cp_audio_format_query)
+
+static void cp_api_version_query(int argc, char **argv, char *reply, size_t cap)
+{
+    uint32_t major = 0, minor = 0;
+    uint32_t rc = ((uint32_t (*)(uint32_t *, uint32_t *))CP(12))(&major, &minor);
+    snprintf(reply, cap, "OK %u %u %u", rc, major, minor);
+}
+RPC_CALL(CpApiVersionQuery, wov_cp_slots[12], cp_api_version_query)
+
+/* CpWaitEvent <pid> [ms, default 5000]: the client waits on its wake-up event;
+   OK signalled | OK timeout. */
+static void cp_wait_event(int argc, char **argv, char *reply, size_t cap)
+{
+    if (usage(argc, 2, argv, "<pid> [ms]", reply, cap)) return;
+    void *event = client_event(num(argv[1]), 0);
+    int r = event ? stub_mono_event_wait(event, argc > 2 ? (int)num(argv[2]) : 5000) : -1;
+    if (r < 0) snprintf(reply, cap, "ERR %s: no stream for pid %s", argv[0], argv[1]);
+    else snprintf(reply, cap, "OK %s", r ? "signalled" : "timeout");
+}
+__attribute__((constructor)) static void rpc_reg_CpWaitEvent(void) { rpc_register("CpWaitEvent", NULL, cp_wait_event); }
