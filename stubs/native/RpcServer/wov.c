@@ -249,30 +249,29 @@ CP_SETTER(12, CpApiVersionQuery)
 static pthread_mutex_t events_lock = PTHREAD_MUTEX_INITIALIZER;
 static struct { uint32_t pid; void *event; } events[MAX_CLIENTS];
 
-/* The wake-up event of pid (NULL if none); with create, a new one replaces it. */
-static void *client_event(uint32_t pid, int create)
+/* Sets the wake-up event of pid (NULL: none) and returns the one it had. */
+static void *set_event(uint32_t pid, void *event)
 {
-    void *e = NULL;
+    void *old = NULL;
     pthread_mutex_lock(&events_lock);
     int i, free_i = -1;
     for (i = 0; i < MAX_CLIENTS && !(events[i].event && events[i].pid == pid); i++)
         if (free_i < 0 && !events[i].event) free_i = i;
-    if (i < MAX_CLIENTS && !create) e = events[i].event;
-    if (create && (i < MAX_CLIENTS || (i = free_i) >= 0) && (e = stub_mono_event_create())) {
+    if (i < MAX_CLIENTS) old = events[i].event;
+    else i = free_i;
+    if (i >= 0) {
         events[i].pid = pid;
-        events[i].event = e;
+        events[i].event = event;
     }
     pthread_mutex_unlock(&events_lock);
-    return e;
+    return old;
 }
 
-/* The service closes the event with the stream. */
-static void forget_event(uint32_t pid)
+static void *get_event(uint32_t pid)
 {
-    pthread_mutex_lock(&events_lock);
-    for (int i = 0; i < MAX_CLIENTS; i++)
-        if (events[i].event && events[i].pid == pid) events[i].event = NULL;
-    pthread_mutex_unlock(&events_lock);
+    void *event = set_event(pid, NULL);
+    set_event(pid, event);
+    return event;
 }
 
 static uint16_t *memory_name(int argc, char **argv, int i)
@@ -324,13 +323,14 @@ RPC_CALL(CpMicArrayQuery, wov_cp_slots[1], cp_mic_array_query)
 /* Calls a stream creation with a new wake-up event for pid; replies OK <rc>. */
 static void create_stream(uint32_t pid, uint32_t (*call)(void *event, void *args), void *args, char *reply, size_t cap)
 {
-    void *event = client_event(pid, 1);
+    void *event = stub_mono_event_create();
     if (!event) {
         snprintf(reply, cap, "ERR cannot make the wake-up event");
         return;
     }
+    void *old = set_event(pid, event);
     uint32_t rc = call(event, args);
-    if (rc) forget_event(pid);
+    if (rc) set_event(pid, old);   /* no stream: the client keeps the event it had */
     snprintf(reply, cap, "OK %u", rc);
 }
 
@@ -405,7 +405,7 @@ static void cp_destroy_stream(int argc, char **argv, char *reply, size_t cap)
 {
     if (usage(argc, 2, argv, "<pid>", reply, cap)) return;
     uint32_t rc = ((uint32_t (*)(uint32_t))CP(5))(num(argv[1]));
-    if (rc == 0) forget_event(num(argv[1]));
+    if (rc == 0) set_event(num(argv[1]), NULL);   /* the service closed it */
     snprintf(reply, cap, "OK %u", rc);
 }
 RPC_CALL(CpDestroyStream, wov_cp_slots[5], cp_destroy_stream)
@@ -494,7 +494,7 @@ RPC_CALL(CpApiVersionQuery, wov_cp_slots[12], cp_api_version_query)
 static void cp_wait_event(int argc, char **argv, char *reply, size_t cap)
 {
     if (usage(argc, 2, argv, "<pid> [ms]", reply, cap)) return;
-    void *event = client_event(num(argv[1]), 0);
+    void *event = get_event(num(argv[1]));
     int r = event ? stub_mono_event_wait(event, argc > 2 ? (int)num(argv[2]) : 5000) : -1;
     if (r < 0) snprintf(reply, cap, "ERR %s: no stream for pid %s", argv[0], argv[1]);
     else snprintf(reply, cap, "OK %s", r ? "signalled" : "timeout");

@@ -15,7 +15,7 @@ typedef void *(*fn_unbox)(void *obj);
 
 static pthread_once_t once = PTHREAD_ONCE_INIT;
 static fn_attach attach;
-static fn_void root_domain;
+static fn_void root_domain, domain_get;
 static fn_invoke invoke;
 static fn_unbox unbox;
 static void *m_create, *m_set, *m_wait;
@@ -35,19 +35,22 @@ static void init(void)
     root_domain = (fn_void)dlsym(RTLD_DEFAULT, "mono_get_root_domain");
     invoke = (fn_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     unbox = (fn_unbox)dlsym(RTLD_DEFAULT, "mono_object_unbox");
-    if (!attach || !root_domain || !invoke || !unbox || !root_domain()) return;
-    attach(root_domain());
+    domain_get = (fn_void)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    if (!attach || !root_domain || !domain_get || !invoke || !unbox || !root_domain()) return;
+    if (!domain_get()) attach(root_domain());
     m_create = lookup("NativeEventCalls", "CreateEvent_internal", 4);
     m_set = lookup("NativeEventCalls", "SetEvent_internal", 1);
     m_wait = lookup("WaitHandle", "Wait_internal", 4);
 }
 
-/* Finds Mono once and attaches the calling thread (a no-op for threads Mono already knows). */
+/* Finds Mono once and attaches the calling thread if Mono does not know it yet. A thread Mono knows
+   keeps its domain: attaching it again would move it to the root domain, and a service runs in its
+   own domain (mono-service), into which a call from managed code must return. */
 static int ready(void **method)
 {
     pthread_once(&once, init);
     if (!*method) return 0;
-    attach(root_domain());
+    if (!domain_get()) attach(root_domain());
     return 1;
 }
 
