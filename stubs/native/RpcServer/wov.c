@@ -425,11 +425,12 @@ static void cp_stop(int argc, char **argv, char *reply, size_t cap)
 }
 RPC_CALL(CpStop, wov_cp_slots[7], cp_stop)
 
-/* CpGetBuffer <pid> <pre-processed 0|1> <buffer size>: OK <rc> <bytes read> <bytes as hex> */
+/* CpGetBuffer <pid> <pre-processed 0|1> <buffer size>: OK <rc> <bytes read> <bytes as hex>; with
+   size 0 the service tells how many bytes are there to read (and gives none). */
 static void cp_get_buffer(int argc, char **argv, char *reply, size_t cap)
 {
     if (usage(argc, 4, argv, "<pid> <pre-processed 0|1> <buffer size>", reply, cap)) return;
-    uint32_t size = num(argv[3]), max = (uint32_t)(cap - 64) / 2;
+    uint32_t size = num(argv[3]), given = size, max = (uint32_t)(cap - 64) / 2;
     if (size > max) {
         snprintf(reply, cap, "ERR %s: at most %u bytes a read", argv[0], max);
         return;
@@ -442,7 +443,7 @@ static void cp_get_buffer(int argc, char **argv, char *reply, size_t cap)
     uint32_t rc = ((uint32_t (*)(uint32_t, int32_t, uint8_t *, uint32_t *))CP(8))(num(argv[1]), (int32_t)num(argv[2]), buffer, &size);
     if (rc) size = 0;   /* on an error the service leaves the size as it was given */
     size_t n = snprintf(reply, cap, "OK %u %u ", rc, size);
-    stub_bytes_to_hex(buffer, size <= max ? size : max, reply + n, cap - n);
+    stub_bytes_to_hex(buffer, size <= given ? size : given, reply + n, cap - n);
     free(buffer);
 }
 RPC_CALL(CpGetBuffer, wov_cp_slots[8], cp_get_buffer)
