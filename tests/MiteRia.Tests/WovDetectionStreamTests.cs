@@ -35,8 +35,8 @@ namespace MiteRia.Tests
                 Assert.Equal("OK 0", TestEnvironment.Call($"CpStart {pid}"));
                 Assert.StartsWith("OK", TestEnvironment.Call($"wov_detect {Assistant} {audioFile} 3", true));
                 Assert.Equal("OK signalled", TestEnvironment.Call($"CpWaitEvent {pid} 5000"));
-                // 2400 bytes of 3 channels in 16-bit containers are 400 frames: onset 0-100, key phrase 100-200.
-                Assert.Equal("OK 0 0 100 0 100 200 0 3 0 0", TestEnvironment.Call($"CpEventQuery {pid}"));
+                // 2400 bytes of 3 channels in 32-bit containers are 200 frames: onset 0-50, key phrase 50-100.
+                Assert.Equal("OK 0 0 50 0 50 100 0 3 0 0", TestEnvironment.Call($"CpEventQuery {pid}"));
 
                 string first = TestEnvironment.Call($"CpGetBuffer {pid} 0 1000");
                 // The audio after the detection streams in behind it; size 0 asks how much is there.
@@ -76,7 +76,7 @@ namespace MiteRia.Tests
                 Assert.Equal("OK 0 2 2", TestEnvironment.Call("CpApiVersionQuery"));
                 Assert.Equal("OK 0 0 2 0..0 -180..180 80-8000 -20,0,0 20,0,0", TestEnvironment.Call($"CpMicArrayQuery {pid}"));
                 Assert.Equal("OK 0 1", TestEnvironment.Call("CpFarfieldSupportQuery"));
-                Assert.Equal("OK 0 2 1 16 16 0", TestEnvironment.Call("CpAudioFormatQuery"));
+                Assert.Equal("OK 0 2 1 16 32 0", TestEnvironment.Call("CpAudioFormatQuery"));
                 Assert.Equal("OK 21 - 0 0 0 0 0 0 0", TestEnvironment.Call($"CpQuery {Assistant} {pid}"));
             }
             finally
