@@ -1,7 +1,8 @@
 /* Stand-in for the IOCTL and endpoint-device exports of ControlModule.dll: a plain device that
    keeps tiny and big parameters per (feature, parameterId), so a set then a get returns what was
-   set (unset: 0 / empty), and records added endpoint devices. */
-#include "stub.h"
+   set (unset: 0 / empty), and records added endpoint devices. A feature's own big parameters go
+   to the handlers registered with IOCTL_FEATURE (ioctl.h). */
+#include "ioctl.h"
 #include <stdlib.h>
 #include <string.h>
 
@@ -17,6 +18,13 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static struct param params[MAX_PARAMS];
 static int nparams;
 static char endpoints[MAX_ENDPOINTS][512];
+static struct { uint32_t feature; ioctl_get_big get; ioctl_set_big set; } served[8];
+static int nserved;
+
+void ioctl_register(uint32_t feature, ioctl_get_big get, ioctl_set_big set)
+{
+    if (nserved < 8) served[nserved].feature = feature, served[nserved].get = get, served[nserved++].set = set;
+}
 
 /* Caller holds lock. Returns the entry for (feature, id), adding it if create; NULL if absent. */
 static struct param *find(uint32_t feature, uint32_t id, int create)
@@ -60,11 +68,13 @@ uint32_t SetTinyParameter(void *h, uint32_t feature, uint32_t id, uint32_t data,
 
 /* *blob is the caller's buffer of *size bytes (NULL: one is malloc'ed, freed by the caller with
    Marshal.FreeCoTaskMem, i.e. free()); on return *size is the number of bytes written. */
-uint32_t wov_read_notification(uint8_t *out, uint64_t *size);   /* wovstream.c */
-
 uint32_t GetBigParameter(void *h, uint32_t feature, uint32_t id, void **blob, uint64_t *size)
 {
-    if (feature == 0x10000 && id == 15 && *blob) return wov_read_notification(*blob, size);   /* WoV notifications */
+    for (int i = 0; i < nserved; i++)
+        if (served[i].feature == feature && *blob) {
+            uint32_t rc = served[i].get(id, *blob, size);
+            if (rc != IOCTL_NOT_SERVED) return rc;
+        }
     pthread_mutex_lock(&lock);
     struct param *p = find(feature, id, 0);
     uint64_t n = p ? p->size : 0;
@@ -78,6 +88,11 @@ uint32_t GetBigParameter(void *h, uint32_t feature, uint32_t id, void **blob, ui
 
 uint32_t SetBigParameter(void *h, uint32_t feature, uint32_t id, const void *blob, uint64_t size)
 {
+    for (int i = 0; i < nserved; i++)
+        if (served[i].feature == feature) {
+            uint32_t rc = served[i].set(id, blob, size);
+            if (rc != IOCTL_NOT_SERVED) return rc;
+        }
     uint8_t *copy = size ? malloc(size) : NULL;
     if (size && !copy) return 1;
     if (size) memcpy(copy, blob, size);

@@ -7,6 +7,7 @@
    first half comes with the detection (onset: the first quarter, key phrase: the second), the rest
    follows as one stream-data notification, read into the buffer by LRead. */
 #include "device.h"
+#include "ioctl.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -143,10 +144,12 @@ void LGetDetectionData(struct listener *l, uint32_t pid, detection_data *d)
     pthread_mutex_unlock(&lock);
 }
 
-/* Called by ioctl.c's GetBigParameter for FEATURE_WOV / 15: the oldest notification. */
-uint32_t wov_read_notification(uint8_t *out, uint64_t *size)
+/* Big parameter 15 of FEATURE_WOV: the oldest notification; the others stay with ioctl.c. */
+static uint32_t wov_get_big(uint32_t id, void *blob, uint64_t *size)
 {
+    uint8_t *out = blob;
     uint32_t rc = 0;
+    if (id != 15) return IOCTL_NOT_SERVED;
     pthread_mutex_lock(&lock);
     if (!queued) {
         *size = 0;
@@ -162,6 +165,9 @@ uint32_t wov_read_notification(uint8_t *out, uint64_t *size)
     pthread_mutex_unlock(&lock);
     return rc;
 }
+
+static uint32_t wov_set_big(uint32_t id, const void *blob, uint64_t size) { return IOCTL_NOT_SERVED; }
+IOCTL_FEATURE(wov, 0x10000, wov_get_big, wov_set_big)
 
 static void put(uint8_t *p, uint64_t v, int n) { for (int i = 0; i < n; i++) p[i] = (uint8_t)(v >> (8 * i)); }
 

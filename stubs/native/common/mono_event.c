@@ -33,9 +33,9 @@ static void init(void)
 {
     attach = (fn_attach)dlsym(RTLD_DEFAULT, "mono_thread_attach");
     root_domain = (fn_void)dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+    domain_get = (fn_void)dlsym(RTLD_DEFAULT, "mono_domain_get");
     invoke = (fn_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     unbox = (fn_unbox)dlsym(RTLD_DEFAULT, "mono_object_unbox");
-    domain_get = (fn_void)dlsym(RTLD_DEFAULT, "mono_domain_get");
     if (!attach || !root_domain || !domain_get || !invoke || !unbox || !root_domain()) return;
     if (!domain_get()) attach(root_domain());
     m_create = lookup("NativeEventCalls", "CreateEvent_internal", 4);
@@ -43,9 +43,8 @@ static void init(void)
     m_wait = lookup("WaitHandle", "Wait_internal", 4);
 }
 
-/* Finds Mono once and attaches the calling thread if Mono does not know it yet. A thread Mono knows
-   keeps its domain: attaching it again would move it to the root domain, and a service runs in its
-   own domain (mono-service), into which a call from managed code must return. */
+/* Finds Mono once and attaches the calling thread if Mono does not know it yet; a thread Mono knows
+   stays in its domain (attaching it would move it to the root domain, away from the service's). */
 static int ready(void **method)
 {
     pthread_once(&once, init);
