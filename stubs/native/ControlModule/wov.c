@@ -229,7 +229,7 @@ int32_t IntelSstPreProcProcess(struct pp_client *c, struct pp_client *instance, 
         int64_t sum = 0;
         for (int m = 0; m < mics; m++) sum += sample(frame + m * in_bytes, in_bytes);
         int64_t v = sum / mics;
-        v = in_bytes > out_bytes ? v >> (8 * (in_bytes - out_bytes)) : v << (8 * (out_bytes - in_bytes));
+        v = in_bytes > out_bytes ? v >> (8 * (in_bytes - out_bytes)) : v * ((int64_t)1 << (8 * (out_bytes - in_bytes)));
         for (int i = 0; i < out_bytes; i++) output[i] = (uint8_t)(v >> (8 * i));
     }
     return 0;
