@@ -36,7 +36,7 @@ namespace MiteRia.Tests
                 // One second of a -6.02 dBFS square wave between silences: the loud sound begins,
                 // then the scene changes to noisy; both at the level reached, -7 dBFS (score 93).
                 string wav = Path.Combine(Environment.CurrentDirectory, "scene.wav");
-                WriteWave(wav, Enumerable.Repeat((short)0, 8000).Concat(Enumerable.Range(0, 16000).Select(i => (short)(i % 40 < 20 ? 16384 : -16384)))
+                TestEnvironment.WriteWave(wav, Enumerable.Repeat((short)0, 8000).Concat(Enumerable.Range(0, 16000).Select(i => (short)(i % 40 < 20 ? 16384 : -16384)))
                     .Concat(Enumerable.Repeat((short)0, 16000)));
                 Assert.StartsWith("OK", TestEnvironment.Call("capture_play " + wav, true));
                 Assert.EndsWith($" {LoudSound}:1:93", TestEnvironment.Call("GetAca2NotificationAsync 7"));
@@ -56,18 +56,6 @@ namespace MiteRia.Tests
             finally
             {
                 core.Dispose();
-            }
-        }
-
-        private static void WriteWave(string _path, System.Collections.Generic.IEnumerable<short> _samples)
-        {
-            var data = _samples.SelectMany(s => BitConverter.GetBytes(s)).ToArray();
-            using (var writer = new BinaryWriter(File.Create(_path)))
-            {
-                writer.Write("RIFF".ToCharArray()); writer.Write(36 + data.Length); writer.Write("WAVEfmt ".ToCharArray());
-                writer.Write(16); writer.Write((short)1); writer.Write((short)1); writer.Write(16000); writer.Write(32000);
-                writer.Write((short)2); writer.Write((short)16); writer.Write("data".ToCharArray()); writer.Write(data.Length);
-                writer.Write(data);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace MiteRia.Tests
                 // A quarter second of a -6.02 dBFS square wave after silence: the level detector reports the
                 // whole dBFS it reaches, -7.
                 string wav = Path.Combine(Environment.CurrentDirectory, "square.wav");
-                WriteWave(wav, Enumerable.Repeat((short)0, 4000).Concat(Enumerable.Range(0, 4000).Select(i => (short)(i % 40 < 20 ? 16384 : -16384))));
+                TestEnvironment.WriteWave(wav, Enumerable.Repeat((short)0, 4000).Concat(Enumerable.Range(0, 4000).Select(i => (short)(i % 40 < 20 ? 16384 : -16384))));
                 Assert.StartsWith("OK", TestEnvironment.Call("capture_play " + wav, true));
                 Assert.Equal($"OK 0 {Detector} 2 4 f9ffffff", TestEnvironment.Call($"DetGetNotificationDataAsync {App}"));
 
@@ -60,18 +60,6 @@ namespace MiteRia.Tests
             finally
             {
                 core.Dispose();
-            }
-        }
-
-        private static void WriteWave(string _path, System.Collections.Generic.IEnumerable<short> _samples)
-        {
-            var data = _samples.SelectMany(s => BitConverter.GetBytes(s)).ToArray();
-            using (var writer = new BinaryWriter(File.Create(_path)))
-            {
-                writer.Write("RIFF".ToCharArray()); writer.Write(36 + data.Length); writer.Write("WAVEfmt ".ToCharArray());
-                writer.Write(16); writer.Write((short)1); writer.Write((short)1); writer.Write(16000); writer.Write(32000);
-                writer.Write((short)2); writer.Write((short)16); writer.Write("data".ToCharArray()); writer.Write(data.Length);
-                writer.Write(data);
             }
         }
     }

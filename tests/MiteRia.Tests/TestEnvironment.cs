@@ -48,6 +48,21 @@ namespace MiteRia.Tests
             }
         }
 
+        /// <summary>
+        /// Writes 16 kHz mono 16-bit PCM samples as a WAV file, the format the capture stand-in plays.
+        /// </summary>
+        public static void WriteWave(string _path, System.Collections.Generic.IEnumerable<short> _samples)
+        {
+            var data = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.SelectMany(_samples, s => BitConverter.GetBytes(s)));
+            using (var writer = new BinaryWriter(File.Create(_path)))
+            {
+                writer.Write("RIFF".ToCharArray()); writer.Write(36 + data.Length); writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16); writer.Write((short)1); writer.Write((short)1); writer.Write(16000); writer.Write(32000);
+                writer.Write((short)2); writer.Write((short)16); writer.Write("data".ToCharArray()); writer.Write(data.Length);
+                writer.Write(data);
+            }
+        }
+
         private static void CopyDirectory(string _from, string _to)
         {
             Directory.CreateDirectory(_to);

@@ -101,6 +101,28 @@ namespace MiteRia.Misc.DirectoryExplorer
 
         protected abstract void MapFiles();
 
+        /// <summary>
+        /// Maps each described file to the stage file whose name ends with its pattern; a missing
+        /// mandatory file makes the directory invalid. _kind names the directory in the warning.
+        /// </summary>
+        protected void MapFilesByPattern(string _kind)
+        {
+            var stageFiles = GetStageFiles();
+            foreach (var description in m_descriptions)
+            {
+                var foundFile = stageFiles.FirstOrDefault(file => file.Name.EndsWith(description.Value.MatchPattern, StringComparison.OrdinalIgnoreCase));
+                if (foundFile != null)
+                {
+                    m_filesDictionary[description.Key] = foundFile.FullName;
+                }
+                else if (description.Value.IsMandatory)
+                {
+                    AudioServiceLogger.Instance.LogWarningMessage($"{_kind} model file {description.Key} not found in: {m_dirPath.FullName}.", ServiceLogComponentsMask.AudioService);
+                    m_isDirValid = false;
+                }
+            }
+        }
+
         public virtual bool IsDirectoryValid()
         {
             return m_isDirValid;

@@ -39,20 +39,7 @@ namespace MiteRia.Misc.DirectoryExplorer
 
         protected override void MapFiles()
         {
-            var stageFiles = GetStageFiles();
-            foreach (var description in m_descriptions)
-            {
-                var foundFile = stageFiles.FirstOrDefault(file => file.Name.EndsWith(description.Value.MatchPattern, StringComparison.OrdinalIgnoreCase));
-                if (foundFile != null)
-                {
-                    m_filesDictionary[description.Key] = foundFile.FullName;
-                }
-                else if (description.Value.IsMandatory)
-                {
-                    AudioServiceLogger.Instance.LogWarningMessage($"Multi assistant {Stage} model file {description.Key} not found in: {m_dirPath.FullName}.", ServiceLogComponentsMask.AudioService);
-                    m_isDirValid = false;
-                }
-            }
+            MapFilesByPattern($"Multi assistant {Stage}");
         }
 
         public enum ModelFile
