@@ -133,9 +133,9 @@ namespace MiteRia.Aca.AcaStreamManagement
 
             if (ret != AcaStatus.AcaStatusSuccess)
             {
-                // Undoes the global setup and clears the endpoint, so the next request tries
-                // initialization again from scratch.
-                DeinitializeForRequests();
+                // Configure has already undone the global setup; clearing the endpoint lets the
+                // next request try initialization again from scratch.
+                m_currentEndpoint = null;
             }
 
             return ret;
@@ -183,7 +183,7 @@ namespace MiteRia.Aca.AcaStreamManagement
 
                     // While other requests are active the shared global state must stay in place;
                     // it is torn down only when nothing else depends on it.
-                    if (m_activeRequests.Any())
+                    if (m_activeRequests.Any() || _request == null)
                         break;
 
                     DeinitializeForRequests();
