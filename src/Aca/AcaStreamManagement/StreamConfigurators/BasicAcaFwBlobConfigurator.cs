@@ -73,6 +73,13 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
                     ServiceLogComponentsMask.AudioService);
             }
 
+            if (!configurationBlobs.ConfBlobs.Any())
+            {
+                AudioServiceLogger.Instance.LogErrorMessage("ACADetectorBuildArmingData returned no blobs",
+                    ServiceLogComponentsMask.AudioService);
+                return AcaStatus.AcaStatusError;
+            }
+
             var blob = new List<byte>();
 
             // Payload layout: the 16-byte mode GUID, then the arming blob. For a 100-byte blob the
