@@ -272,11 +272,11 @@ namespace MiteRia.Aca.Proxy
                 return 0x10;
             }
 
-            // The wait handle wraps the duplicated handle with ownsHandle false, so disposing the
-            // wrapper does not close it.
+            // The wait handle wraps the duplicated handle with ownsHandle true, so disposing the
+            // wrapper closes it.
             var waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset)
             {
-                SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(eventHandle, false),
+                SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(eventHandle, true),
             };
 
             // The pid is recorded before the event is set, even though a failed SetEventHandle
