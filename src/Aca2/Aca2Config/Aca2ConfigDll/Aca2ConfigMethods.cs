@@ -21,7 +21,7 @@ namespace MiteRia.Aca2.Aca2Config.Aca2ConfigDll
             var dllPath = _aca2RegistryController.GetAca2ConfigDllPath();
             // Only the folder of the dll itself and default locations are searched for its
             // dependencies.
-            m_aca2CfgDllHandle = DllLoader.LoadDllSafe(dllPath, LOAD_LIBRARY_SEARCH_DLL_LOAD_DIR);
+            m_aca2CfgDllHandle = DllLoader.LoadDllSafe(dllPath, LOAD_LIBRARY_SEARCH_DLL_LOAD_DIR | LOAD_LIBRARY_SEARCH_DEFAULT_DIRS);
             // The raw handle is used only while m_aca2CfgDllHandle keeps the library loaded; the
             // delegates must not outlive that field.
             m_getApiVersionDelegate = DllLoader.GetDelegate<Aca2ConfigDelegates.GetApiVersion>(m_aca2CfgDllHandle.DangerousGetHandle(),       "GetApiVersion");
@@ -69,6 +69,7 @@ namespace MiteRia.Aca2.Aca2Config.Aca2ConfigDll
         }
 
         private const uint LOAD_LIBRARY_SEARCH_DLL_LOAD_DIR = 0x00000100;
+        private const uint LOAD_LIBRARY_SEARCH_DEFAULT_DIRS = 0x00001000;
 
         private DllSafeHandle m_aca2CfgDllHandle;
         private Aca2ConfigDelegates.GetApiVersion m_getApiVersionDelegate;
