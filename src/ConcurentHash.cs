@@ -66,8 +66,11 @@ namespace MiteRia
 
         public void Clear()
         {
-            m_hash.Clear();
-            m_count = 0;
+            lock (m_mutex)
+            {
+                m_hash.Clear();
+                m_count = 0;
+            }
         }
 
         public IEnumerator<T> GetEnumerator()
@@ -122,7 +125,7 @@ namespace MiteRia
 
             lock (m_mutex)
             {
-                Result = m_hash.Where(_predicate);
+                Result = m_hash.Where(_predicate).ToList();
             }
             return Result;
         }
