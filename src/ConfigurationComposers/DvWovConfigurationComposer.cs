@@ -53,12 +53,11 @@ namespace MiteRia.ConfigurationComposers
             List<PaWovConfiguration> registeredAssistants =
                 _configuration.GetRegisteredAssistants(!forceSingleVa2ndStageConfig);
 
-            // Only the first assistant with Pdt set is kept; if none has it, the list holds one
-            // null entry and is not empty.
+            // Only the first assistant with Pdt set is kept; if none has it, the list is empty.
             if (forceSingleVa2ndStageConfig)
             {
                 var pa = registeredAssistants.FirstOrDefault(x => x.Pdt);
-                registeredAssistants = new List<PaWovConfiguration> {pa};
+                registeredAssistants = pa != null ? new List<PaWovConfiguration> {pa} : new List<PaWovConfiguration>();
             }
 
             // With no assistants, the previous configuration is cleared and the call still counts
