@@ -1,6 +1,7 @@
 using MiteRia.DataTypes;
 using MiteRia.Logger;
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace MiteRia.ControlModuleWrapper.CaptureAudioClient
@@ -56,7 +57,9 @@ namespace MiteRia.ControlModuleWrapper.CaptureAudioClient
         {
             try
             {
-                // Calling this again overwrites m_handle without disposing the earlier handle.
+                // Calling this again disposes the earlier handle before creating a new one.
+                m_handle?.Dispose();
+                m_handle = null;
                 m_handle = ControlModuleException.CatchDllException(() =>
                 {
                     return CaptureAudioClientMethods.CreateInstance(_endpointDeviceId, _isSpeechModeSupported, _isIntegratedArray);
@@ -83,13 +86,17 @@ namespace MiteRia.ControlModuleWrapper.CaptureAudioClient
             {
                 VerifyIfInstantiated();
 
-                // The closest-match pointer is never copied back into _closestMatch, so that
-                // argument leaves this method unchanged.
+                // The closest-match pointer, when returned, is copied back into _closestMatch.
                 var closestMatch = IntPtr.Zero;
                 result = ControlModuleException.CatchDllException(() =>
                 {
                     return CaptureAudioClientMethods.IsFormatSupported(m_handle, _shareMode, _format, ref closestMatch);
                 });
+
+                if (closestMatch != IntPtr.Zero)
+                {
+                    _closestMatch = Marshal.PtrToStructure<CalrinoAudioTypes.WaveFormatEx>(closestMatch);
+                }
             }
             catch (Exception e)
             {
