@@ -59,6 +59,7 @@ namespace MiteRia.ControlModuleWrapper
             _requiredSize = 0;
             var status = KsPropertyGetSizeCall(_ksInterface, propertySafe.DangerousGetHandle(),
                 (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(KsPropertyDescriptorType)), ref _requiredSize);
+            propertySafe.Dispose();
             // A size query can fail with a nonzero status, and that status is returned to the
             // caller unchanged.
             if(status != 0)
@@ -84,13 +85,14 @@ namespace MiteRia.ControlModuleWrapper
             var result = 0u;
             try
             {
-                // As in the size query, an exception inside the native call leaves result at 0.
+                // Unlike the size query, an exception inside the native call is reported as a failure status.
                 result = KsPropertyMethods.KsProperty(_ksInterface, _ksProperty, 
                     _propertySize, _propertyData, _propertyDataSize, ref _bytesReturned);
             }
             catch (Exception e)
             {
                 ControlModuleException.DefaultExceptionHandler(e);
+                result = E_FAIL;
             }
 
             return result;
@@ -108,8 +110,7 @@ namespace MiteRia.ControlModuleWrapper
             {
                 // Copies the property descriptor into unmanaged memory so the native side gets a
                 // stable pointer to it.
-                var propertySafe = new PtrToStructSafeHandle<KsPropertyType>(_ksProperty);
-                
+                using (var propertySafe = new PtrToStructSafeHandle<KsPropertyType>(_ksProperty))
                 if (propertySafe.IsInvalid)
                 {
                     result = E_FAIL;
@@ -150,8 +151,7 @@ namespace MiteRia.ControlModuleWrapper
 
             try
             {
-                var propertySafe = new PtrToStructSafeHandle<KsPropertyType>(_ksProperty);
-                
+                using (var propertySafe = new PtrToStructSafeHandle<KsPropertyType>(_ksProperty))
                 if (propertySafe.IsInvalid)
                 {
                     result = E_FAIL;
@@ -161,14 +161,14 @@ namespace MiteRia.ControlModuleWrapper
                 {
                     var data = IntPtr.Zero;
                     uint size = 0;
+                    PtrToStructSafeHandle<PropertyDataType> dataSafe = null;
 
                     if (_propertyData != null)
                     {
-                        var dataSafe = new PtrToStructSafeHandle<PropertyDataType>(_propertyData);
+                        dataSafe = new PtrToStructSafeHandle<PropertyDataType>(_propertyData);
 
-                        // If the data cannot be marshalled, data and size stay zero and result is
-                        // overwritten by the call below, so the property is still sent with no
-                        // data and the failure status set here is lost.
+                        // If the data cannot be marshalled, the failure status set here is
+                        // returned and the property is not sent.
                         if (dataSafe.IsInvalid)
                         {
                             result = E_FAIL;
@@ -181,9 +181,13 @@ namespace MiteRia.ControlModuleWrapper
                         }
                     }
 
-                    result = KsPropertyCall(_ksInterface, propertySafe.DangerousGetHandle(),
-                        (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(KsPropertyType)),
-                        data, size, ref _bytesReturned);
+                    if (result == 0)
+                    {
+                        result = KsPropertyCall(_ksInterface, propertySafe.DangerousGetHandle(),
+                            (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(KsPropertyType)),
+                            data, size, ref _bytesReturned);
+                    }
+                    dataSafe?.Dispose();
                 }
             }
             catch (Exception e)
