@@ -90,6 +90,10 @@ namespace MiteRia.ControlModuleWrapper.MultiChannelWovConfig
             // Kept both in the managed property and in the native instance.
             SetKeyPhraseThreshold(_keyPhraseThreshold);
 
+            CompensationStartPoint = _compensationStartpoint;
+            CompensationEndPoint = _compensationEndpoint;
+            SetCompensation(_compensationStartpoint, _compensationEndpoint);
+
             // Caller's list is stored by reference. Later changes to it alter ToString output but
             // not the native instance.
             SpeakerModelConfigList = _speakerModelList;
@@ -118,7 +122,7 @@ namespace MiteRia.ControlModuleWrapper.MultiChannelWovConfig
             sb.Append(String.Format("WOV UMDF KPD Keyphrase threshold: {0}, ", KeyPhraseThreshold));
             sb.AppendLine("Keyphrase model path: " + KeyPhraseModelPath);
 
-            // Compensation values are never assigned in this class, so they print as zero.
+            // Compensation values print as zero for a config that wraps a native instance.
             sb.Append(String.Format("WOV UMDF KPD Compensation startpoint: {0}, ", CompensationStartPoint));
             sb.AppendLine(String.Format("Compensation endpoint: {0}", CompensationEndPoint));
 
