@@ -11,12 +11,16 @@ namespace MiteRia.ControlModuleWrapper.UtteranceCollector
     {
         private IntPtr m_collectorPtr;
         private IntPtr m_loggerPtr;
+        private IUtteranceCollectorConfig m_config;
+        private IUtteranceCollectorEventHandler m_eventHandler;
 
         public UtteranceCollector(IUtteranceCollectorConfig _config, 
             IUtteranceCollectorEventHandler _eventHandler)
         {
             // The native collector receives only the config and event handler handles, so both
             // wrappers must stay alive as long as the collector is used.
+            m_config = _config;
+            m_eventHandler = _eventHandler;
             m_collectorPtr = 
                 ControlModuleException.CatchDllException(() => 
                     UtteranceCollectorMethods.CreateInstance(_config.Handle, _eventHandler.Handle, ref m_loggerPtr));
