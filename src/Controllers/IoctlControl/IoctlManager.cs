@@ -30,12 +30,13 @@ namespace MiteRia.Controllers.IoctlControl
             AudioServiceLogger.Instance.LogVerboseMessage("Disposing IoctlManager.", ServiceLogComponentsMask.Ioctl);
 
             // Disposes dummy controls too, since they sit in the same list; the current control
-            // reference is not cleared.
+            // reference is cleared.
             foreach (var m_ioctlController in m_ioctlControllers)
             {
                 m_ioctlController.Dispose();
             }
             m_ioctlControllers.Clear();
+            m_currentIoctlControl = null;
             m_isInitialized = false;
         }
 
