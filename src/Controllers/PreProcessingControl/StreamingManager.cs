@@ -38,6 +38,11 @@ namespace MiteRia.Controllers.PreProcessingControl
         /// buffer instead of live audio, and only once.
         /// </summary>
         private bool m_processKeyPhrase;
+        /// <summary>
+        /// Set once the clean-up client has accepted the key-phrase buffer, so a retry after a raw
+        /// client failure sends it only to the raw client.
+        /// </summary>
+        private bool m_ppKeyPhraseProcessed;
         private bool m_isInitialized;
 
         #endregion
@@ -239,7 +244,7 @@ namespace MiteRia.Controllers.PreProcessingControl
                         Size = _bufferMetadata.BufferSize - DetectionData.OnsetBufferEnd
                     });
 
-                    m_processKeyPhrase = true;
+                    m_processKeyPhrase = null != m_detectionBuffer;
 
                     return;
                 }
@@ -295,9 +300,14 @@ namespace MiteRia.Controllers.PreProcessingControl
                 {
                     // The clean-up client goes first; if it fails, the raw client is skipped for
                     // this call and its read position does not advance.
-                    if(!ProcessDetection(_bufferMetadata, m_ppClient, ref m_readPtrPp))
+                    if(!m_ppKeyPhraseProcessed)
                     {
-                        return eAudioErrorCodes.AUDIO_ERROR_PP_CLIENT_ERROR;
+                        if(!ProcessDetection(_bufferMetadata, m_ppClient, ref m_readPtrPp))
+                        {
+                            return eAudioErrorCodes.AUDIO_ERROR_PP_CLIENT_ERROR;
+                        }
+
+                        m_ppKeyPhraseProcessed = true;
                     }
 
                     if (!ProcessDetection(_bufferMetadata, m_rawClient, ref m_readPtrRaw))
@@ -306,8 +316,9 @@ namespace MiteRia.Controllers.PreProcessingControl
                     }
 
                     // Cleared only after both clients accept the key phrase, so a failure retries
-                    // the detection buffer on the next call.
+                    // the detection buffer on the next call for the client that has not taken it.
                     m_processKeyPhrase = false;
+                    m_ppKeyPhraseProcessed = false;
                 }
                 else
                 {
@@ -566,6 +577,7 @@ namespace MiteRia.Controllers.PreProcessingControl
             m_detectionBuffer = null;
 
             m_processKeyPhrase = false;
+            m_ppKeyPhraseProcessed = false;
 
             m_readPtrPp = 0;
             m_readPtrRaw = 0;
