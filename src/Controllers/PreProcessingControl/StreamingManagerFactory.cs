@@ -1,3 +1,4 @@
+using System;
 using MiteRia.MultiPa;
 
 namespace MiteRia.Controllers.PreProcessingControl
@@ -18,8 +19,8 @@ namespace MiteRia.Controllers.PreProcessingControl
         #region IStreamingManagerFactory implementation
 
         /// <summary>
-        /// The clean-up client may be null here, and the StreamingManager constructor then throws
-        /// ArgumentNullException.
+        /// The clean-up client may be null here, and Create then throws ArgumentNullException
+        /// before the raw buffer is opened.
         /// </summary>
         public IStreamingManager Create(PersonalAssistant _assistant, string _ppSharedMemoryName, string _rawSharedMemoryName)
         {
@@ -27,6 +28,10 @@ namespace MiteRia.Controllers.PreProcessingControl
             if(ppClient != null)
             {
                 ppClient.InitializeBuffer(_ppSharedMemoryName);
+            }
+            else
+            {
+                throw new ArgumentNullException("ppClient");
             }
             
             // The raw client is always created new for the assistant, using its acronym as the
