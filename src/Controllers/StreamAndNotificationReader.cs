@@ -366,7 +366,7 @@ namespace MiteRia.Controllers
                     // Raised before the state changes to Started. If a handler throws, the state
                     // stays Stopped and AUDIO_ERROR_OTHER is returned, even though LStart has
                     // already run.
-                    StreamingStarted(this, EventArgs.Empty);
+                    StreamingStarted?.Invoke(this, EventArgs.Empty);
                     m_streamState = StreamState.Started;
                     AudioServiceLogger.Instance.LogInfoMessage("Listener module stream started.", ServiceLogComponentsMask.AudioService);
                 }
@@ -408,9 +408,9 @@ namespace MiteRia.Controllers
                             OnPreprocessingDataReady -= invocation;
                         }
                     }
-                    // StreamingStoped is invoked without a null check, so it throws if there are
-                    // no subscribers. Start does the same with StreamingStarted.
-                    StreamingStoped(this, EventArgs.Empty);
+                    // StreamingStoped is invoked with a null check, so it does not throw if there
+                    // are no subscribers. Start does the same with StreamingStarted.
+                    StreamingStoped?.Invoke(this, EventArgs.Empty);
                     m_listener.LStop((uint)Process.GetCurrentProcess().Id);
                     m_streamState = StreamState.Stopped;
                     AudioServiceLogger.Instance.LogInfoMessage("Listener module stream stopped.", ServiceLogComponentsMask.AudioService);
@@ -742,7 +742,9 @@ namespace MiteRia.Controllers
                 {
                     foreach (EventWaitHandle eventHandle in m_awaitedEventsDictionary.Values)
                     {
-                        eventHandle?.Close();
+                        // The Control entry wraps the control module's own handle, which it still owns.
+                        if (eventHandle != m_awaitedEventsDictionary[AwaitedEvents.Control])
+                            eventHandle?.Close();
                     }
                     m_isCreated = false;
                 }
