@@ -70,6 +70,12 @@ namespace MiteRia.Controllers.StreamAndNotifications
                     ServiceLogComponentsMask.SNReaders);
 
                 m_notificationReadyEvent.Reset();
+
+                // An item queued between the check and the reset keeps the event set.
+                if (m_notificationQueue.Any())
+                {
+                    m_notificationReadyEvent.Set();
+                }
             }
 
             return bDequeRes;
