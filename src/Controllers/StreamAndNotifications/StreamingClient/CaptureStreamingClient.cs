@@ -158,7 +158,6 @@ namespace MiteRia.Controllers.StreamAndNotifications.StreamingClient
 
         private void BufferReadingThread()
         {
-            m_run = true;
             AudioServiceLogger.Instance.LogInfoMessage("Capture stream reader thread is now running.");
 
             while (m_run)
