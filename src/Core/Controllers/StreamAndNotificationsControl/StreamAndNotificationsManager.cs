@@ -412,17 +412,22 @@ namespace MiteRia.Core.Controllers.StreamAndNotificationsControl
             {
                 AudioServiceLogger.Instance.LogInfoMessage("Now closing the main listener thread.", ServiceLogComponentsMask.SNReaders);
 
-                if (m_streamState != StreamState.Closed)
+                try
                 {
-                    // An open stream is torn down and clients told notifications are off before
-                    // the loop ends.
-                    DestroyStream();
-                    SignalError(eAudioErrorCodes.AUDIO_ERROR_NOTIFICATIONS_ARE_DISABLED);
+                    if (m_streamState != StreamState.Closed)
+                    {
+                        // An open stream is torn down and clients told notifications are off before
+                        // the loop ends.
+                        DestroyStream();
+                        SignalError(eAudioErrorCodes.AUDIO_ERROR_NOTIFICATIONS_ARE_DISABLED);
+                    }
                 }
-
-                // The loop checks m_run only after this handler returns, so the thread exits on
-                // the next iteration check.
-                m_run = false;
+                finally
+                {
+                    // The loop checks m_run only after this handler returns, so the thread exits on
+                    // the next iteration check.
+                    m_run = false;
+                }
             }
         }
 
