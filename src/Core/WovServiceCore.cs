@@ -425,9 +425,15 @@ namespace MiteRia.Core
                 catch (IOException)
                 {
                     AudioServiceLogger.Instance.LogWarningMessage($"Could not remove {file} - the file is in use. File will be renamed.");
-                    // This call is outside the try block, so if the rename also fails, its
-                    // exception leaves this method and then the constructor.
-                    File.Move(fileFullPath, _mutableStorageDir.GetFileFullPath("old_" + file));
+                    // If the rename also fails, the failure is logged and the loop moves on.
+                    try
+                    {
+                        File.Move(fileFullPath, _mutableStorageDir.GetFileFullPath("old_" + file));
+                    }
+                    catch (Exception e)
+                    {
+                        AudioServiceLogger.Instance.LogWarningMessage($"Could not rename {file}. Exception msg: {e}");
+                    }
                 }
                 catch (Exception e)
                 {
