@@ -50,8 +50,8 @@ namespace MiteRia.DataTypes.ModelInfoTypes
 
         public override int GetHashCode()
         {
-            // The hash is case-sensitive although equality is not, and a null acronym throws.
-            return PaAcronym.GetHashCode();
+            // The hash ignores case, matching equality; a null acronym hashes to zero.
+            return PaAcronym == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(PaAcronym);
         }
 
         public override string ToString()
