@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace MiteRia.DataTypes.ModelInfoTypes
@@ -89,9 +90,8 @@ namespace MiteRia.DataTypes.ModelInfoTypes
                 return true;
             }
 
-            // Text fields compare without regard to case, but Assistants is compared by list
-            // reference, so two separately built equal lists give false. HscPath and EhscPath are
-            // not part of the comparison.
+            // Text fields compare without regard to case, and Assistants is compared item by item
+            // in order. HscPath and EhscPath are not part of the comparison.
             return _other != null
                 && string.Equals(Name, _other.Name, StringComparison.InvariantCultureIgnoreCase)
                 && string.Equals(Language, _other.Language, StringComparison.InvariantCultureIgnoreCase)
@@ -103,7 +103,8 @@ namespace MiteRia.DataTypes.ModelInfoTypes
                 && string.Equals(DspMd5, _other.DspMd5, StringComparison.InvariantCultureIgnoreCase)
                 && string.Equals(HscMd5, _other.HscMd5, StringComparison.InvariantCultureIgnoreCase)
                 && string.Equals(EhscMd5, _other.EhscMd5, StringComparison.InvariantCultureIgnoreCase)
-                && Assistants.Equals(_other.Assistants);
+                && _other.Assistants != null
+                && Assistants.SequenceEqual(_other.Assistants);
         }
 
         /// <summary>
