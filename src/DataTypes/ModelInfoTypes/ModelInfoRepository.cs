@@ -21,7 +21,7 @@ namespace MiteRia.DataTypes.ModelInfoTypes
         /// </summary>
         public static ModelInfoRepository GetModelInfoRepository(string _pathToModelMetadataXml)
         {
-            using (var reader = new FileStream(_pathToModelMetadataXml, FileMode.Open))
+            using (var reader = new FileStream(_pathToModelMetadataXml, FileMode.Open, FileAccess.Read))
             {
                 var serializer = new XmlSerializer(typeof(ModelInfoRepository));
                 return serializer.Deserialize(reader) as ModelInfoRepository;
