@@ -102,17 +102,35 @@ namespace MiteRia.EndpointTracking
             
             while (true)
             {
-                // Index 0 stands for actionsArrived. While the queue is non-empty the loop skips
-                // waiting and dequeues straight away.
+                // Index 0 stands for actionsArrived. While the queue is non-empty and not suspended
+                // the loop skips waiting and dequeues straight away.
                 int handleIndex = 0;
-                if (m_actions.Count == 0)
+                if (m_actions.Count == 0 || suspended)
                 {
-                    if (!first)
+                    if (!first && m_actions.Count == 0)
                     {
                         // Raised each time the queue drains, but not before the first wait.
                         WorkCompleted?.Invoke(this, null);
                     }
-                    handleIndex = WaitHandle.WaitAny(events);
+                    try
+                    {
+                        // While suspended only the stop and suspend events are watched, mapped
+                        // back to their indexes in events.
+                        handleIndex = suspended
+                            ? WaitHandle.WaitAny(new WaitHandle[] { stopWaitingForActions, suspendEvent }) + 1
+                            : WaitHandle.WaitAny(events);
+                    }
+                    catch (ThreadInterruptedException)
+                    {
+                        // A wakeup that arrives before the worker parks is handled like one in
+                        // the suspend sleep.
+                        if (!suspended)
+                        {
+                            OptimizeQueue();
+                            suspendEvent.Reset();
+                        }
+                        continue;
+                    }
                     first = false;
                 }
 
@@ -183,6 +201,7 @@ namespace MiteRia.EndpointTracking
                 // Distinct keeps devices in order of first appearance, though the final order
                 // comes from the sort below.
                 var devices = queueCopy.Select(action => action.Info.DeviceId).Distinct();
+                DeviceEventEntry lastDefault = queueCopy.LastOrDefault(action => action.EventType == DeviceEventType.DefaultDeviceChange);
                 List<DeviceEventEntry> result = new List<DeviceEventEntry>();
 
                 foreach (string device in devices)
@@ -211,9 +230,9 @@ namespace MiteRia.EndpointTracking
                             temp.Add(action);
                         }
 
-                        // Only one DefaultDeviceChange survives across all devices: the last one
-                        // processed. Entries that match none of these rules are dropped.
-                        if (action.EventType == DeviceEventType.DefaultDeviceChange)
+                        // Only one DefaultDeviceChange survives across all devices: the newest one
+                        // in the queue. Entries that match none of these rules are dropped.
+                        if (action.EventType == DeviceEventType.DefaultDeviceChange && ReferenceEquals(action, lastDefault))
                         {
                             result.RemoveAll(queued => queued.EventType == DeviceEventType.DefaultDeviceChange);
                             temp.Add(action);
@@ -244,20 +263,21 @@ namespace MiteRia.EndpointTracking
                 workerThread.Interrupt();
             }
 
-            // The join waits only briefly, so the handles may be disposed while the worker is
-            // still finishing.
-            workerThread.Join(5);
-
-            events.ToList().ForEach(@event =>
+            // The join waits only briefly, so the handles are disposed only if the worker has
+            // finished.
+            if (workerThread.Join(5))
             {
-                try
+                events.ToList().ForEach(@event =>
                 {
-                    @event.Dispose();
-                }
-                catch (Exception)
-                {
-                }
-            });
+                    try
+                    {
+                        @event.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                });
+            }
         }
     }
 }
