@@ -75,7 +75,7 @@ namespace MiteRia.Feature
                         this.m_cancellationToken = new CancellationTokenSource();
                         // Endpoint lookup may block until a device arrives, so it runs off the
                         // caller's thread and the lock is released right away.
-                        m_initializationTask = Task.Run(() => { this.InitializeOnValidEndpoint(this.GetEndpointSelector()); }, this.m_cancellationToken.Token);
+                        m_initializationTask = Task.Run(() => { this.InitializeOnValidEndpoint(this.GetEndpointSelector()); });
                     }
                     else
                     {
