@@ -90,9 +90,9 @@ namespace MiteRia.Misc.DirectoryExplorer
             // for its language and stage.
             if (Stage == ConfigurationStage.LowPower && files.Length == 0)
             {
-                string regexPattern = string.Join("|", StageInfo.Suffixes.Values.Select(v => $"[^{v}]"));
+                string regexPattern = string.Join("|", StageInfo.Suffixes.Values.Select(v => Regex.Escape(v)));
                 files = m_dirPath.GetFiles()
-                                 .Where(f => Regex.Match(f.Name, regexPattern).Success)
+                                 .Where(f => !Regex.Match(f.Name, regexPattern).Success)
                                  .ToArray();
             }
 
