@@ -27,8 +27,8 @@ namespace MiteRia.Misc
             for (int i = 0; i < Math.Min(_attenuations.Count, MaxInChannels); i++)
             {
                 // Only an exact 1.0 keeps the channel at the neutral gain; any other value mutes
-                // it. The index walks the first row of the matrix.
-                initializedFilter[i] = (_attenuations[i] == 1.0) ? NeutralValue : (short)0;
+                // it. The index walks the diagonal of the matrix.
+                initializedFilter[i * MaxInChannels + i] = (_attenuations[i] == 1.0) ? NeutralValue : (short)0;
             }
 
             blobBytes.AddRange(initializedFilter);
