@@ -99,6 +99,13 @@ namespace MiteRia.Misc
 
         public override void Reset()
         {
+            if (!m_isInitialized)
+            {
+                AudioServiceLogger.Instance.LogMessage("Shared memory is not initialized.", System.Diagnostics.EventLogEntryType.Error,
+                    ServiceLogComponentsMask.AudioService);
+                return;
+            }
+
             // Reads the tail written by the consumer and moves the head to it, emptying the
             // buffer.
             WriteOffset = ReadPtr;
