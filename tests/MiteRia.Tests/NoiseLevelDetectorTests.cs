@@ -63,6 +63,13 @@ namespace MiteRia.Tests
                 Assert.Equal("OK 0", TestEnvironment.Call("DisconnectNLDClient 2"));
                 Assert.Equal("OK 5 0 0:0 0", await Within(pending));
                 Assert.Equal("OK 0 0", TestEnvironment.Call("GetRegisteredNLDThresholds"));
+
+                // Thresholds another client already registered take no room in the merged list:
+                // with eight registered, a request naming two of them and one new one still fits.
+                Assert.Equal("OK 0 8 0 0 0 0 0 0 0 0", TestEnvironment.Call("RegisterNLDThresholds 3 1000:100 2000:100 3000:100 4000:100 5000:100 6000:100 7000:100 8000:100"));
+                Assert.Equal("OK 0 3 0 0 0", TestEnvironment.Call("RegisterNLDThresholds 4 1000:100 2000:100 9000:100"));
+                Assert.Equal("OK 0", TestEnvironment.Call("DisconnectNLDClient 3"));
+                Assert.Equal("OK 0", TestEnvironment.Call("DisconnectNLDClient 4"));
             }
             finally
             {

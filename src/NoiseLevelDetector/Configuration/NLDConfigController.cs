@@ -222,7 +222,7 @@ namespace MiteRia.NoiseLevelDetector.Configuration
                             _validConfig.AddThreshold(threshold);
                         }
                     }
-                    else if (m_config.Thresholds.Count() + _validConfig.Thresholds.Count() >= 10)
+                    else if (m_config.Thresholds.Count() + _validConfig.Thresholds.Count(t => !m_config.Thresholds.Contains(t)) >= 10)
                     {
                         results.Add(NLDConfigureStatus.THRESHOLD_LIST_FULL);
                     }
