@@ -87,6 +87,13 @@ namespace MiteRia.NoiseLevelDetector.NLDSensorManagement
                     StopEventThread();
 
                     ChangeNLDState(false);
+
+                    // The handle is closed only once the driver no longer holds its raw value.
+                    SetCallbackEvent(false);
+                    if (!m_eventRegistered)
+                    {
+                        m_event.Close();
+                    }
                 }
 
                 m_disposed = true;
@@ -246,6 +253,8 @@ namespace MiteRia.NoiseLevelDetector.NLDSensorManagement
                 // driver signalled.
                 m_event.Set();
                 m_eventWaitThread.Join();
+                m_event.Reset();
+                m_eventWaitThread = null;
             }
         }
 
