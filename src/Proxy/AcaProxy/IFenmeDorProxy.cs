@@ -87,7 +87,7 @@ namespace MiteRia.Proxy.AcaProxy
          *
          * @returns ACA_STATUS_SUCCESS if successful, and error otherwise.
          **/
-        uint ACAGetIpParam(Guid _appId, Guid _moduleId, uint _paramId, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] ref byte[] _paramValue, ref uint _paramSize);
+        uint ACAGetIpParam(Guid _appId, Guid _moduleId, uint _paramId, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] ref byte[] _paramValue, ref uint _paramSize);
 
         /*
 
