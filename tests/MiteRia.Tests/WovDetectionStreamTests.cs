@@ -87,7 +87,7 @@ namespace MiteRia.Tests
             core = ServiceInitializer.Initialize(new LegacyServiceBuilder());
             try
             {
-                Assert.Equal("OK 0 Unknown 1 1 1 2 1 1 2", TestEnvironment.Call($"CpQuery {Assistant} {pid}"));
+                Assert.Equal("OK 0 Intel 1 1 1 2 1 1 2", TestEnvironment.Call($"CpQuery {Assistant} {pid}"));
                 Assert.Equal("OK 0 1 4", TestEnvironment.Call("CpApiVersionQuery"));
                 Assert.Equal("OK 20 0 0 0 0 0", TestEnvironment.Call("CpAudioFormatQuery"));
             }

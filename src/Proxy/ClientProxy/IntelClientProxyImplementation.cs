@@ -61,9 +61,8 @@ namespace MiteRia.Proxy.ClientProxy
         {
             var ret = eAudioErrorCodes.AUDIO_SUCCESS;
 
-            // The vendor output stays "Unknown" on every path; PreprocessingVendor is not assigned
-            // here.
-            _preprocessingVendor = "Unknown";
+            // The vendor output is PreprocessingVendor on every path.
+            _preprocessingVendor = PreprocessingVendor;
 
             AudioServiceLogger.Instance.LogInfoMessage("Query data request.", ServiceLogComponentsMask.AudioService);
             // With the KS control inactive every output is zeroed in the else branch and
