@@ -197,18 +197,19 @@ namespace MiteRia.Proxy.MulitPaSetupProxy
             // A zero output pointer means the caller only wants the count, so no array is
             // allocated. A non-null array is sized to the caller's capacity, for example 4 slots
             // when the count comes in as 4.
+            ushort capacity = _numberOfSupportedLanguages;
             uint[] supportedLanguagesArr = ((_supportedLanguages == IntPtr.Zero) ? null : new uint[_numberOfSupportedLanguages]);
 
             uint hr = m_intelMultiPaSetupProxy.QueryCapabilities(acronym, ref _numberOfSupportedLanguages, ref supportedLanguagesArr);
             if (hr == 0)
             {
-                // Copies only when the returned array can hold the reported count. Otherwise the
-                // caller gets the count and an untouched buffer.
-                if (supportedLanguagesArr != null && supportedLanguagesArr.Length >= _numberOfSupportedLanguages)
+                // Copies only when the returned array and the caller's buffer can hold the reported
+                // count. Otherwise the caller gets the count and an untouched buffer.
+                if (supportedLanguagesArr != null && supportedLanguagesArr.Length >= _numberOfSupportedLanguages && _numberOfSupportedLanguages <= capacity)
                 {
                     // Marshal.Copy has no uint overload, so the values are converted to int first.
                     // The bits stay the same.
-                    Marshal.Copy(Array.ConvertAll(supportedLanguagesArr, c => (int)c), 0, _supportedLanguages, supportedLanguagesArr.Length);
+                    Marshal.Copy(Array.ConvertAll(supportedLanguagesArr, c => (int)c), 0, _supportedLanguages, _numberOfSupportedLanguages);
                 }
             }
 
