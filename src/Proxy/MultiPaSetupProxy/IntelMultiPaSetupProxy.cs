@@ -17,8 +17,8 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
     public class IntelMultiPaSetupProxy : IIntelMultiPaSetupProxy
     {
         /// <summary>
-        /// May be null when built through the parameterless constructor; every Notify call except
-        /// the one in NotifyExceptForCortana guards for that.
+        /// May be null when built through the parameterless constructor; every Notify call guards
+        /// for that.
         /// </summary>
         private INotify m_visitor;
         private IIntelMultiPaSetupProxy m_apiImplementation;
@@ -264,9 +264,9 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
                 // Frame 1 is the public proxy method, which holds only while that method and this
                 // one both stay un-inlined.
                 MethodBase method = new StackFrame(1).GetMethod();
-                // This uses m_visitor without a null check, unlike the other calls, so it throws
-                // when the proxy was built with no visitor and the caller is not HwkwsAssistant.
-                m_visitor.Notify("RpcIntelMultiPaProxy", method.Name, method.GetParameters().Select(param => param.ParameterType.Name).ToArray());
+                // Like the other calls, this skips the notification when the proxy was built with
+                // no visitor.
+                m_visitor?.Notify("RpcIntelMultiPaProxy", method.Name, method.GetParameters().Select(param => param.ParameterType.Name).ToArray());
             }
         }
     }
