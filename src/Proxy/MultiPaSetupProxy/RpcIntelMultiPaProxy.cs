@@ -288,6 +288,7 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
             // The managed array is sized from the caller's count, for example 4 languages gives a
             // 4-element array that the implementation may fill or replace.
             UInt32[] supportedLanguages = _supportedLanguages == IntPtr.Zero ? null : new UInt32[_numberOfSupportedLanguages];
+            UInt16 bufferCount = _numberOfSupportedLanguages;
             UInt32 errorCode = m_intelMultiPaSetupProxy.QueryCapabilities(vendorAcronym, ref _numberOfSupportedLanguages, ref supportedLanguages);
 
             if (errorCode == (UInt32)MultiPaSetupErrorCodes.MultiPaSuccess)
@@ -296,10 +297,9 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
                 // count larger than the data never leads to reading past the array.
                 if (supportedLanguages != null && supportedLanguages.Length >= _numberOfSupportedLanguages)
                 {
-                    // Copies the whole managed array, not just the reported count, so the native
-                    // buffer must be at least as long as that array; the values are reinterpreted
-                    // as int because Marshal.Copy has no UInt32 overload.
-                    Marshal.Copy(Array.ConvertAll(supportedLanguages, c => (int)c), 0, _supportedLanguages, supportedLanguages.Length);
+                    // Copies the reported count, limited to the caller's buffer count; the values
+                    // are reinterpreted as int because Marshal.Copy has no UInt32 overload.
+                    Marshal.Copy(Array.ConvertAll(supportedLanguages, c => (int)c), 0, _supportedLanguages, Math.Min(_numberOfSupportedLanguages, bufferCount));
                 }
             }
 
@@ -376,9 +376,12 @@ namespace MiteRia.Proxy.MultiPaSetupProxy
 
         protected UInt32 FeedEnrollmentData(Guid _appGuid, IntPtr _utteranceAudioData, UInt32 _utteranceDataSize, UInt32 _utteranceType, IntPtr _utteranceTranscript, UInt32 _commandEndFrame)
         {
-            // The audio buffer is allocated at the stated size but its contents are not copied
-            // from the native pointer.
+            // The audio buffer is allocated at the stated size and filled from the native pointer.
             Byte[] raw = _utteranceAudioData == IntPtr.Zero ? null : new Byte[_utteranceDataSize];
+            if (raw != null)
+            {
+                Marshal.Copy(_utteranceAudioData, raw, 0, raw.Length);
+            }
             String transcript = Marshal.PtrToStringUni(_utteranceTranscript);
             return m_intelMultiPaSetupProxy.FeedEnrollmentData(_appGuid, raw, _utteranceDataSize, _utteranceType, transcript, _commandEndFrame);
         }
