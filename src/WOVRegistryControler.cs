@@ -701,13 +701,6 @@ namespace MiteRia
             {
                 throw new ApplicationException("Couldn't check the user permissions.");
             }
-
-            // Add the "Authenticated User" option to the allowed groups. Usally in registry
-            // this group have only read permissions so this is safe to be added to the allowed list
-            SecurityIdentifier save  = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-            // Authenticated Users is added after the empty check, so it never by itself makes the
-            // list count as valid.
-            m_allowedGoups.Add(save);
         }
 
         private static object m_syncObj = new object();
