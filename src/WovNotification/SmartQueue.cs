@@ -33,8 +33,9 @@ namespace MiteRia.WovNotification {
                     _notification.Merge(ref m_notificationList);
                 }
                 catch (Exception e) {
-                    // If a merge fails the list is left unchanged, so the same front item is tried
-                    // again on the next call.
+                    // If a merge fails the front item is dropped, so the next call moves on to the
+                    // following entry.
+                    m_notificationList.Remove(_notification);
                     _notification = null;
                     AudioServiceLogger.Instance.LogErrorMessage("Could not deque. Inner msg: \n" + e);
                     return false;
