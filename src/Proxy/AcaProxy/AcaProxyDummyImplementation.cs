@@ -94,11 +94,11 @@ namespace MiteRia.Proxy.AcaProxy
                 // after registration, on a separate task so the call returns at once.
                 new Task(() =>
                 {
-                    // The SafeWaitHandle is created with ownsHandle false, so disposing it never
-                    // closes the duplicated handle.
+                    // The SafeWaitHandle is created with ownsHandle true, so releasing it closes
+                    // the duplicated handle.
                     var triggerEvent = new EventWaitHandle(false, EventResetMode.AutoReset)
                     {
-                        SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(newEventHandle, false)
+                        SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(newEventHandle, true)
                     };
                     Thread.Sleep(5000);
                     triggerEvent.Set();
