@@ -29,7 +29,7 @@ namespace MiteRia.Misc
         {
             m_sharedMemoryName = _sharedMemoryName;
             // The view covers the header plus the data area.
-            m_sharedMemorySizeEx = _sharedMemorySize + 8;
+            m_sharedMemorySizeEx = _sharedMemorySize + BufferStartOffset;
             m_isInitialized = false;
 
             try

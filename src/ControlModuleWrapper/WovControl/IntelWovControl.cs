@@ -158,9 +158,8 @@ namespace MiteRia.ControlModuleWrapper.WovControl
             try
             {
                 KSAUDIO_MIC_ARRAY_GEOMETRY_WRAPPER micArrayGeometry = new KSAUDIO_MIC_ARRAY_GEOMETRY_WRAPPER();
-                // The native side fills a fixed 8-entry coordinate array, matching
-                // MaxMicrophoneCount.
-                micArrayGeometry.KsMicCoord = new KSAUDIO_MICROPHONE_COORDINATES[8];
+                // The native side fills a fixed coordinate array of MaxMicrophoneCount entries.
+                micArrayGeometry.KsMicCoord = new KSAUDIO_MICROPHONE_COORDINATES[MaxMicrophoneCount];
 
                 success = WovControlMethods.GetMicArray(m_wovHandle, ref micArrayGeometry);
 

@@ -200,10 +200,8 @@ namespace MiteRia.Proxy.AcaProxy
 
         public void GetAcaApiVersion(out uint _major, out uint _minor)
         {
-            // These match ACA_SDK_API_VERSION_MAJOR and ACA_SDK_API_VERSION_MINOR, and the two
-            // must be kept in step.
-            _major = 1;
-            _minor = 1;
+            _major = ACA_SDK_API_VERSION_MAJOR;
+            _minor = ACA_SDK_API_VERSION_MINOR;
 
             AudioServiceLogger.Instance.LogInfoMessage(
                 "GetAcaApiVersion: "
