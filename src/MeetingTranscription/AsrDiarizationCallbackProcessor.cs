@@ -20,7 +20,7 @@ namespace MiteRia.MeetingTranscription
         /// </summary>
         public void HandleCallback(DiarizationModuleResult _diarizationResult)
         {
-            m_asrWrapper.AsrPushData(_diarizationResult.AudioBuffer, (uint)_diarizationResult.NSamples, (uint)_diarizationResult.SpeakerId, _diarizationResult.Segment.Start);
+            m_asrWrapper.AsrPushData(_diarizationResult.AudioBuffer, (uint)_diarizationResult.NSamples, _diarizationResult.SpeakerId, _diarizationResult.Segment.Start);
 
             AudioServiceLogger.Instance.LogInfoMessage($"Diarization result pushed to asr module.", ServiceLogComponentsMask.AudioService);
         }

@@ -496,7 +496,7 @@ namespace MiteRia.Controllers.PreProcessingControl
                                         _detectionData.OnsetBufferBegin, detectionBuffer, 0, _detectionData.OnsetBufferEnd);
 
             CircularBuffer.CopyBufferData(IntPtr.Add(_bufferMetadata.BufferPtr, (int)_detectionData.OnsetBufferEnd), _bufferMetadata.BufferSize - _detectionData.OnsetBufferEnd,
-                                        (uint)srcSkipValue, detectionBuffer, (uint)_detectionData.OnsetBufferEnd, (uint)dataLength);
+                                        (uint)srcSkipValue, detectionBuffer, _detectionData.OnsetBufferEnd, (uint)dataLength);
 
             // Positions are rebased on the compacted buffer: the key phrase now begins right after
             // the onset and keeps its original length.

@@ -35,7 +35,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
                 KspIapModule propertyData = new KspIapModule();
                 propertyData.KspPinModeProperty.KspPin.Property.Set = NLDGuids.IntelNLDPropertySetId;
                 propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)NLDPropertyIds.KsPropertyIntelNLDArm;
-                propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
+                propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
                 // The pin id is looked up on each call, not cached, so every request targets the
                 // proxy's current detector pin.
                 propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId(PinType.NLD);
@@ -91,7 +91,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
                 KspIapModule propertyData = new KspIapModule();
                 propertyData.KspPinModeProperty.KspPin.Property.Set = NLDGuids.IntelNLDPropertySetId;
                 propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)NLDPropertyIds.KsPropertyIntelNLDDisarm;
-                propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
+                propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
                 propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
                 propertyData.KspPinModeProperty.Mode = _modeId;
                 var propertyDataBlob = new PtrToStructSafeHandle<KspIapModule>( propertyData );
@@ -143,7 +143,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
             // Uses the shared audio-processing property set, not the detector-specific set used by
             // arm and disarm.
             pinMode.KspPin.Property.Id = (UInt32)KsCalrinoAudioProcessing.KSPPROPERTYIAP.KSPROPERTY_IAP_MODULES;
-            pinMode.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_GET;
+            pinMode.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_GET;
             pinMode.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
             pinMode.Mode = _modeId;
             PtrToStructSafeHandle<KspPinMode> pinModeBlob = new PtrToStructSafeHandle<KspPinMode>( pinMode );
@@ -207,7 +207,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
             KspIapModule propertyData = new KspIapModule();
             propertyData.KspPinModeProperty.KspPin.Property.Set = KsCalrinoAudioProcessing.KSPROPSETID_IntelAudioProcessing;
             propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KsCalrinoAudioProcessing.KSPPROPERTYIAP.KSPROPERTY_IAP_DETECT;
-            propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
+            propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
             propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
             propertyData.KspPinModeProperty.Mode = _modeId;
             propertyData.ModuleId = _module;
@@ -258,7 +258,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
             KspIapModule propertyData = new KspIapModule();
             propertyData.KspPinModeProperty.KspPin.Property.Set = KsCalrinoAudioProcessing.KSPROPSETID_IntelAudioProcessing;
             propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KsCalrinoAudioProcessing.KSPPROPERTYIAP.KSPROPERTY_IAP_STOPDETECT;
-            propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
+            propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
             propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
             propertyData.KspPinModeProperty.Mode = _modeId;
             propertyData.ModuleId = _module;
@@ -307,7 +307,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
             KspIapModule propertyData = new KspIapModule();
             propertyData.KspPinModeProperty.KspPin.Property.Set = KsCalrinoAudioProcessing.KSPROPSETID_IntelAudioProcessing;
             propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KsCalrinoAudioProcessing.KSPPROPERTYIAP.KSPROPERTY_IAP_GETPAYLOAD;
-            propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_GET;
+            propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_GET;
             propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
             propertyData.KspPinModeProperty.Mode = _modeId;
             propertyData.ModuleId = _module;
@@ -414,7 +414,7 @@ namespace MiteRia.NoiseLevelDetector.KsProperty
             KspIapModuleParameter propertyData = new KspIapModuleParameter();
             propertyData.KspPinModeProperty.KspPin.Property.Set = KsCalrinoAudioProcessing.KSPROPSETID_IntelAudioProcessing;
             propertyData.KspPinModeProperty.KspPin.Property.Id = (UInt32)KsCalrinoAudioProcessing.KSPPROPERTYIAP.KSPROPERTY_IAP_PARAMETER;
-            propertyData.KspPinModeProperty.KspPin.Property.Flags = (UInt32)KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
+            propertyData.KspPinModeProperty.KspPin.Property.Flags = KsCalrinoAudioProcessing.KSPROPERTY_TYPE_SET;
             propertyData.KspPinModeProperty.KspPin.PinId = _endpointProxy.GetPinId( PinType.NLD );
             propertyData.KspPinModeProperty.Mode = _modeId;
             propertyData.Module = _module;
