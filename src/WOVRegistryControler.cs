@@ -505,9 +505,7 @@ namespace MiteRia
         /// </summary>
         private static bool IsSensitivityValid(uint _sensitivity)
         {
-            bool ret = true;
-
-            return ret;
+            return true;
         }
 
         private static bool IsFilePathValid(string _filepath)

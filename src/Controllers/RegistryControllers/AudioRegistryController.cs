@@ -363,26 +363,23 @@ namespace MiteRia.Controllers.RegistryControllers
 
         public bool GetDoNotUpdateMicArrayGeo()
         {
-            var disabled = false;
-            return disabled = m_stateReader.GetRegistryKeyValue(
+            return m_stateReader.GetRegistryKeyValue(
                 "DoNotUpdateMicArrayGeo",
-                disabled);
+                false);
         }
 
         public bool GetDoNotConfigureWovOnReference()
         {
-            var doNotConfigure = false;
-            return doNotConfigure = m_stateReader.GetRegistryKeyValue(
+            return m_stateReader.GetRegistryKeyValue(
                 "doNotConfigureWovOnReference",
-                doNotConfigure);
+                false);
         }
 
         public bool GetMaskMicrophoneArrayProperty()
         {
-            bool maskMicrophoneArrayProperty = false;
-            return maskMicrophoneArrayProperty = m_stateReader.GetRegistryKeyValue(
+            return m_stateReader.GetRegistryKeyValue(
                 "maskMicrophoneArrayProperty",
-                maskMicrophoneArrayProperty);
+                false);
         }
 
         public string GetMicselConfigPath()

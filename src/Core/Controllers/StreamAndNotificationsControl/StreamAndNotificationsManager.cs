@@ -455,9 +455,7 @@ namespace MiteRia.Core.Controllers.StreamAndNotificationsControl
         private WaitHandle[] GetAwaitedEvents()
         {
             // Order by key so each array index equals its AwaitedEvents value.
-            WaitHandle[] awaitedEvents = m_awaitedEventsDictionary.OrderBy(pair => pair.Key).Select(pair => pair.Value).ToArray();
-
-            return awaitedEvents;
+            return m_awaitedEventsDictionary.OrderBy(pair => pair.Key).Select(pair => pair.Value).ToArray();
         }
 
         #endregion
