@@ -590,29 +590,29 @@ namespace MiteRia
 
                         foreach (FileSystemAccessRule accessRule in accessRules)
                         {
-                            IdentityReference whoishe = accessRule.IdentityReference;
+                            IdentityReference identity = accessRule.IdentityReference;
 
 
                             // Identities that can already modify the Config key are skipped, since
                             // whoever can change the script path in the registry gains nothing by
                             // also editing the file.
-                            if (false == m_allowedGoups.Any(x => x == whoishe))
+                            if (false == m_allowedGoups.Any(x => x == identity))
                             {
-                                if (false == identityRights.ContainsKey(whoishe))
+                                if (false == identityRights.ContainsKey(identity))
                                 {
-                                    identityRights[whoishe] = new FileSystemRights[2];
+                                    identityRights[identity] = new FileSystemRights[2];
 
-                                    identityRights[whoishe][0] = (FileSystemRights)0;   //Allow Rights
-                                    identityRights[whoishe][1] = (FileSystemRights)0;   //Deny Rights
+                                    identityRights[identity][0] = (FileSystemRights)0;   //Allow Rights
+                                    identityRights[identity][1] = (FileSystemRights)0;   //Deny Rights
                                 }
 
                                 if (AccessControlType.Allow == accessRule.AccessControlType)
                                 {
-                                    identityRights[whoishe][0] |= accessRule.FileSystemRights;
+                                    identityRights[identity][0] |= accessRule.FileSystemRights;
                                 }
                                 else
                                 {
-                                    identityRights[whoishe][1] |= accessRule.FileSystemRights;
+                                    identityRights[identity][1] |= accessRule.FileSystemRights;
                                 }
                             }
                         }
@@ -659,23 +659,23 @@ namespace MiteRia
                 AuthorizationRuleCollection accessRules = settingsSubKey.GetAccessControl().GetAccessRules(true, true, typeof(SecurityIdentifier));
                 foreach (RegistryAccessRule accessRule in accessRules)
                 {
-                    IdentityReference whoishe = accessRule.IdentityReference;
+                    IdentityReference identity = accessRule.IdentityReference;
 
-                    if (false == identityRights.ContainsKey(whoishe))
+                    if (false == identityRights.ContainsKey(identity))
                     {
-                        identityRights[whoishe] = new RegistryRights[2];
+                        identityRights[identity] = new RegistryRights[2];
 
-                        identityRights[whoishe][0] = (RegistryRights)0;   //Allow Rights
-                        identityRights[whoishe][1] = (RegistryRights)0;   //Deny Rights
+                        identityRights[identity][0] = (RegistryRights)0;   //Allow Rights
+                        identityRights[identity][1] = (RegistryRights)0;   //Deny Rights
                     }
 
                     if (AccessControlType.Allow == accessRule.AccessControlType)
                     {
-                        identityRights[whoishe][0] |= accessRule.RegistryRights;
+                        identityRights[identity][0] |= accessRule.RegistryRights;
                     }
                     else
                     {
-                        identityRights[whoishe][1] |= accessRule.RegistryRights;
+                        identityRights[identity][1] |= accessRule.RegistryRights;
                     }
                 }
             }

@@ -89,9 +89,9 @@ namespace MiteRia.Aca.Capability
                     var modulePtr = IntPtr.Add(propertyData.Memory.Data, Marshal.SizeOf(multipleItemHeader));
                     for (uint j = 0; j < multipleItemHeader.Count; j++)
                     {
-                        IapModule de = (IapModule)Marshal.PtrToStructure(modulePtr, typeof(IapModule));
-                        AudioServiceLogger.Instance.LogInfoMessage($"Found support for: {de}", ServiceLogComponentsMask.AudioService);
-                        _supportedModules.Add(de.Id);
+                        IapModule module = (IapModule)Marshal.PtrToStructure(modulePtr, typeof(IapModule));
+                        AudioServiceLogger.Instance.LogInfoMessage($"Found support for: {module}", ServiceLogComponentsMask.AudioService);
+                        _supportedModules.Add(module.Id);
                         modulePtr = IntPtr.Add(modulePtr, Marshal.SizeOf(typeof(IapModule)));
                     }
                 }

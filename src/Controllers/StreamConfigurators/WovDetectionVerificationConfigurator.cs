@@ -84,13 +84,13 @@ namespace MiteRia.Controllers.StreamConfigurators
                 ushort logLevel = (ushort)this.m_registryController.GetWovLogLevel();
                 ushort logComponentMask = (ushort)this.m_registryController.GetWovLogComponentMask();
                 uint channelsCountForWov = this.GetChannelsCountForWov(_deviceConfiguration);
-                List<byte> list = new List<byte>();
+                List<byte> payload = new List<byte>();
                 // The "as" cast gives null if the stage object is not a list. The following Count
                 // call then throws, and the catch below turns that into false.
-                List<IMultiChannelWovConfig> list2 = this.m_wovConfiguration.Invoke().GetStageConfigurationObject(ConfigurationStage.HighPower) as List<IMultiChannelWovConfig>;
-                for (int i = 0; i < list2.Count; i++)
+                List<IMultiChannelWovConfig> highPowerConfigs = this.m_wovConfiguration.Invoke().GetStageConfigurationObject(ConfigurationStage.HighPower) as List<IMultiChannelWovConfig>;
+                for (int i = 0; i < highPowerConfigs.Count; i++)
                 {
-                    IMultiChannelWovConfig multiChannelWovConfig = list2[i];
+                    IMultiChannelWovConfig multiChannelWovConfig = highPowerConfigs[i];
                     // The values are narrowed to byte, so counts above 255 wrap.
                     multiChannelWovConfig.SetBeamsCount((byte)channelsCountForWov);
                     multiChannelWovConfig.SetChannelsCount((byte)_deviceConfiguration.ChannelsCount);
@@ -99,9 +99,9 @@ namespace MiteRia.Controllers.StreamConfigurators
                     AudioServiceLogger.Instance.LogInfoMessage(string.Format("WOV UMDF {0} Configuration:{1}{2}", multiChannelWovConfig.Type, Environment.NewLine, multiChannelWovConfig.ToString()), ServiceLogComponentsMask.WovConfiguration);
                     byte[] collection = null;
                     this.SerializeData(multiChannelWovConfig, ref collection);
-                    list.AddRange(collection);
+                    payload.AddRange(collection);
                 }
-                this.ConfigureWov(list.ToArray());
+                this.ConfigureWov(payload.ToArray());
                 result = true;
             }
             catch (Exception ex)
@@ -119,33 +119,33 @@ namespace MiteRia.Controllers.StreamConfigurators
         /// </summary>
         protected void UpdatePpConfiguration(KsStatus _deviceConfiguration)
         {
-            bool flag = false;
-            List<byte> list = new List<byte>();
+            bool isDefault = false;
+            List<byte> payload = new List<byte>();
             DvMicArrayGeometry dvMicArrayGeometry = new DvMicArrayGeometry();
-            string text;
+            string configFilePath;
             if (this.m_control.GetMicArray(ref dvMicArrayGeometry.Geometry))
             {
-                text = this.m_ppDllController.GetSecondStagePpDllConfigurationFilePath((int)_deviceConfiguration.ChannelsCount, ref flag);
-                AudioServiceLogger.Instance.LogInfoMessage("Setting UMDF dll pre processing config from file: " + text, ServiceLogComponentsMask.AudioService);
+                configFilePath = this.m_ppDllController.GetSecondStagePpDllConfigurationFilePath((int)_deviceConfiguration.ChannelsCount, ref isDefault);
+                AudioServiceLogger.Instance.LogInfoMessage("Setting UMDF dll pre processing config from file: " + configFilePath, ServiceLogComponentsMask.AudioService);
                 // A missing file throws here and is not caught in this method. The base
                 // ExceptionHandler rethrows it.
-                if (!System.IO.File.Exists(text))
+                if (!System.IO.File.Exists(configFilePath))
                 {
                     throw new System.IO.FileNotFoundException("Configuration file not found.");
                 }
                 if (!this.m_registryController.GetDoNotUpdateMicArrayGeo())
                 {
                     // The geometry goes first, so the receiver sees it ahead of the file contents.
-                    list.AddRange(dvMicArrayGeometry.ToByteArray());
+                    payload.AddRange(dvMicArrayGeometry.ToByteArray());
                 }
-                list.AddRange(System.IO.File.ReadAllBytes(text));
+                payload.AddRange(System.IO.File.ReadAllBytes(configFilePath));
             }
             else
             {
                 AudioServiceLogger.Instance.LogInfoMessage("Non array micropnone type - sending empty pp configuration.", ServiceLogComponentsMask.AudioService);
             }
-            this.m_ppConfigHeader.HavePp = (list != null && list.Count != 0);
-            this.ConfigurePreProcessing(list);
+            this.m_ppConfigHeader.HavePp = (payload != null && payload.Count != 0);
+            this.ConfigurePreProcessing(payload);
         }
 
         protected abstract void ConfigureWov(byte[] _wovConfig);
@@ -157,33 +157,33 @@ namespace MiteRia.Controllers.StreamConfigurators
         /// </summary>
         protected virtual uint GetChannelsCountForWov(KsStatus _deviceConfiguration)
         {
-            int num = (int)_deviceConfiguration.ChannelsCount;
-            bool flag = false;
+            int channelsCount = (int)_deviceConfiguration.ChannelsCount;
+            bool isDefault = false;
             // Called only for the flag it sets. The returned path is ignored here.
-            this.m_ppDllController.GetSecondStagePpDllConfigurationFilePath((int)_deviceConfiguration.ChannelsCount, ref flag);
+            this.m_ppDllController.GetSecondStagePpDllConfigurationFilePath((int)_deviceConfiguration.ChannelsCount, ref isDefault);
             uint result;
-            if (flag)
+            if (isDefault)
             {
-                num = 1;
+                channelsCount = 1;
             }
             else if (!_deviceConfiguration.DeviceInfo.IsIntegratedArray)
             {
-                num = (int)_deviceConfiguration.ChannelsCount;
+                channelsCount = (int)_deviceConfiguration.ChannelsCount;
             }
             else
             {
-                INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY intel_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY = default(INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY);
-                this.m_control.GetMicArray(ref intel_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY);
-                AudioServiceLogger.Instance.LogMessage(string.Format("Mic array type: {0}", (MicArrayType)intel_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY.usMicArrayType), EventLogEntryType.SuccessAudit, ServiceLogComponentsMask.AudioService);
+                INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY micArrayGeometry = default(INTEL_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY);
+                this.m_control.GetMicArray(ref micArrayGeometry);
+                AudioServiceLogger.Instance.LogMessage(string.Format("Mic array type: {0}", (MicArrayType)micArrayGeometry.usMicArrayType), EventLogEntryType.SuccessAudit, ServiceLogComponentsMask.AudioService);
                 // Array type 2 keeps the full channel count. Every other type drops one channel.
-                if (intel_AUDIO_KSAUDIO_MIC_ARRAY_GEOMETRY.usMicArrayType != 2)
+                if (micArrayGeometry.usMicArrayType != 2)
                 {
-                    num--;
+                    channelsCount--;
                 }
             }
-            if (num >= 1)
+            if (channelsCount >= 1)
             {
-                result = (uint)num;
+                result = (uint)channelsCount;
             }
             else
             {

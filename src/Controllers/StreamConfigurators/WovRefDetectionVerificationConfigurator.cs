@@ -33,21 +33,21 @@ namespace MiteRia.Controllers.StreamConfigurators
         protected override bool ConfigurationMethod(KsStatus _deviceConfiguration)
         {
             AudioServiceLogger.Instance.LogInfoMessage("Attempting to configure WOV on reference.", ServiceLogComponentsMask.WovConfiguration);
-            List<byte> list = new List<byte>();
+            List<byte> payload = new List<byte>();
             // The "as" cast can yield null, and then Count throws. That exception reaches
             // ExceptionHandler, which only logs it.
-            List<IMultiChannelWovConfig> list2 = this.m_control.GetWovConfiguration().GetStageConfigurationObject(ConfigurationStage.HighPower) as List<IMultiChannelWovConfig>;
+            List<IMultiChannelWovConfig> highPowerConfigs = this.m_control.GetWovConfiguration().GetStageConfigurationObject(ConfigurationStage.HighPower) as List<IMultiChannelWovConfig>;
             bool result;
             // Index 1 holds the reference (AEC) stage, so at least two entries are needed. With
             // fewer, the step is skipped and left unconfigured, so it is retried in a later phase.
-            if (list2.Count < 2)
+            if (highPowerConfigs.Count < 2)
             {
                 AudioServiceLogger.Instance.LogWarningMessage("WOV UMDF REF - AEC configuration not available - skipping configuration.", ServiceLogComponentsMask.WovConfiguration);
                 result = false;
             }
             else
             {
-                IMultiChannelWovConfig multiChannelWovConfig = list2[1];
+                IMultiChannelWovConfig multiChannelWovConfig = highPowerConfigs[1];
                 multiChannelWovConfig.SetBeamsCount((byte)_deviceConfiguration.RefChannelsCount);
                 multiChannelWovConfig.SetChannelsCount((byte)_deviceConfiguration.ChannelsCount);
                 multiChannelWovConfig.SetLogLevel((ushort)this.m_registryController.GetWovLogLevel());
@@ -55,8 +55,8 @@ namespace MiteRia.Controllers.StreamConfigurators
                 AudioServiceLogger.Instance.LogInfoMessage(string.Format("WOV UMDF REF {0} Configuration:{1}{2}", multiChannelWovConfig.Type, Environment.NewLine, multiChannelWovConfig.ToString()), ServiceLogComponentsMask.WovConfiguration);
                 byte[] collection = null;
                 this.SerializeData(multiChannelWovConfig, ref collection);
-                list.AddRange(collection);
-                this.ConfigureWov(list.ToArray());
+                payload.AddRange(collection);
+                this.ConfigureWov(payload.ToArray());
                 result = true;
             }
             return result;

@@ -90,14 +90,14 @@ namespace MiteRia.Proxy.ClientProxy
                     }
                     _defaultPreprocessingValue = 1; //Default is to use preprocessing
 
-                    var q = "Query data:\n\tPP vendor: " + _preprocessingVendor + "\n" +
+                    var queryLog = "Query data:\n\tPP vendor: " + _preprocessingVendor + "\n" +
                             $"\tCS detection available: {_csWupDetectionAvailable}\n" +
                             $"\tPP available: {_dspPreprocessingAvailable}\n" +
                             $"\tMic channels: {_micArrayChannels}\n" +
                             $"\tLoopback channels: {_loopbackChannels}\n" +
                             $"\tMic valid bit depth: {bitDepth}, container size {availableBits}\n" +
                             "\tDevice name: " + targetDeviceData.FriendlyName;
-                    AudioServiceLogger.Instance.LogInfoMessage(q, ServiceLogComponentsMask.AudioService);
+                    AudioServiceLogger.Instance.LogInfoMessage(queryLog, ServiceLogComponentsMask.AudioService);
 
                     // Auto-subscription runs on each successful query, but it does nothing once
                     // any assistant is registered.
@@ -305,19 +305,19 @@ namespace MiteRia.Proxy.ClientProxy
 
             // A default DetectionData is passed so outputs are filled even when EventQuery fails;
             // on failure they carry whatever the struct held.
-            var x = new DetectionData();
+            var detectionData = new DetectionData();
 
-            var ret = m_wovSessionManager.EventQuery(_callerPid, ref x);
-            _onsetBegin = x.OnsetBufferBeginInFrames;
-            _onsetEnd = x.OnsetBufferEndInFrames;
-            _onsetDiscontinuous = x.OnsetBufferDiscontinuous;
-            _keyPhraseBegin = x.KeyPhraseBeginInFrames;
-            _keyPhraseEnd = x.KeyPhraseEndInFrames;
+            var ret = m_wovSessionManager.EventQuery(_callerPid, ref detectionData);
+            _onsetBegin = detectionData.OnsetBufferBeginInFrames;
+            _onsetEnd = detectionData.OnsetBufferEndInFrames;
+            _onsetDiscontinuous = detectionData.OnsetBufferDiscontinuous;
+            _keyPhraseBegin = detectionData.KeyPhraseBeginInFrames;
+            _keyPhraseEnd = detectionData.KeyPhraseEndInFrames;
             // The boolean flag is converted to a uint for the client interface.
-            _discontinuity = ConversionHelper.ToUint(x.DiscontinuityDetected);
-            _keyPhraseId = x.KpId;
-            _svScore = x.SvScore;
-            _kpdScore = x.KpScore;
+            _discontinuity = ConversionHelper.ToUint(detectionData.DiscontinuityDetected);
+            _keyPhraseId = detectionData.KpId;
+            _svScore = detectionData.SvScore;
+            _kpdScore = detectionData.KpScore;
 
             return (uint)ret;
         }

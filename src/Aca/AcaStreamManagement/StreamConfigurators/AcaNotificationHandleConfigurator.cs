@@ -40,13 +40,13 @@ namespace MiteRia.Aca.AcaStreamManagement.StreamConfigurators
 
             // The raw handle value is sent to the driver. It stays valid only while the
             // notifications manager keeps the event open.
-            var p = m_notificationManager.GetSstNotificationEventHandle().SafeWaitHandle.DangerousGetHandle();
-            AudioServiceLogger.Instance.LogInfoMessage($"Registering handle: {p}",
+            var eventHandle = m_notificationManager.GetSstNotificationEventHandle().SafeWaitHandle.DangerousGetHandle();
+            AudioServiceLogger.Instance.LogInfoMessage($"Registering handle: {eventHandle}",
                 ServiceLogComponentsMask.AcaStreamConfiguration);
 
             var status =
                 m_ioctlControl.SetBigParameter(IOCTL_FEATURE.FEATURE_ACA, 2u,
-                    BitConverter.GetBytes((ulong) (long) p), false);
+                    BitConverter.GetBytes((ulong) (long) eventHandle), false);
 
             AudioServiceLogger.Instance.LogInfoMessage(
                 $"Aca register event handle call ended with result: {status}",
