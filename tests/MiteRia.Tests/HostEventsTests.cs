@@ -17,8 +17,7 @@ using Xunit;
 namespace MiteRia.Tests
 {
     /// <summary>
-    /// Host events (J10) and endpoint changes (J11) through the core and the features the start
-    /// builds.
+    /// Host events and endpoint changes through the core and the features the start builds.
     /// </summary>
     [Collection("Service")]
     public class HostEventsTests

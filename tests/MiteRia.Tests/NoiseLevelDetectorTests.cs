@@ -9,7 +9,7 @@ using Xunit;
 namespace MiteRia.Tests
 {
     /// <summary>
-    /// Noise level detection (J5) through the feature BuildFeatures creates, called the way the RPC
+    /// Noise level detection through the feature BuildFeatures creates, called the way the RPC
     /// server calls it; levels and thresholds in mBA.
     /// </summary>
     [Collection("Service")]

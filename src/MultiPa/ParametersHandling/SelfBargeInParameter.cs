@@ -5,8 +5,8 @@ using MiteRia.DataTypes;
 namespace MiteRia.MultiPa.ParametersHandling
 {
     /// <summary>
-    /// Self barge-in support travels as one byte, because Marshal.SizeOf&lt;bool&gt; and
-    /// BitConverter.GetBytes(bool) both give one byte.
+    /// Self barge-in support travels as Marshal.SizeOf&lt;bool&gt;, four bytes; Get writes the one
+    /// byte of BitConverter.GetBytes(bool) into them and Set reads the first.
     /// </summary>
     public class SelfBargeInParameter : MultiPaParameterHandler
     {
