@@ -186,10 +186,9 @@ namespace MiteRia.Controllers.PreProcessingControl
                 {
                     memoryRegion.Data = _bufferMetadata.BufferPtr;
                     memoryRegion.Size = _dataLength;
-                    // When the key phrase is not right after the onset buffer and more data
-                    // arrived than the buffer holds, the onset and key phrase audio are put back
-                    // together in a new array.
-                    if( _detectionData.KeyPhraseBegin != _detectionData.OnsetBufferEnd && _dataLength > _bufferMetadata.BufferSize )
+                    // When more data arrived than the buffer holds, the onset and key phrase
+                    // audio are put back together in a new array.
+                    if( _dataLength > _bufferMetadata.BufferSize )
                     {
                         AudioServiceLogger.Instance.LogVerboseMessage( m_clientName + ": Praparing barge in detection data.", ServiceLogComponentsMask.Preprocessing );
                         managedMemory = PrepareBargeInData( _bufferMetadata, ref _detectionData );

@@ -423,14 +423,14 @@ namespace MiteRia.Controllers.PreProcessingControl
         }
 
         /// <summary>
-        /// Uses barge-in handling only when the key phrase does not start at the onset end and ends
-        /// beyond one buffer length. Otherwise it sends the buffer as written so far.
+        /// Uses barge-in handling when the key phrase ends beyond one buffer length, so the writer
+        /// has wrapped. Otherwise it sends the buffer as written so far.
         /// </summary>
         private ManagedMemoryRegion PrepareDetectionInputData(BufferMetadata _bufferMetadata, DetectionData _detectionData)
         {
             ManagedMemoryRegion result = null;
 
-            if (_detectionData.KeyPhraseBegin != _detectionData.OnsetBufferEnd && _detectionData.KeyPhraseEnd > _bufferMetadata.BufferSize)
+            if (_detectionData.KeyPhraseEnd > _bufferMetadata.BufferSize)
             {
                 result = PrepareBargeInData(_bufferMetadata, _detectionData);
             }
