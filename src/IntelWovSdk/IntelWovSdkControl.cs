@@ -84,6 +84,11 @@ namespace MiteRia.IntelWovSdk
             catch (Exception ex)
             {
                 AudioServiceLogger.Instance.LogMessage(String.Format("Failed to prepare lpe package: {0}", ex), EventLogEntryType.Error, ServiceLogComponentsMask.AudioService);
+                // A model file that cannot be read throws while status still holds OK.
+                if (status == IntelWovSdkStatus.INTELWOVSDK_STATUS_OK)
+                {
+                    status = IntelWovSdkStatus.INTELWOVSDK_STATUS_UNKNOWN_ERROR;
+                }
             }
 
             // This runs after the catch, so sessions opened before a thrown failure are released
